@@ -1,0 +1,33 @@
+namespace BelneVel.WopCore.Common.Production
+{
+    /// <summary>
+    /// Represents the state of <see cref="Call.Expression"/>.
+    /// </summary>
+    public enum ExpressionState
+    {
+        /// <summary>
+        /// Represents an invalid state.
+        /// </summary>
+        Invalid,
+
+        /// <summary>
+        /// Represents a valid state.
+        /// </summary>
+        Ok,
+
+        /// <summary>
+        /// Represents the state of a valid expression which equal to true.
+        /// </summary>
+        True,
+
+        /// <summary>
+        /// Represents the state of a valid expression which equal to false.
+        /// </summary>
+        False,
+
+        /// <summary>
+        /// Represents the state of a valid expression which equal to false and which evaluation has no effect.
+        /// </summary>
+        NeverCall,
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
+{
+	public partial class NewProductionDialog : UserControl
+	{
+		/// <summary>
+		/// The code-behind only loads the XAML layout; it holds no logic.
+		/// </summary>
+		public NewProductionDialog()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
+{
+    public enum ProductionDialogContext
+    {
+        Create,
+        Edit
+    }
+}

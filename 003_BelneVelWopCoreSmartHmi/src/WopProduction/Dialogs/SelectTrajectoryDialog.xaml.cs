@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
+{
+    /// <summary>
+    /// Logique d'interaction pour selectTrajectoryDialog.xaml
+    /// </summary>
+    public partial class SelectTrajectoryDialog : System.Windows.Controls.UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML layout; this code-behind adds no behaviour.
+        /// </summary>
+        public SelectTrajectoryDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
