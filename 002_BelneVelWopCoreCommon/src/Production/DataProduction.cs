@@ -27,6 +27,16 @@ namespace BelneVel.WopCore.Common.Production
 
         public Dispatcher Dispatcher { get; }
 
+        /// <summary>
+        /// Runs the action on the dispatcher's thread, at once when already on it, as
+        /// Dispatcher.Invoke does (Mono's WindowsBase has no working Invoke).
+        /// </summary>
+        internal void Invoke(System.Action action)
+        {
+            if (Dispatcher.CheckAccess()) action();
+            else Dispatcher.Invoke(DispatcherPriority.Send, action);
+        }
+
         public string DataFolder => dataFolder;
 
         public string RamFolder => ramFolder;

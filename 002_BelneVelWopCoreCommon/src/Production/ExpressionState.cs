@@ -29,5 +29,11 @@ namespace BelneVel.WopCore.Common.Production
         /// Represents the state of a valid expression which equal to false and which evaluation has no effect.
         /// </summary>
         NeverCall,
+
+        // Names the production screen and its equation dialog give the same states.
+        Unknow = Invalid,
+        Undefined = Invalid,
+        Disabled = NeverCall,
+        True_Not_Needed = NeverCall,
     }
 }

@@ -552,11 +552,12 @@ namespace BelneVel.WopCore.Common.Production
                         var currentLine = removeEndComment[lc].line.Trim();
                         if (currentLine.StartsWith("CASE", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            // "CASE 5" gives 5. A CASE whose label is not a single integer is
-                            // skipped along with its body.
+                            // "CASE 5" gives 5. A CASE whose label is not a single integer, or is
+                            // negative (the "CASE -1" written for no calls), is skipped along with
+                            // its body.
                             var val = currentLine.ToUpperInvariant().Replace("CASE", "").Trim();
                             int caseValue = -1;
-                            if (int.TryParse(val, out caseValue))
+                            if (int.TryParse(val, out caseValue) && caseValue >= 0)
                             {
                                 var numLine = removeEndComment[lc].num;
                                 var moduleCallsCurCase = new List<CallModuleStatement>();

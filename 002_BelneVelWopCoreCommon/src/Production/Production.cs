@@ -114,7 +114,7 @@ namespace BelneVel.WopCore.Common.Production
 
             Call call = new Call(this);
             call.CycleCode = GetUniqueCycleCode(numCodeCycle);
-            DataBase.Dispatcher.Invoke(() => calls.Add(call));
+            DataBase.Invoke(() => calls.Add(call));
             Save();
             return call;
         }
@@ -125,7 +125,7 @@ namespace BelneVel.WopCore.Common.Production
 
             if (calls.Any())
             {
-                DataBase.Dispatcher.Invoke(() => calls.Remove(deletecall));
+                DataBase.Invoke(() => calls.Remove(deletecall));
 
                 Save();
             }
@@ -140,7 +140,7 @@ namespace BelneVel.WopCore.Common.Production
 
             Call call = new Call(this);
             call.CycleCode = GetUniqueCycleCode(numCodeCycle);
-            DataBase.Dispatcher.Invoke(() => calls.Add(call));
+            DataBase.Invoke(() => calls.Add(call));
             return call;
         }
 
@@ -507,7 +507,7 @@ namespace BelneVel.WopCore.Common.Production
         {
             // Calls is cleared first, so any call found by cycle code later in this method was
             // created during this same parse.
-            DataBase.Dispatcher.Invoke(() => calls.Clear());
+            DataBase.Invoke(() => calls.Clear());
 
             // Read right after the clear, so this list is always empty.
             List<int> ListAddedCalls = Calls.Select(c => c.CycleCode).ToList();
@@ -632,7 +632,7 @@ namespace BelneVel.WopCore.Common.Production
 
             // Errors are replaced, not accumulated, on every refresh; Save clears them.
             ParseErrors = callErrors.ToArray();
-            DataBase.Dispatcher.Invoke(() => FirePropertyChanged("HasWarning"));
+            DataBase.Invoke(() => FirePropertyChanged("HasWarning"));
         }
 
         /// <summary>
@@ -677,7 +677,7 @@ namespace BelneVel.WopCore.Common.Production
             File.WriteAllText(Path.Combine(SourceFolder, "WopUserWorkPath.src"), workpathfile);
 
             ParseErrors = null;
-            DataBase.Dispatcher.Invoke(() => FirePropertyChanged("HasWarning"));
+            DataBase.Invoke(() => FirePropertyChanged("HasWarning"));
         }
 
         public void UpdateLostAffectation()
@@ -689,7 +689,7 @@ namespace BelneVel.WopCore.Common.Production
                     call.Trajectory = FindTrajectoryBase((call.Trajectory as LostTrajectory).Name);
                 }
             }
-            DataBase.Dispatcher.Invoke(() => FirePropertyChanged("HasWarning"));
+            DataBase.Invoke(() => FirePropertyChanged("HasWarning"));
         }
     }
 

@@ -202,7 +202,7 @@ namespace BelneVel.WopCore.Common.Production
 			// The collection is bound to the UI, so the add goes through the dispatcher; the
 			// folder and files above are written first so the new entry already has its source on
 			// disk.
-			this.DataBase.Dispatcher.Invoke(new Action<Production>(productions.Add), production);
+			this.DataBase.Invoke(() => productions.Add(production));
 
             return production;
         }

@@ -15,15 +15,13 @@ namespace BelneVel.WopCore.Common.Production
     public class TrajectoryTemplate
     {
         /// <summary>
-        /// The preview image is loaded once, here; a changed image file is picked up only when a
-        /// new template object is built.
+        /// The preview image is loaded once, on the first read of Image (WPF only); a changed image
+        /// file is picked up only when a new template object is built.
         /// </summary>
         internal TrajectoryTemplate(DataProduction dataBase, string name)
         {
             DataBase = dataBase;
             Name = name;
-
-            LoadImage();
         }
 
         private DataProduction DataBase { get; }
@@ -36,7 +34,14 @@ namespace BelneVel.WopCore.Common.Production
         /// <summary>
         /// The image representation of trajectory.
         /// </summary>
-        public System.Windows.Media.ImageSource Image => image ?? defaultImage;
+        public System.Windows.Media.ImageSource Image
+        {
+            get
+            {
+                if (image == null) LoadImage();
+                return (System.Windows.Media.ImageSource)(image ?? defaultImage);
+            }
+        }
 
         /// <summary>
         /// Gets the full file path to the template, without extension.
@@ -83,7 +88,7 @@ namespace BelneVel.WopCore.Common.Production
                 // template that has an image file.
                 if (imagesLibrary == null)
                 {
-                    imagesLibrary = new Dictionary<string, System.Windows.Media.ImageSource>();
+                    imagesLibrary = new Dictionary<string, object>();
                     imagesLibraryTime = new Dictionary<string, DateTime>();
 
                 }
@@ -146,7 +151,7 @@ namespace BelneVel.WopCore.Common.Production
                         Resources.defaultTraj.GetHbitmap(),
                         IntPtr.Zero, System.Windows.Int32Rect.Empty,
                         BitmapSizeOptions.FromEmptyOptions());
-                    defaultImage.Freeze();
+                    ((System.Windows.Media.ImageSource)defaultImage).Freeze();
 
                 }
                 image = defaultImage;
@@ -157,9 +162,10 @@ namespace BelneVel.WopCore.Common.Production
         static Regex RegexDefDecl = new Regex(@"^\s*DEF\s+(?<Name>[a-z0-9_]*)\s*\(", RegexOptions.IgnoreCase | RegexOptions.Multiline);
         static Regex RegexDefDatDecl = new Regex(@"^\s*DEFDAT\s+(?<Name>[a-z0-9_]*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
-        private System.Windows.Media.ImageSource image;
-        private static System.Windows.Media.ImageSource defaultImage;
-        private static Dictionary<string, System.Windows.Media.ImageSource> imagesLibrary;
+        // Held as object (ImageSource) so that the class loads where WPF is missing (Mono).
+        private object image;
+        private static object defaultImage;
+        private static Dictionary<string, object> imagesLibrary;
         private static Dictionary<string, DateTime> imagesLibraryTime;
     }
 }

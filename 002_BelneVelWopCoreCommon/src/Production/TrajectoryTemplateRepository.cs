@@ -104,7 +104,7 @@ namespace BelneVel.WopCore.Common.Production
             // Existing templates are recorded as full .src paths so they can be diffed against the
             // files now on disk.
             var existingJpr = templates.Select( t=> t.SourceFilePath +".src").ToList();
-            // The default template is rebuilt on every load, which also reloads its image.
+            // The default template is rebuilt on every load, so its image is read again on next use.
             DefaultTemplate = new TrajectoryTemplate(DataBase, "Empty");
 
             if (Directory.Exists(folder))

@@ -22,9 +22,7 @@ namespace BelneVel.WopCore.Common.Utils
                 {
                     return true;
                 }
-                // This literal backslash check only matches after normalization when the platform
-                // separator is '\'.
-                if (postfix.StartsWith("\\"))
+                if (postfix.StartsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     return true;
                 }
@@ -40,7 +38,7 @@ namespace BelneVel.WopCore.Common.Utils
             return path;
         }
 
-        public static string GetRelativePath(string rootPath, string childPath)
+        public static string GetRelativePath(this string rootPath, string childPath)
         {
             if (!IsChildOf(rootPath, childPath))
             {
