@@ -16,6 +16,14 @@ namespace BelneVel.Variables.SmartHmi.Data
         {
             if (PropertyChanged != null)
             {
+                FireOnDispatcherThread(propertyName);
+            }
+        }
+
+        // Kept apart so that raising with no subscriber never touches WPF (absent under Mono).
+        private void FireOnDispatcherThread(string propertyName)
+        {
+            {
                 if (Thread.CurrentThread.Equals(Application.Current.Dispatcher.Thread))
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs(propertyName));

@@ -2,6 +2,7 @@ using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.Variables.SmartHmi.Data;
 using BelneVel.Variables.SmartHmi.Model;
 using System;
+using Environment = BelneVel.Variables.SmartHmi.Data.Environment;
 
 namespace BelneVel.Variables.SmartHmi.Dialog
 {

@@ -1,6 +1,7 @@
 using BelneVel.Variables.SmartHmi.Data;
 using BelneVel.Variables.SmartHmi.Model;
 using System;
+using Environment = BelneVel.Variables.SmartHmi.Data.Environment;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

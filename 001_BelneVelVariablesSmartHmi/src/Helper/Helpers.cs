@@ -4,7 +4,7 @@ using System.IO;
 
 namespace BelneVel.Variables.SmartHmi.Helper
 {
-    class Helpers
+    static class Helpers
     {
         /// <summary>
         /// Méthode servant à serialise un élément objet en xml dans un fichier
@@ -166,7 +166,7 @@ namespace BelneVel.Variables.SmartHmi.Helper
             pluginConfigurationfile = plugConfFile;
         }
 
-        public static string GetKRCPath(string path)
+        public static string GetKRCPath(this string path)
         {
             // The whole path is lower-cased and every occurrence of the mirror path becomes
             // "krc:". With a mirror of "C:\M", "C:\M\R1\A.src" becomes "krc:\r1\a.src".

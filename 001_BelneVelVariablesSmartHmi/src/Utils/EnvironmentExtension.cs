@@ -1,4 +1,5 @@
 using System;
+using Environment = BelneVel.Variables.SmartHmi.Data.Environment;
 using System.Windows.Data;
 using BelneVel.Variables.SmartHmi.Data;
 

@@ -347,7 +347,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels
 
         private void AsyncInitPage()
         {
-            DispatcherOperation op = Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => InitPage()));
+            DispatcherOperation op = Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => InitPage()));
             op.Completed += AsyncOp_Completed;
         }
 

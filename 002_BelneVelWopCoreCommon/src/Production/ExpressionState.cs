@@ -35,5 +35,8 @@ namespace BelneVel.WopCore.Common.Production
         Undefined = Invalid,
         Disabled = NeverCall,
         True_Not_Needed = NeverCall,
+        // Names the service paths screen gives: Error the same state, Unknown a valid expression that is not TRUE.
+        Error = Invalid,
+        Unknown = Ok,
     }
 }

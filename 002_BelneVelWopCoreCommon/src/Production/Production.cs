@@ -214,7 +214,8 @@ namespace BelneVel.WopCore.Common.Production
 
         /// <summary>
         /// Copies the .src file, and the .dat only when the .src exists, into this production's
-        /// same relative folder. File.Copy throws if the target name already exists.
+        /// same relative folder, the module taking the new name. File.Copy throws if the target name
+        /// already exists.
         /// </summary>
         public Trajectory Import(Trajectory trajectorySource, string newName = null)
         {
@@ -232,10 +233,12 @@ namespace BelneVel.WopCore.Common.Production
             if (File.Exists(trajectorySource.SourceFilePath + ".src"))
             {
                 File.Copy(trajectorySource.SourceFilePath + ".src", trajectory.SourceFilePath + ".src");
+                File.WriteAllText(trajectory.SourceFilePath + ".src", KrlHelpers.RenameModuleSrc(File.ReadAllText(trajectory.SourceFilePath + ".src"), trajectory.Name));
 
                 if (File.Exists(trajectorySource.SourceFilePath + ".dat"))
                 {
                     File.Copy(trajectorySource.SourceFilePath + ".dat", trajectory.SourceFilePath + ".dat");
+                    File.WriteAllText(trajectory.SourceFilePath + ".dat", KrlHelpers.RenameModuleDat(File.ReadAllText(trajectory.SourceFilePath + ".dat"), trajectory.Name));
                 }
             }
 

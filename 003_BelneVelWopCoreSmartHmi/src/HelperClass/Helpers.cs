@@ -95,5 +95,21 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
 
             return retVal;
         }
+
+        /// <summary>
+        /// The developer language is the one whose region part is "DEV", e.g. "en-DEV".
+        /// </summary>
+        public static bool IsDeveloperLanguage(string fullCode)
+        {
+            return fullCode != null && fullCode.EndsWith("-DEV", System.StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        /// <summary>
+        /// Language part of a culture tag, e.g. "fr" for "fr-FR".
+        /// </summary>
+        public static string GetLanguageCode(string fullCode)
+        {
+            return (fullCode ?? "").Split('-')[0].ToLowerInvariant();
+        }
     }
 }

@@ -11,7 +11,6 @@ using BelneVel.Common.Technology.TechHandler2;
 using BelneVel.Common.Technology.TechHandler2.FileWork;
 using BelneVel.Krl;
 using BelneVel.SmartHMI.UIFramework.Configuration;
-using BelneVel.WopCore.SmartHmi.Properties;
 using BelneVel.WopCore.SmartHmi.ViewModels;
 using BelneVel.Common.XmlResources.RuntimeClient;
 using BelneVel.Common.XmlResources.Model;
@@ -782,10 +781,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             // boucle sur tous les paramstype
             for (int i = 1; i <= 3; i++)
             {
-                // A parameter is emitted only if it has a value and its type is not Nothing. A
-                // value with type Nothing still appears in the fold and comment but not in the
+                // A parameter is emitted only if it has a value and its type is not Unknow. A
+                // value with type Unknow still appears in the fold and comment but not in the
                 // code.
-                if (!string.IsNullOrEmpty(parameters.ParamsValue[i - 1]) && parameters.ParamsType[i - 1] != Param.Nothing)
+                if (!string.IsNullOrEmpty(parameters.ParamsValue[i - 1]) && parameters.ParamsType[i - 1] != Utils.ExpressionBaseTypeFlags.Unknow)
                 {
                     string parametreKrl = MessageHelper.ParamsTypeToKrl(i, parameters.ParamsType[i - 1], parameters.ParamsValue[i - 1]);
                     statements.Add(new StatementGeneral { Stuff = parametreKrl }); 

@@ -277,7 +277,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             }
         }             
 
-        public static Module UserWopModule
+        public static BelneVel.Krl.Module UserWopModule
         {
             get
             {
@@ -310,7 +310,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             }
         }
 
-        static Module userWopModule;
+        static BelneVel.Krl.Module userWopModule;
         static DateTime userWopModuleLastModify;
         static BelneVel.Krl.Parsing.KrlModel krlModel;
 

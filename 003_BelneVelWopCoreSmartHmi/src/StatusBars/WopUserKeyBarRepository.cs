@@ -10,7 +10,6 @@ using BelneVel.Common.ApplicationServices.GlobalState;
 using BelneVel.SmartHMI.LegacySupport;
 using Ade.Components;
 using BelneVel.WopCore.SmartHmi.Utils;
-using Ade.ObjectStore;
 using BelneVel.KRCModel.Robot;
 using BelneVel.WopCore.SmartHmi.LicenseCore;
 
@@ -71,6 +70,8 @@ namespace BelneVel.WopCore.SmartHmi.StatusBars
         public override void Initialize()
         {
             base.Initialize();
+            // The log book entries of the key bar (201/202) go to the controller model the host hands over.
+            LogBuchHelper.Initialize(GetService(typeof(BelneVel.KRCModel.IKRCModel)) as BelneVel.KRCModel.IKRCModel);
 
             ComponentFramework.Terminating += ComponentFramework_Terminating;
             ComponentFramework.StartupCompleted += ComponentFramework_StartupCompleted;

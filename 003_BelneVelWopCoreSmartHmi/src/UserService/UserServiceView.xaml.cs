@@ -88,10 +88,10 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         /// The result is the index of the chosen entry. Any non-int result maps to -1, meaning no
         /// choice.
         /// </summary>
-        private void CommandsTrajectorySelector(Common.ApplicationServices.Popups.PopupEvent popupEvent, object callerData, object result)
+        private void CommandsTrajectorySelector(BelneVel.Common.ApplicationServices.Popups.PopupEvent popupEvent, object callerData, object result)
         {
             int rs = result is int? (int)result: -1;
-            if (popupEvent == Common.ApplicationServices.Popups.PopupEvent.CloseConfirmed && rs != -1)
+            if (popupEvent == BelneVel.Common.ApplicationServices.Popups.PopupEvent.CloseConfirmed && rs != -1)
             {
                 // CanExecute is checked again at selection time, because the state may have
                 // changed while the popup was open.
@@ -135,10 +135,10 @@ namespace BelneVel.WopCore.SmartHmi.UserService
                 null,
                 template, TrajectorySelector);
         }
-        private void TrajectorySelector(Common.ApplicationServices.Popups.PopupEvent popupEvent, object callerData, object result)
+        private void TrajectorySelector(BelneVel.Common.ApplicationServices.Popups.PopupEvent popupEvent, object callerData, object result)
         {
             int rs = result is int ? (int)result : -1;
-            if (popupEvent == Common.ApplicationServices.Popups.PopupEvent.CloseConfirmed && rs != -1)
+            if (popupEvent == BelneVel.Common.ApplicationServices.Popups.PopupEvent.CloseConfirmed && rs != -1)
             {
                 ViewModel.SetTrajectory(SelectTrajectoryContext, TrajectorySelectList[rs]);
             }

@@ -218,6 +218,8 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             try
             {
                 base.Initialize();
+                // The licence messages (204/205) go to the controller model the host hands over.
+                LogBuchHelper.Initialize(GetService(typeof(BelneVel.KRCModel.IKRCModel)) as BelneVel.KRCModel.IKRCModel);
                 // The manager must exist before the StartupCompleted handler, which calls its
                 // Initialize.
                 LicenseManager = new LicenseCoreManager(Site, LICENSE_FOLDER_PATH);

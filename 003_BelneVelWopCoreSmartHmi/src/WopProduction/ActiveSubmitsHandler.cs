@@ -115,7 +115,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
       {
          // On a Smsp installation no submit is reported as active, so stop and restart do nothing
          // there.
-         if (this.applicationEnvironment.InstallationType == Common.Configuration.Applications.InstallationType.Smsp)
+         if (this.applicationEnvironment.InstallationType == BelneVel.Common.Configuration.Applications.InstallationType.Smsp)
          {
             // ifdef Smsp Hmi läuft auf dem Robotic. Im WopCore auf der Maschine werden Submit-Interpreter-Instanzen angelegt, 
             // jedoch laufen die Submits nur auf dem Robotic und nicht auf dem HMI
@@ -171,7 +171,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
          i = 0;
          // The editor needs up to five 200 ms steps to leave its mode after the program is
          // cancelled; with no editor service this is skipped.
-         while (this.xEditorService != null && this.xEditorService.EditMode != EditMode.Reset && i < 5)
+         while (this.xEditorService != null && this.xEditorService.EditMode != EditModes.Reset && i < 5)
          {
             Thread.Sleep(200);
             ++i;
@@ -181,7 +181,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
 
          // True only when the robot program is Reset and, where an editor service exists, its mode
          // is Reset too.
-         return robotInterpreter.ProgramState == ProStates.Reset && (this.xEditorService == null || this.xEditorService.EditMode == EditMode.Reset);
+         return robotInterpreter.ProgramState == ProStates.Reset && (this.xEditorService == null || this.xEditorService.EditMode == EditModes.Reset);
       }
 
       public bool StopSubmits2()

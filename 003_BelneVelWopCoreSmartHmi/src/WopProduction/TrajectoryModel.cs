@@ -1,6 +1,5 @@
 using BelneVel.KrcFileLib;
 using BelneVel.Common.ResourceAccess;
-using BelneVel.WopCore.Common.I18n.Extensions;
 using BelneVel.WopCore.Common.Production;
 using BelneVel.WopCore.SmartHmi.Utils;
 using System;
@@ -8,7 +7,7 @@ using System.Linq;
 
 namespace BelneVel.WopCore.SmartHmi.WopProduction
 {
-   using BelneVel.CoreUtil.Windows;
+   using BelneVel.WopCore.Common.Utils;
 
    public class TrajectoryModel : NotifyPropertyChanged
    {

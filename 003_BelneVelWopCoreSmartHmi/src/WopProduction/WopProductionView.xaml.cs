@@ -53,6 +53,9 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
 			}
 
 			base.OnConnected(viewSystemName, connectionArgument);
+			// The screen's routed commands (ProductionCommands) run the view model's operations.
+			CommandBindings.Clear();
+			CommandBindings.AddRange(ViewModel.CommandBindings);
 			this.refreshTimer.Start();
 		}
 

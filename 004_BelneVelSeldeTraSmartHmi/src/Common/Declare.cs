@@ -190,7 +190,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
             }
             catch (Exception)
             {
-                result = StatusTurnType.WithST;
+                result = StatusTurnType.WITHSTURN;
             }
             return result;
         }
@@ -203,7 +203,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
             }
             catch (Exception)
             {
-                result = ExternalAxisType.WithExtAxis;
+                result = ExternalAxisType.WITHEXTAXIS;
             }
             return result;
         }

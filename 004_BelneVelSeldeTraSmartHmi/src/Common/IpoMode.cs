@@ -56,14 +56,14 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
 
     public enum ExternalAxisType
     {
-        WithoutExtAxis=0,
-        WithExtAxis=1
+        WITHOUTEXTAXIS=0,
+        WITHEXTAXIS=1
     }
 
     public enum StatusTurnType
     {
-        WithoutST=0,
-        WithST=1
+        WITHOUTSTURN=0,
+        WITHSTURN=1
     }
 
     /// <summary>
@@ -75,6 +75,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
         TYP_POS = 2,
         TYP_E6POS = 4,
         TYP_AXIS = 8,
-        TYP_E6AXIS = 16
+        TYP_E6AXIS = 16,
+        TYP_INIT_PARAM = 32
     }
 }

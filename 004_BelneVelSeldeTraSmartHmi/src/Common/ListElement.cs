@@ -22,7 +22,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
 		/// The VisibleOnly argument is not consulted; hidden rows are always skipped. Duplicate key
 		/// strings throw.
 		/// </summary>
-		public Dictionary<string, string> GetFieldItems(bool VisibleOnly)
+		public Dictionary<string, string> GetFieldItems(bool VisibleOnly = true)
 		{
 			var Lst = new Dictionary<string, string>();
 

@@ -28,12 +28,13 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
         }
 
         /// <summary>
-        /// Frame and joint names share slots, e.g. X and A1 both give 0. S gives 6, T gives 7, E1
-        /// to E6 give 8 to 13, and anything else gives 999.
+        /// Orders by the KRL name (IsKrlEntry value, else the property name). Frame and joint names
+        /// share slots, e.g. X and A1 both give 0. S gives 6, T gives 7, E1 to E6 give 8 to 13, and
+        /// anything else gives 999.
         /// </summary>
         private static int orderIndex(PropertyInfo pi)
         {
-            string upper = pi.Name.ToUpper();
+            string upper = (pi.GetCustomAttribute<BelneVel.Common.Technology.InlineFormGeneration.Attributes.IsKrlEntryAttribute>()?.Value ?? pi.Name).ToUpper();
 
             if (upper == "X" || upper == "A1")
                 return 0;

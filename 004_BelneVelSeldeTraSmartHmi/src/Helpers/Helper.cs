@@ -14,6 +14,7 @@ using System.Text.RegularExpressions;
 
 namespace BelneVel.SeldeTra.SmartHmi.Helpers
 {
+#if HELPER_VARIABLETYPE // left out: VariableType.cs is built, where None is a bit of its own so Is(x, None) holds only for None
     /// <summary>
     /// Bit groups combine in one value: source in the low nibble (MaskSource), scope in 0x30
     /// (MaskScope), data type from 0x100 up (MaskType). A declared global INT variable is Variable
@@ -76,6 +77,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         /// </summary>
         MaskPoint = Frame | Axis | E6Axis | Pos | E6Pos
     }
+#endif
 
     internal static class Helper
     {
@@ -575,13 +577,12 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         {
             switch (moveType)
             {
-                // Joint speed is given as a percentage, linear speed in m/s; other motion types
-                // have no unit.
-                case MotionType.JOINT_F:
+                // PTP speed is given as a percentage, LIN and CIRC path speed in m/s.
+                case MotionType.TYP_PTP:
                     return "%";
 
-                case MotionType.LIN_F:
-                case MotionType.LIN_R:
+                case MotionType.TYP_LIN:
+                case MotionType.TYP_CIRC:
                     return "m/s";
 
                 default:

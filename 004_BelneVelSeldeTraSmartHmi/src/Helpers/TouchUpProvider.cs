@@ -369,9 +369,9 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                                                         , "MessageTouchUpOnEndPointOrHelpPoint"      // TouchUp on target point or help point ?  {0}
                                                         , null))
             {
-                // The Cancel button key is not matched by name; a returned "BpMsgTouchUpCancel"
-                // falls to default and throws.
+                // Both the "Cancel" answer and the Cancel button key cancel.
                 case "Cancel":
+                case "BpMsgTouchUpCancel":
                     return MessageHelper.PointQuestionResult.Cancel;
 
                 case "BpMsgTouchUpOnHelpPoint":
@@ -1383,9 +1383,8 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                     if (oldDeclaration != null && oldDeclaration.Count() == 1)
                     {
                         int oldDeclarationLine = oldDeclaration.First().Line;
-                        // Inserts at the last line index of the file rather than at the ENDDAT
-                        // line found above, so this assumes ENDDAT is the last line.
-                        f.InsertLines(nbLineMax - 1, lineToAdd);
+                        // Inserts at the ENDDAT line found above, so the declaration lands before it.
+                        f.InsertLines(oldDeclarationLine, lineToAdd);
                     }
                 }
             }

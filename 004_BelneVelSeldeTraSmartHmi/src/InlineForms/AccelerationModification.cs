@@ -22,7 +22,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
     /// <summary>
     /// Clase utilizada para generar el inlineform AccelerationModification.
     /// </summary>
-    public class AccelerationModification : CynonorInlineFormBase
+    public class AccelerationModification : WopInlineFormBase
     {
         #region Fields
 

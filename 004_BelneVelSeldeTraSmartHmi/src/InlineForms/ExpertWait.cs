@@ -20,7 +20,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
     /// <summary>
     /// Clase utilizada para generar el inlineform ExpertWait.
     /// </summary>
-    public class ExpertWait : CynonorInlineFormBase
+    public class ExpertWait : WopInlineFormBase
     {
         #region Fields
         private InlineFormTextField FieldTimeout;

@@ -1,4 +1,5 @@
 using BelneVel.Common.Technology;
+using TechHandler2 = BelneVel.Common.Technology.TechHandler2;
 using BelneVel.Common.Technology.InlineFormGeneration;
 using BelneVel.Common.Technology.Krl;
 using BelneVel.CoreUtil;

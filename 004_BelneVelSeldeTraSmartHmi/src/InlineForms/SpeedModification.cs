@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 
 using BelneVel.Common.Technology;
+using FileWork = BelneVel.Common.Technology.TechHandler2.FileWork;
 using BelneVel.Common.Technology.Krl;
 using BelneVel.Common.Technology.TechHandler2;
 using BelneVel.Common.Technology.InlineFormGeneration;

@@ -1030,7 +1030,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
             PointDataStruc pointDataStruc = new PointDataStruc(this, "NoDeclared_WriteInSRC");
             pointDataStruc.BlendingMode = Parameters.GetValue<BlendingMode>("BlendMode");
             pointDataStruc.CircType = Parameters.GetValue<CircType>("COri");
-            pointDataStruc.IpoMode = Parameters.GetValue<bool>("ExternalTcp") ? Ipo_Mode.TCP : Ipo_Mode.JOG;
+            pointDataStruc.IpoMode = Parameters.GetValue<bool>("ExternalTcp") ? Ipo_Mode.TCP : Ipo_Mode.BASE;
             pointDataStruc.MotionType = Parameters.GetValue<MotionType>("MoveType");
             pointDataStruc.OriType = Parameters.GetValue<OriType>("Ori");
             // CollDetect is read as an int. The "-1" same-as-previous entry and "0" no-detection
@@ -1252,9 +1252,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 // and is caught below, which returns false.
                 var endPointName = Helper.RealParamTable(Variables, parameters["EndPoint"]);
 
-                // Helper.RealParamTable signals an unresolvable end point by returning this exact
-                // marker string, so the comparison must match it character for character.
-                if (endPointName == "Erreur!")
+                // Helper.RealParamTable signals an unresolvable end point by returning one of its
+                // two marker strings, so the comparison must match them character for character.
+                if (endPointName == "ErreurParam!" || endPointName == "ErreurVar!")
                 {
                     Messages.ShowMessageBox("SeldeTraName", "MessageErrorPointName", MessageBoxButtons.OK, MessageBoxSymbols.Warning, Parameters.GetValue<string>("EndPoint"));
                     return false;

@@ -470,7 +470,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                 try
                 {
                     BelneVel.KrcFileLib.KRCFileContent.RefreshAll();
-                    string path = this.KrlEnumeration.Module.Path.GetKRCPath();
+                    string path = this.KrlEnumeration.Module.Path.GetKRCPath() + ".dat";
                     LuxuriousViewModel.trace.WriteLine("Write Enum:'{0}' in {1}", this.KrlEnumeration.Name, path);
 
                     var fromLine = this.KrlEnumeration.Module.DeclarationList.ParsedFromLine;

@@ -1,4 +1,3 @@
-using BelneVel.CoreUtil.Diagnostics.Trace;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.SmartHMI.LegacySupport;
 using BelneVel.WopCore.Common.Production;
@@ -87,7 +86,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
             if(HasError != oldEquationHasError)
             {
                 oldEquationHasError = HasError;
-                ProductionModel.Dispatcher.Invoke(() => { commandOK?.RaiseCanExecuteChanged(); });
+                ProductionModel.Invoke(() => { commandOK?.RaiseCanExecuteChanged(); });
             }
             
         }

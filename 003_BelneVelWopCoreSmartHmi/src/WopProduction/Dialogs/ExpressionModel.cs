@@ -1,4 +1,4 @@
-using BelneVel.CoreUtil.Windows;
+using BelneVel.WopCore.Common.Utils;
 using BelneVel.WopCore.Common.Production;
 
 namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs

@@ -11,9 +11,6 @@ using System.Globalization;
 using BelneVel.Common.ViewModel;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.WopCore.Common.Production;
-using BelneVel.WopCore.Common.Utilities;
-using BelneVel.WopCore.Technology;
-using BelneVel.CoreUtil.Windows.Dialogs;
 using BelneVel.Common.ResourceAccess;
 using BelneVel.WopCore.SmartHmi.Utils;
 

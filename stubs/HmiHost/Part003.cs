@@ -1,0 +1,92 @@
+// Stand-in for the HMI host program: start of part 003 (licence service, "move enable" key bar, message texts
+// service, message and "job robot" inline forms).
+using System;
+using System.IO;
+using System.Threading;
+using Ade.Components.Design;
+using BelneVel.AtomsServicesInterfaces;
+using BelneVel.Atoms.Device;
+using BelneVel.Common.ApplicationServices.ViewManager;
+using BelneVel.Common.Configuration;
+using BelneVel.Common.ViewModel;
+using BelneVel.Common.XmlResources.RuntimeClient;
+using BelneVel.KRCModel;
+using BelneVel.SmartHMI.UIFramework.Configuration;
+using BelneVel.WopCore.SmartHmi.StatusBars;
+using BelneVel.WopCore.SmartHmi.ViewModels;
+using WopCore.Contracts;
+
+namespace HmiHost
+{
+  public partial class Host
+  {
+    /// <summary>The controller's log book and message window.</summary>
+    public KRCModelImpl KrcModel { get; private set; }
+    /// <summary>The options installed on the controller (WopCore among them).</summary>
+    public AtomsServices Atoms { get; private set; }
+    public ViewManager Views { get; private set; }
+    public WopUserKeyBarRepository WopCoreBars { get; private set; }
+    public WopLicenseViewModel WopLicense { get; private set; }
+    /// <summary>The message texts service (an internal class of part 003, created by its type name).</summary>
+    public ViewModelBase WopMessages { get; private set; }
+
+    partial void StartPart003()
+    {
+      KrcModel = AddHostService<IKRCModel, KRCModelImpl>(new KRCModelImpl());
+      Atoms = AddHostService<IAtomsServices, AtomsServices>(new AtomsServices { LocalDeviceController = new DeviceController() });
+      Atoms.LocalDeviceController.Options.Add(new OptionDescription { Identifier = "WopCore", MinVersion = new Version(7, 2) });
+      Views = AddHostService<IViewManager, ViewManager>(new ViewManager());
+      ApplicationEnvironment.Current = new ApplicationEnvironment { InstallationType = KRCInstallationType.Robot };
+      UIFrameworkConfiguration.Current = new UIFrameworkConfiguration();
+      foreach (string language in new[] { "en-US", "fr-FR", "de-DE" })
+        UIFrameworkConfiguration.Current.Languages.Add(new LanguageConfiguration(language));
+      // The host's resource modules (*.kxr); the installed WopCore brings its user message module.
+      RuntimeClient.Instance = new RuntimeClient(KrcSettings.MapPath(@"C:\KRC\USER\Resources"));
+      Directory.CreateDirectory(RuntimeClient.Instance.ResourceFolder);
+      string userModule = Path.Combine(RuntimeClient.Instance.ResourceFolder, "WopUser.kxr");
+      if (!File.Exists(userModule))
+        File.WriteAllText(userModule, "<Resources><Module Name=\"WopUser\" /></Resources>");
+      // The variables of the installed WopCore KRL package, as the controller starts.
+      foreach (string name in new[] { "Sk_Disable_MoveRobot", "M_MoveRobot_Ok" })
+        if (Variables.GetVarState(name) == BelneVel.KRCModel.Robot.Variables.VarState.Undefined)
+          Variables.SetVar("", name, false);
+      if (Variables.GetVarState("$OV_PRO") == BelneVel.KRCModel.Robot.Variables.VarState.Undefined)
+        Variables.SetVar("", "$OV_PRO", 100);
+      // On Linux the controller's C:\KRC\USER tree is not there to create the licence folder in (a literal Windows
+      // path is one folder name in the working folder): the installation holds the (empty) licence folder.
+      Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);
+
+      WopCoreBars = AddUserkeyBars(new WopUserKeyBarRepository());
+      WopLicense = Initialize(new WopLicenseViewModel());
+      foreach (AdeComponentServiceAttribute service in typeof(WopLicenseViewModel).GetCustomAttributes(typeof(AdeComponentServiceAttribute), true))
+        Services.AddService(service.ServiceType, WopLicense);
+      var messagesType = Type.GetType("BelneVel.WopCore.SmartHmi.ViewModels.WopMessageViewModel, BelneVel.WopCore.SmartHmi", true);
+      WopMessages = Initialize((ViewModelBase)Activator.CreateInstance(messagesType, true));
+      Services.AddService(messagesType, WopMessages);
+      RegisterInlineForm("WopMessage", "BelneVel.WopCore.SmartHmi.InlineForms.WopMessageInlineForm, BelneVel.WopCore.SmartHmi",
+        "DialogMessage", "NotifyMessage", "StateMessage", "QuitMessage", "DelStateMessage");
+      RegisterInlineForm("WopWork", "BelneVel.WopCore.SmartHmi.InlineForms.WopWorkInlineForm, BelneVel.WopCore.SmartHmi", "WorkRobot");
+      StartPart003Production();
+      StartPart003Service();
+
+      // After the licence service (subscribed first) has started its check: wait for it and print the status.
+      Framework.StartupCompleted += (sender, e) =>
+      {
+        ILicenseCoreManager licence = ((ILicenseCoreProvider)WopLicense).LicenseManager;
+        for (int i = 0; i < 100 && licence.LicenseOptionOk("WopCore") == null; i++)
+          Thread.Sleep(50);
+        Console.WriteLine("Licence of option WopCore (robot {0}): {1}", Robot.SerialNumber,
+          licence.LicenseOptionOk("WopCore") == true ? "valid" : licence.LicenseOptionOk("WopCore") == false ? "not valid" : "not checked");
+      };
+    }
+
+    /// <summary>Registers a host service unless the host already has one of that type.</summary>
+    private T AddHostService<TService, T>(T service) where T : class, TService
+    {
+      if (Services.GetService(typeof(TService)) is T known)
+        return known;
+      Services.AddService(typeof(TService), service);
+      return service;
+    }
+  }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the HMI host program: start of part 003's production screen (its view model and the WopCore
+// service), called from StartPart003.
+using System;
+using System.IO;
+using BelneVel.Common.Configuration;
+using BelneVel.KRCModel.Robot.Interpreter;
+using BelneVel.WopCore.SmartHmi.Services;
+using BelneVel.WopCore.SmartHmi.WopProduction;
+
+namespace HmiHost
+{
+  public partial class Host
+  {
+    public WopCoreService WopCoreService { get; private set; }
+    public WopProductionViewModel WopProduction { get; private set; }
+
+    /// <summary>Both are services under their own types, as the real host registers them.</summary>
+    private void StartPart003Production()
+    {
+      AddHostService<IApplicationEnvironment, ApplicationEnvironment>(ApplicationEnvironment.Current);
+      // The editor closes the program the robot interpreter cancels.
+      Robot.Interpreters[InterpreterTypes.Robot].Cancelled += (s, e) => Editor?.CloseBuffer();
+      // The production screen's KRL model reads the controller's C:\KRC\ROBOTER\KRC tree, which a literal Windows
+      // path names in the working folder on Linux: the installation has it.
+      Directory.CreateDirectory(@"C:\KRC\ROBOTER\KRC");
+      WopCoreService = Initialize(new WopCoreService());
+      Services.AddService(typeof(WopCoreService), WopCoreService);
+      WopProduction = Initialize(new WopProductionViewModel());
+      Services.AddService(typeof(WopProductionViewModel), WopProduction);
+      Framework.StartupCompleted += (s, e) => Console.WriteLine("Productions: {0} in the controller's memory, {1} in all",
+        WopProduction.CurrentProduction?.Name, WopProduction.DataBase.ProductionRepository.Productions.Count);
+    }
+  }
+}

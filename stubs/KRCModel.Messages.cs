@@ -1,0 +1,98 @@
+// Stand-in for the robot controller's model (BelneVel.KRCModel, .LogBook, .Messages): its log book and the
+// messages shown in the HMI's message window.
+using System.Collections.Generic;
+using BelneVel.KRCModel.LogBook;
+using BelneVel.KRCModel.Messages;
+
+namespace BelneVel.KRCModel
+{
+  public interface IKRCModel
+  {
+    KrcLogBook LogBook { get; }
+    KrcMessages Messages { get; }
+  }
+
+  public class KRCModelImpl : IKRCModel
+  {
+    public KrcLogBook LogBook { get; } = new KrcLogBook();
+    public KrcMessages Messages { get; } = new KrcMessages();
+  }
+}
+
+namespace BelneVel.KRCModel.LogBook
+{
+  public class LogData
+  {
+    public enum LogClasses { Info, Quit, State }
+    public enum LogTypes { K3, K4 }
+
+    public LogClasses LogClass { get; set; }
+    public LogTypes LogType { get; set; }
+    public string Source { get; set; }
+    public uint Number { get; set; }
+    public string Module { get; set; }
+    public string Key { get; set; }
+    public string[] Parameters { get; set; }
+  }
+
+  public class KrcLogBook
+  {
+    public List<LogData> Entries { get; } = new List<LogData>();
+
+    public LogData CreateLog(LogData.LogClasses logClass, LogData.LogTypes logType, string source, uint number, string module, string key, params string[] parameters)
+    {
+      return new LogData { LogClass = logClass, LogType = logType, Source = source, Number = number, Module = module, Key = key, Parameters = parameters };
+    }
+
+    public void Add(LogData entry)
+    {
+      lock (Entries) Entries.Add(entry);
+    }
+  }
+}
+
+namespace BelneVel.KRCModel.Messages
+{
+  public class MessageData
+  {
+    public enum MessageTypes { Info, Quit, State }
+
+    internal KrcMessages Owner { get; set; }
+    public MessageTypes MessageType { get; set; }
+    public string Source { get; set; }
+    public int Number { get; set; }
+    public string Module { get; set; }
+    public string Key { get; set; }
+    public string[] Parameters { get; set; }
+
+    /// <summary>Takes the message off the message window.</summary>
+    public void Remove()
+    {
+      Owner?.Remove(this);
+    }
+  }
+
+  /// <summary>The messages in the message window.</summary>
+  public class KrcMessages
+  {
+    public List<MessageData> Active { get; } = new List<MessageData>();
+
+    public MessageData CreateMessage(MessageData.MessageTypes type, string source, int number, string module, string key, params string[] parameters)
+    {
+      return new MessageData { MessageType = type, Source = source, Number = number, Module = module, Key = key, Parameters = parameters };
+    }
+
+    public MessageData Add(MessageData message)
+    {
+      lock (Active) Active.Add(message);
+      message.Owner = this;
+      return message;
+    }
+
+    internal void Remove(MessageData message)
+    {
+      lock (Active) Active.Remove(message);
+      message.Owner = null;
+    }
+  }
+}

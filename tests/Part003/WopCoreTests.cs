@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using BelneVel.Common.ApplicationServices.UserkeyBar;
+using BelneVel.KRCModel.Robot;
+using BelneVel.KRCModel.Robot.Interpreter;
+using BelneVel.WopCore.Contracts;
+using BelneVel.WopCore.SmartHmi.Data.WopMessage;
+using BelneVel.WopCore.SmartHmi.LicenseCore;
+using BelneVel.WopCore.SmartHmi.ViewModels;
+using HmiHost;
+using WopCore.Contracts;
+using Xunit;
+
+namespace BelneVel.Tests.Part003
+{
+  /// <summary>
+  /// Part 003 as the host stand-in's start creates it. The licence folder is a literal Windows path: on Linux one
+  /// folder name in the working folder, where the licence test puts its file and takes it away again.
+  /// </summary>
+  public class WopCoreTests : IDisposable
+  {
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "part003-" + Guid.NewGuid());
+    private readonly string licenceFile = Path.Combine(WopLicenseViewModel.LICENSE_FOLDER_PATH, "License.klw");
+    private Host host;
+
+    public void Dispose()
+    {
+      File.Delete(licenceFile);
+      Directory.Delete(folder, true);
+    }
+
+    private Host Start() => host = Host.Start(Path.Combine(folder, "data"));
+
+    [Fact]
+    public void MoveEnableKeyDisablesTheMotionStopWhileHeldInT1WithTheEnablingSwitch()
+    {
+      Start();
+      host.UserkeyBars.Show("WopCoreBar");
+      IUserkey key = host.UserkeyBars.CurrentUserkeyBar.Keys.Single();
+      Func<bool> disabled = () => host.Variables.ShowVar<bool>("", "Sk_Disable_MoveRobot");
+      host.Variables.SetVar("", "$OV_PRO", 50);
+      Assert.False(host.UserkeyBars.Press(key));
+      host.Robot.DriveState = "DrivesOn DeadmanSwitch";
+      host.Robot.ModeOperation = OperationModes.T2;
+      Assert.False(host.UserkeyBars.Press(key));
+      host.Robot.ModeOperation = OperationModes.T1;
+
+      Assert.True(host.UserkeyBars.Press(key, () =>
+      {
+        Assert.True(disabled());
+        Assert.Equal(LedType.Red, key.View.Leds[LayoutPosition.CenterRight]);
+        Assert.Equal(10, host.Variables.ShowVar<int>("", "$OV_PRO"));
+      }));
+      Assert.False(disabled());
+      Assert.Equal(LedType.Orange, key.View.Leds[LayoutPosition.CenterRight]);
+      host.Variables.SetVar("", "M_MoveRobot_Ok", true);
+      host.UserkeyBars.Press(key);
+      Assert.Equal(LedType.Green, key.View.Leds[LayoutPosition.CenterRight]);
+      Assert.Equal(new uint[] { 201, 201, 202 }, host.KrcModel.LogBook.Entries.Select(e => e.Number));
+    }
+
+    [Theory]
+    [InlineData(null, LicenseStatus.LicenseFileNotExists)]
+    [InlineData("ProductKey=WOP-1,RobotSN=5012346,Options=WopCore[0123456789ABCDEF0123456789ABCDEF01234567];", LicenseStatus.LicenseFileNotCorrect)]
+    [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
+    public void LicenceCheckAtStartFindsNoValidLicence(string licence, LicenseStatus status)
+    {
+      Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);
+      File.Delete(licenceFile);
+      if (licence != null)
+        File.WriteAllText(licenceFile, licence);
+      Start();
+      ILicenseCoreManager manager = ((ILicenseCoreProvider)host.WopLicense).LicenseManager;
+      var result = (LicenseResult)manager.GetType().GetProperty("LicenseResult").GetValue(manager);
+      Assert.Equal(status, result.Status);
+      Assert.Equal("WopCore", result.GetOptionsNotValid().Single().Option.Name);
+      Assert.False(manager.LicenseOptionOk("WopCore"));
+      Assert.True(manager.IsLicenseRequired("WopCore"));
+    }
+
+    private object Call(string method, params object[] args) =>
+      host.WopMessages.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.WopMessages, args);
+
+    private void Set(string property, object value) => host.WopMessages.GetType().GetProperty(property).SetValue(host.WopMessages, value);
+
+    private List<MessageFormBase> Messages => (List<MessageFormBase>)host.WopMessages.GetType().GetProperty("Data").GetValue(host.WopMessages);
+
+    [Fact]
+    public void MessageTextsServiceMakesTheKeysAndSavesAFaultMessageWithItsEquations()
+    {
+      string faultModule = Path.Combine(folder, "data", "KRC", "R1", "TP", "WopCore", "User", "WopUserFaultMessage.sub");
+      Directory.CreateDirectory(Path.GetDirectoryName(faultModule));
+      File.WriteAllLines(faultModule, new[] { "DEF WopUserFaultMessage( )", "LOOP", "ENDLOOP", "END" });
+      Start();
+      string kxr = Path.Combine(folder, "data", "C", "KRC", "USER", "Resources", "WopUser.kxr");
+      Func<IEnumerable<XElement>> texts = () => XDocument.Load(kxr).Descendants("Text").Where(t => (string)t.Attribute("Language") == "en-US");
+      Assert.Equal(200, texts().Count(t => t.Value == "Free"));
+
+      // Connecting the view starts the equations timer; the rest of the connection (command refresh) is WPF.
+      host.WopMessages.GetType().GetField("refreshEquationsTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host.WopMessages, new DispatcherTimer());
+      Set("SelectedFilter", TypeMessageFilter.Sub);
+      Set("SelectedCulture", System.Globalization.CultureInfo.GetCultureInfo("en-US"));
+      var message = (MessageSub)Messages[4];
+      InterpreterImpl interpreter = host.Robot.Interpreters[InterpreterTypes.Tech1];
+      interpreter.Start();
+      var states = new List<ProStates>();
+      interpreter.ProgramStateChanged += (s, e) => states.Add(e.NewState);
+
+      Call("BeginEditMessage", message);
+      Assert.Equal("FALSE", message.Equation);
+      message.Message = "Door %1 open";
+      message.Equation = "$IN[5] AND NOT $IN[6]";
+      message.Parameters[0] = "Door_Nr";
+      message.ParameterTypes[0] = ParamType.TypeInt;
+      ((System.Windows.Input.ICommand)host.WopMessages.GetType().GetProperty("ValidEditCommand").GetValue(host.WopMessages)).Execute(message);
+
+      Assert.Equal(new[] { ProStates.Stopped, ProStates.Reset, ProStates.Running }.Select(p => (int)p), states.Select(p => (int)p));
+      Assert.Equal(new[] { "DEF WopUserFaultMessage( )", "LOOP", ";FOLD MsgSub5", "IF $IN[5] AND NOT $IN[6] THEN", "  WopCoreResetParamMessage()",
+        "  WopCoreParamMessageInt(1, Door_Nr)", "  WopCoreDispFaultMessage(5, \"WopUser\")", "ENDIF", ";ENDFOLD", "ENDLOOP", "END" }, File.ReadAllLines(faultModule));
+      Assert.Equal("Door %1 open", texts().Single(t => (string)t.Parent.Attribute("Key") == "MsgSub5").Value);
+      Assert.Equal(0, host.Dialogs.BusyCount);
+
+      // Read back on the next edit; a cancelled edit keeps text and equation.
+      Set("SelectedFilter", TypeMessageFilter.Src);
+      Set("SelectedFilter", TypeMessageFilter.Sub);
+      message = (MessageSub)Messages[4];
+      Call("BeginEditMessage", message);
+      Assert.Equal("$IN[5] AND NOT $IN[6]", message.Equation);
+      Assert.Equal(new[] { "Door_Nr", "", "" }, message.Parameters);
+      message.Message = "changed";
+      message.Equation = "TRUE";
+      ((System.Windows.Input.ICommand)host.WopMessages.GetType().GetProperty("CancelEditCommand").GetValue(host.WopMessages)).Execute(message);
+      Assert.Equal("Door %1 open", message.Message);
+      Assert.Equal("$IN[5] AND NOT $IN[6]", message.Equation);
+    }
+  }
+}
