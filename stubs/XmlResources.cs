@@ -164,8 +164,6 @@ namespace BelneVel.Common.XmlResources.RuntimeClient
 {
   public interface ILoadedModule
   {
-    string Name { get; }
-
     IEnumerable<string> ReadFilePathes { get; }
   }
 
@@ -174,7 +172,6 @@ namespace BelneVel.Common.XmlResources.RuntimeClient
   {
     private class LoadedModule : ILoadedModule
     {
-      public string Name { get; set; }
       public IEnumerable<string> ReadFilePathes { get; set; }
     }
 
@@ -201,7 +198,7 @@ namespace BelneVel.Common.XmlResources.RuntimeClient
           string file = Path.Combine(ResourceFolder, name + ".kxr");
           if (!File.Exists(file))
             return null;
-          module = new LoadedModule { Name = name, ReadFilePathes = new[] { file } };
+          module = new LoadedModule { ReadFilePathes = new[] { file } };
           cache[name] = module;
         }
         return module;

@@ -68,6 +68,7 @@ namespace BelneVel.Tests.Part003
     [InlineData(null, LicenseStatus.LicenseFileNotExists)]
     [InlineData("ProductKey=WOP-1,RobotSN=5012346,Options=WopCore[0123456789ABCDEF0123456789ABCDEF01234567];", LicenseStatus.LicenseFileNotCorrect)]
     [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
+    [InlineData("ProductKey=WOP-1,RobotSN=5012345", LicenseStatus.Correct)]
     public void LicenceCheckAtStartFindsNoValidLicence(string licence, LicenseStatus status)
     {
       Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);

@@ -19,6 +19,7 @@ namespace BelneVel.WopCore.SmartHmi.LicenseCore
         {
             ProductKey = "";
             SerialNumberCrypted = "";
+            Options = new LicenseFileOption[0];
         }
 
         #region Properties
