@@ -92,5 +92,16 @@ namespace BelneVel.Common.Technology.MovementBasics
       bool axis = value.StartsWith("AXIS", StringComparison.OrdinalIgnoreCase) || value.StartsWith("E6AXIS", StringComparison.OrdinalIgnoreCase);
       variables.SetVar("", pointName, variables.ShowVar<string>("", axis ? "$AXIS_ACT" : "$POS_ACT"));
     }
+
+    /// <summary>Moves the robot to a position (KRL aggregate text); a tool or base index below 0 keeps the current one.
+    /// The stand-in robot is there at once: $AXIS_ACT or $POS_ACT takes the position.</summary>
+    public void MoveTo(string position, int toolIndex, int baseIndex)
+    {
+      string value = position.TrimStart('{').TrimStart();
+      bool axis = value.StartsWith("A1", StringComparison.OrdinalIgnoreCase) || value.StartsWith("AXIS", StringComparison.OrdinalIgnoreCase) || value.StartsWith("E6AXIS", StringComparison.OrdinalIgnoreCase);
+      if (toolIndex >= 0) variables.SetVar("", "$ACT_TOOL", toolIndex);
+      if (baseIndex >= 0) variables.SetVar("", "$ACT_BASE", baseIndex);
+      variables.SetVar("", axis ? "$AXIS_ACT" : "$POS_ACT", position);
+    }
   }
 }

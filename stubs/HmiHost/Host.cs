@@ -59,6 +59,7 @@ namespace HmiHost
       host.Services.AddService(typeof(IDialogService), host.Dialogs);
       host.Services.AddService(typeof(IUserkeyBarProvider), host.UserkeyBars);
       host.Services.AddService(typeof(ComponentFramework), host.Framework);
+      host.Services.AddService(typeof(BelneVel.Common.Technology.MovementBasics.Jogging), new BelneVel.Common.Technology.MovementBasics.Jogging(krcInterface.Robot.KRLVariables));
       Console.WriteLine("Host stand-in: controller data under {0}", host.DataFolder);
 
       host.StartPart002();

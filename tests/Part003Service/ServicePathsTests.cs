@@ -233,10 +233,10 @@ namespace BelneVel.Tests.Part003Service
 
       vm.CommandTouchUpLoopPos.Execute(null);
       vm.CommandGoToParking.Execute(null);
-      Assert.Equal(("{A1 10, A2 -90}", "{A1 5}", true), (v.ShowVar<string>("", "Xpt_LoopPos1"), v.ShowVar<string>("", "X_HmiGoTo_Pos"), v.ShowVar<bool>("", "X_HmiGoTo_Request")));
+      Assert.Equal(("{A1 10, A2 -90}", "{A1 5}"), (v.ShowVar<string>("", "Xpt_LoopPos1"), v.ShowVar<string>("", "$AXIS_ACT")));
       vm.CommandTouchUpParking.Execute(null);
       vm.CommandGoToLoopPos.Execute(null);
-      Assert.Equal(("{A1 10, A2 -90}", "{A1 10, A2 -90}"), (v.ShowVar<string>("", "Xpt_ParkingPos1"), v.ShowVar<string>("", "X_HmiGoTo_Pos")));
+      Assert.Equal(("{A1 5}", "{A1 10, A2 -90}"), (v.ShowVar<string>("", "Xpt_ParkingPos1"), v.ShowVar<string>("", "$AXIS_ACT")));
     }
 
     [Fact]

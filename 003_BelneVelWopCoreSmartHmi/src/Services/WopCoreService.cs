@@ -4,6 +4,7 @@ using System.Windows;
 using Ade.Components;
 using Ade.Components.Design;
 using BelneVel.Common.ApplicationServices.Popups;
+using BelneVel.Common.Technology.MovementBasics;
 using BelneVel.KRCModel.Robot;
 using BelneVel.SmartHMI.LegacySupport;
 using BelneVel.SmartHMI.UIFramework.ViewModel;
@@ -40,16 +41,12 @@ namespace BelneVel.WopCore.SmartHmi.Services
         }
 
         /// <summary>
-        /// Asks the WopCore robot program to move to an axis position (KRL aggregate text); -1 keeps
+        /// Moves the robot to a position (KRL aggregate text) through the host's jogging; -1 keeps
         /// the current tool or base.
         /// </summary>
         public void GoTo(string position, int tool, int @base)
         {
-            var variables = LegacyKRCInterface.Robot.KRLVariables;
-            variables.SetVar("", "X_HmiGoTo_Pos", position);
-            variables.SetVar("", "X_HmiGoTo_Tool", tool);
-            variables.SetVar("", "X_HmiGoTo_Base", @base);
-            variables.SetVar("", "X_HmiGoTo_Request", true);
+            (GetService(typeof(Jogging)) as Jogging).MoveTo(position, tool, @base);
         }
 
         /// <summary>
