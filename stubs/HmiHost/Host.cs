@@ -133,16 +133,21 @@ namespace HmiHost
     /// <summary>Runs the dispatcher (the plug-ins' timers tick) for the given time.</summary>
     public static void RunDispatcher(TimeSpan time)
     {
+      var timer = new DispatcherTimer { Interval = time };
+      Pump(stop =>
+      {
+        timer.Tick += (s, e) => { timer.Stop(); stop(); };
+        timer.Start();
+      });
+    }
+
+    /// <summary>Runs the dispatcher until the stop handed to start is called. A timer tick that needs WPF (a view to
+    /// show) fails under Mono; the dispatcher goes on with a new frame.</summary>
+    private static void Pump(Action<Action> start)
+    {
       var frame = new DispatcherFrame();
       bool running = true;
-      var timer = new DispatcherTimer { Interval = time };
-      timer.Tick += (s, e) =>
-      {
-        timer.Stop();
-        running = false;
-        frame.Continue = false;
-      };
-      timer.Start();
+      start(() => { running = false; frame.Continue = false; });
       while (running)
       {
         try
@@ -151,7 +156,6 @@ namespace HmiHost
         }
         catch (Exception e)
         {
-          // As in Main: a timer tick that needs WPF fails under Mono; the dispatcher goes on with a new frame.
           Console.WriteLine("Timer tick not run here (WPF): {0}", e.GetBaseException().Message);
           frame = new DispatcherFrame();
         }
@@ -161,30 +165,16 @@ namespace HmiHost
     public static void Main(string[] args)
     {
       string dataFolder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HmiHostData");
-      Start(dataFolder);
+      Host host = Start(dataFolder);
       Console.WriteLine("Host stand-in started; press Enter to stop.");
       // The dispatcher runs (the plug-ins' timers tick) until Enter or the end of the input.
       var dispatcher = Dispatcher.CurrentDispatcher;
-      var frame = new DispatcherFrame();
-      bool running = true;
-      new Thread(() =>
+      Pump(stop => new Thread(() =>
       {
         Console.ReadLine();
-        dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => { running = false; frame.Continue = false; }));
-      }) { IsBackground = true }.Start();
-      while (running)
-      {
-        try
-        {
-          Dispatcher.PushFrame(frame);
-        }
-        catch (Exception e)
-        {
-          // A timer tick that needs WPF (a view to show) fails under Mono; the host goes on with a new frame.
-          Console.WriteLine("Timer tick not run here (WPF): {0}", e.GetBaseException().Message);
-          frame = new DispatcherFrame();
-        }
-      }
+        dispatcher.BeginInvoke(DispatcherPriority.Normal, stop);
+      }) { IsBackground = true }.Start());
+      host.Framework.RaiseTerminating();
     }
   }
 }
