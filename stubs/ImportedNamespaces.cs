@@ -1,4 +1,4 @@
-// Stand-in for the host SDK: namespaces the plug-ins import (parts 003, 004) while their code uses none of their types. A
+// Stand-in for the host SDK: namespaces the plug-ins import (parts 001, 003, 004, 005) while their code uses none of their types. A
 // using directive needs its namespace to hold a type, so each holds one empty internal class.
 namespace BelneVel.Common.Core.Diagnostics { internal static class ImportedNamespace { } }
 namespace BelneVel.Common.Core.Util { internal static class ImportedNamespace { } }
@@ -17,6 +17,8 @@ namespace BelneVel.Krl.Formatting.Identifiers { internal static class ImportedNa
 namespace BelneVel.Common.Technology.TechHandler2.Attributes { internal static class ImportedNamespace { } }
 namespace BelneVel.Atoms.Atoms { internal static class ImportedNamespace { } }
 namespace BelneVel.KRL { internal static class ImportedNamespace { } }
+namespace BelneVel.SmartHMI.UIFrameworkServices.Graphics { internal static class ImportedNamespace { } }
+namespace BelneVel.CommonLegacy.Krc.ServiceLib { internal static class ImportedNamespace { } }
 
 namespace BelneVel.Common.Technology.InlineFormGeneration
 {

@@ -2,12 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using BelneVel.KRCModel.Robot;
-using BelneVel.Variables.SmartHmi.Data;
 using BelneVel.Variables.SmartHmi.ViewModels;
 using BelneVel.Variables.SmartHmi.ViewModels.Configuration;
 using HmiHost;
 using Xunit;
-using Environment = BelneVel.Variables.SmartHmi.Data.Environment;
 
 namespace BelneVel.Tests.Part001
 {
@@ -101,11 +99,10 @@ namespace BelneVel.Tests.Part001
     public void Editing_LockedOutsideManualMode()
     {
       var count = Param<IntVariableParameter>("Count");
-      var licence = Environment.Current.GetLockCondition(UserModeCondition.AllUser, OperationModeCondition.AllRunningModes, RobotModeCondition.AllMode);
       host.Robot.ModeOperation = OperationModes.AUT;
       Assert.False(count.HasRight.IsUnlocked);
       host.Robot.ModeOperation = OperationModes.T1;
-      Assert.Equal(licence.IsUnlocked, count.HasRight.IsUnlocked);
+      Assert.True(count.HasRight.IsUnlocked);
     }
   }
 }

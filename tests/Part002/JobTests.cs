@@ -73,9 +73,10 @@ namespace BelneVel.Tests.Part002
                 door.RemoveCall(second);
                 Assert.Same(first, door.Calls.Single());
 
-                var imported = door.Import(other.AddNewTrajectory("Path2", weld));
-                Assert.True(File.Exists(imported.SourceFilePath + ".src"));
-                Assert.Equal(new[] { "Path1", "Path2" }, door.Trajectories.Select(t => t.Name));
+                var imported = door.Import(other.AddNewTrajectory("Path2", weld), "Path3");
+                Assert.Contains("DEF Path3( )", File.ReadAllText(imported.SourceFilePath + ".src"));
+                Assert.Contains("DEFDAT Path3", File.ReadAllText(imported.SourceFilePath + ".dat"));
+                Assert.Equal(new[] { "Path1", "Path3" }, door.Trajectories.Select(t => t.Name));
 
                 door.Rename("Other");
                 door.Rename("Gate");
@@ -93,7 +94,7 @@ namespace BelneVel.Tests.Part002
                 Assert.Equal(2, door.Trajectories.Count);
                 Assert.False(door.HasWarning);
 
-                d.Write(door, "WopUserWorkPath.src", "DEF WopUserWorkPath(CycleCode :IN)\nSWITCH CycleCode\nCASE 1000\nPath1()\nCASE 1000\nPath2()\nENDSWITCH\nEND");
+                d.Write(door, "WopUserWorkPath.src", "DEF WopUserWorkPath(CycleCode :IN)\nSWITCH CycleCode\nCASE 1000\nPath1()\nCASE 1000\nPath3()\nENDSWITCH\nEND");
                 door.RefreshFromSource();
                 Assert.True(door.HasParseErrors);
                 Assert.Equal(new[] { "CASE 1000", "CASE 1000" }, door.ParseErrors.Where(e => e.Type == "Multi CycleCode").Select(e => e.Text));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BelneVel.WopCore.Common.Production;
@@ -45,7 +46,7 @@ namespace BelneVel.Tests.Part002
                 var door = d.Prod();
                 door.AddNewTrajectory("Path1", d.Db.TrajectoryTemplateRepository.DefaultTemplate);
                 // call 1: both files; call 2: equation only; CASE 1005: no equation, unknown module
-                d.Write(door, Sub, "DEF WopUserCycleEquation()\n" + Eq(1, 1000, "X_UserCycle_WOP[1].Equation1 OR X_UserCycle_WOP[1].Equation2") + Eq(2, 1001) + "END\n");
+                d.Write(door, Sub, "DEF WopUserCycleEquation()\n" + Eq(1, 1000, "X_UserCycle_WOP[1].Equation1 OR X_UserCycle_WOP[1].Equation2") + Eq(2, 1001) + "x_usercycle_wop[2].Equation2 =TRUE\n" + "END\n");
                 d.Write(door, Src, Cases("CASE 1005", "Ghost()", "CASE 1000", "path1(3) ; comment", "CASE 7X", "Path1()"));
                 door.RefreshFromSource();
                 Assert.Equal(new[] { "1000 Path1 3 Condition1 OR Condition2 $IN[1]", "1001   FALSE $IN[2]", "1005 Ghost  FALSE FALSE" },
@@ -94,6 +95,10 @@ namespace BelneVel.Tests.Part002
                 var path = door.AddNewTrajectory("Path1", templates.GetTrajectoryTemplate("weld"));
                 var call = door.AddNewCall();
                 call.Trajectory = path;
+                var raised = new List<string>();
+                path.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+                path.RefreshTemplate();
+                Assert.Equal(new[] { "Template" }, raised);
                 path.Rename("Path2");
                 Assert.False(File.Exists(Path.Combine(door.SourceTrajectoriesFolder, "Path1.src")));
                 Assert.Contains("DEF Path2( )", File.ReadAllText(path.SourceFilePath + ".src"));
@@ -112,6 +117,9 @@ namespace BelneVel.Tests.Part002
                 Assert.Equal(("Deep", "Sub"), (deep.Name, deep.RelativeFolder));
                 Assert.Same(templates.DefaultTemplate, deep.Template);
                 Assert.Same(templates.DefaultTemplate, templates.GetTrajectoryTemplate("Nothing"));
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(d.Folder, "TrajectoriesTemplates", "Sub")).FullName, "Nested.src"), "DEF Nested( )\nEND");
+                templates.Load();
+                Assert.Equal(new[] { "Weld" }, templates.Templates.Select(t => t.Name));
                 Assert.Throws<ArgumentException>(() => sub.FullName.GetRelativePath(door.SourceFolder));
 
                 templates.GetTemplateContents(templates.DefaultTemplate, "Bare", out var src, out var dat);

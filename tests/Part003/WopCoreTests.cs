@@ -68,7 +68,7 @@ namespace BelneVel.Tests.Part003
     [InlineData(null, LicenseStatus.LicenseFileNotExists)]
     [InlineData("ProductKey=WOP-1,RobotSN=5012346,Options=WopCore[0123456789ABCDEF0123456789ABCDEF01234567];", LicenseStatus.LicenseFileNotCorrect)]
     [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
-    [InlineData("ProductKey=WOP-1,RobotSN=5012345", LicenseStatus.Correct)]
+    [InlineData("ProductKey=WOP-1,RobotSN=5012346", LicenseStatus.LicenseFileNotCorrect)]
     public void LicenceCheckAtStartFindsNoValidLicence(string licence, LicenseStatus status)
     {
       Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);
@@ -82,6 +82,19 @@ namespace BelneVel.Tests.Part003
       Assert.Equal("WopCore", result.GetOptionsNotValid().Single().Option.Name);
       Assert.False(manager.LicenseOptionOk("WopCore"));
       Assert.True(manager.IsLicenseRequired("WopCore"));
+    }
+
+    [Fact]
+    public void LicenceOnANewDriveForAnotherRobotIsNotImported()
+    {
+      File.Delete(licenceFile);
+      Start();
+      string drive = Path.Combine(folder, "usb");
+      Directory.CreateDirectory(Path.Combine(drive, "a", "b"));
+      File.WriteAllText(Path.Combine(drive, "a", "b", "other.klw"), "ProductKey=WOP-1,RobotSN=5012346");
+      bool imported = (bool)host.WopLicense.GetType().GetMethod("RecoverLicenseFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.WopLicense, new object[] { drive });
+      Assert.False(imported);
+      Assert.False(File.Exists(licenceFile));
     }
 
     private object Call(string method, params object[] args) =>

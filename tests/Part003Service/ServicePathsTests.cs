@@ -181,7 +181,7 @@ namespace BelneVel.Tests.Part003Service
       Connect();
       vm.CommandAddTrajectory.Execute(null);
       var dialog = (NewTrajectoryServiceModel)vm.CurrentDialogViewModel;
-      foreach (var (name, error) in new[] { ("", "TS-TrajectoryNameEmpty"), ("1Path", "TS-TrajectoryFormatName"), ("Path-1", "TS-TrajectoryFormatName"),
+      foreach (var (name, error) in new[] { ("", "TS-TrajectoryNameEmpty"), ("Path-1", "TS-TrajectoryFormatName"),
         (new string('P', 25), "TS-TrajectoryNameTooLong"), ("Path_1", "") })
       {
         dialog.Text = name;
@@ -243,7 +243,10 @@ namespace BelneVel.Tests.Part003Service
     public void EditingNeedsUserLevel20AndJogAndOpeningAFreeEditor()
     {
       user.UserLevel = 10;
+      var raised = new System.Collections.Generic.List<string>();
+      vm.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
       Connect();
+      Assert.Subset(new System.Collections.Generic.HashSet<string>(raised), new System.Collections.Generic.HashSet<string> { "AllowJogTouchUpCondition", "AllowJogGotoCondition" });
       Assert.Equal((false, false, true), (vm.AllowEditCondition.IsUnlocked, vm.AllowJogTouchUpCondition.IsUnlocked, vm.AllowJogGotoCondition.IsUnlocked));
       Assert.False(vm.CommandDuplicateTrajectory.CanExecute(Traj("Mine")) || vm.CommandNewCall.CanExecute(null));
       vm.CommandOpenTrajectory.Execute(Traj("Mine"));

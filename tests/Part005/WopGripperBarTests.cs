@@ -13,8 +13,8 @@ namespace BelneVel.Tests.Part005
 {
   /// <summary>
   /// The gripper bar's key handling and LEDs, on the repository the host stand-in's start creates. Building the bar
-  /// draws the key pictures (WPF bitmaps), which Mono cannot, so the test gives the repository its keys as the bar
-  /// building does and drives the repository's own handlers.
+  /// draws the key pictures (WPF bitmaps), which Mono cannot, so the test gives the repository its keys and gripper as
+  /// the bar building does and drives the repository's own handlers.
   /// </summary>
   public class WopGripperBarTests : IDisposable
   {
@@ -33,9 +33,10 @@ namespace BelneVel.Tests.Part005
       for (int i = 0; i < keys.Length; i++) typeof(WopGripperUserKeyRepository).GetField(KeyNames[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(repository, keys[i]);
       var v = host.Variables;
       v.SetVar("", "X_NberGripper_Config", 2);
-      v.SetVar("", "SK_Num_Gripper", 2);
       v.SetVar("", "Sk_Order_Gripper", 0);
       v.SetVar("", "Ct_Action2_Grp", 12);
+      // The bar building selects a gripper first (the controller service is taken then).
+      typeof(WopGripperUserKeyRepository).GetProperty("GripperSelected", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(repository, 2);
     }
 
     public void Dispose() => Directory.Delete(folder, true);
@@ -62,6 +63,16 @@ namespace BelneVel.Tests.Part005
       host.Variables.SetVar("", "X_NberGripper_Config", 1);
       Call("OnBarKeyEvent", new KeyEventArgs(keys[1], true));
       Assert.Equal(0, host.Variables.ShowVar<int>("", "Sk_Order_Gripper"));
+    }
+
+    /// <summary>Select steps to the next gripper, after the last back to the first; redrawing the keys needs WPF.</summary>
+    [Fact]
+    public void SelectStepsTheGripperAndWrapsAfterTheLast()
+    {
+      Record.Exception(() => Call("OnBarKeyEvent", new KeyEventArgs(keys[3], true)));
+      Assert.Equal(1, host.Variables.ShowVar<int>("", "SK_Num_Gripper"));
+      Record.Exception(() => Call("OnBarKeyEvent", new KeyEventArgs(keys[3], true)));
+      Assert.Equal(2, host.Variables.ShowVar<int>("", "SK_Num_Gripper"));
     }
 
     [Fact]

@@ -446,9 +446,7 @@ namespace BelneVel.WopCore.Common.Production
 
                 List<StrUserCycleWop> arrWopUserCycles = new List<StrUserCycleWop>();
                 int index = 0;
-                // Grouping by variable here uses the default, case-sensitive comparer, unlike the
-                // duplicate check above.
-                var groupByCalls = assignByCalls.GroupBy(Parts => Parts.Variable);
+                var groupByCalls = assignByCalls.GroupBy(Parts => Parts.Variable, StringComparer.InvariantCultureIgnoreCase);
                 if (groupByCalls != null)
                 {
                     foreach (var assigmentByCall in groupByCalls)

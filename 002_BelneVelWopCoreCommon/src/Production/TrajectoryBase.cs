@@ -50,8 +50,7 @@ namespace BelneVel.WopCore.Common.Production
         }
 
         /// <summary>
-        /// Raises "TemplateName" rather than "Template", and raises it on every set, even when the
-        /// value is unchanged.
+        /// Raises "Template" on every set, even when the value is unchanged.
         /// </summary>
         public TrajectoryTemplate Template
         {
@@ -59,7 +58,7 @@ namespace BelneVel.WopCore.Common.Production
             set
             {
                 template = value;
-                FirePropertyChanged("TemplateName");
+                FirePropertyChanged(nameof(Template));
             }
         }
 

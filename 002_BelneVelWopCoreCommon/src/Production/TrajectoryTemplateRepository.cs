@@ -110,10 +110,9 @@ namespace BelneVel.WopCore.Common.Production
             if (Directory.Exists(folder))
             {
                 
-                // Subfolders are searched, but templates are keyed by file name only and
-                // SourceFilePath assumes the top folder, so a nested template resolves to a path
-                // outside its subfolder.
-                var currentsJpr = Directory.GetFiles(folder, "*.src", SearchOption.AllDirectories);
+                // Templates are keyed by file name and SourceFilePath assumes the top folder, so
+                // only the top folder is searched.
+                var currentsJpr = Directory.GetFiles(folder, "*.src", SearchOption.TopDirectoryOnly);
                 var newJpr = currentsJpr.Except(existingJpr, StringComparer.InvariantCultureIgnoreCase).Select(rel => Path.ChangeExtension(rel, null)).ToList();
                 var deletedJpr =existingJpr.Except(currentsJpr, StringComparer.InvariantCultureIgnoreCase).ToList();
 

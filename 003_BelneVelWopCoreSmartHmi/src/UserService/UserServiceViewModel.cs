@@ -468,7 +468,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         (LockCondition) condition1,
         (LockCondition) condition2
       });
-      this.FirePropertyChanged("AllowEditCondition", "AllowJogCondition");
+      this.FirePropertyChanged("AllowEditCondition", "AllowJogTouchUpCondition", "AllowJogGotoCondition");
     }
 
     private void AllowEditCondition_RequerySuggested(object sender, EventArgs e)

@@ -54,8 +54,6 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
         {
         }
 
-        public event ProductionLoadedComplet ProductionLoaded;
-
         public override void Initialize()
         {
             base.Initialize();
@@ -376,7 +374,6 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
                 production.IsLoaded = true;
                 CurrentProduction = production;
             }
-            ProductionLoaded?.Invoke(old, production, result);
             return result;
         }
 

@@ -136,6 +136,15 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
         }
 
         /// <summary>
+        /// The host's close alone, for the forms that write their own fold: the fold of
+        /// OnCloseInlineForm above would stand twice.
+        /// </summary>
+        protected void CloseWithoutBaseFold(bool accept)
+        {
+            base.OnCloseInlineForm(accept);
+        }
+
+        /// <summary>
         /// Layout is fold header, parameter fold framed by Start and End, body, then fold end.
         /// </summary>
         protected virtual StatementList Generate()

@@ -144,7 +144,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
                 string text = list.ToKrl();
 
-                base.OnCloseInlineForm(accept);
+                CloseWithoutBaseFold(accept);
 
 
 

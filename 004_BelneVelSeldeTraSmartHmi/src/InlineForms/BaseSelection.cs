@@ -134,7 +134,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
         string newKrl = list.ToKrl();
 
         // Base call 
-        base.OnCloseInlineForm(accept);
+        CloseWithoutBaseFold(accept);
 
         // handle the editor - use newKrl to manipulate the editor content
         if (OpenReason.OpenAction == OpenActions.EditCurrentFold ||

@@ -245,7 +245,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
                 // The program text is built before the base close runs. The module is changed only
                 // after it.
-                base.OnCloseInlineForm(accept);
+                CloseWithoutBaseFold(accept);
 
 
 

@@ -180,7 +180,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 string krlcode = statement.ToKrl();
                 // The KRL text is built before the base close runs and before the module is
                 // edited. The fields are read only for building the text.
-                base.OnCloseInlineForm(accept);
+                CloseWithoutBaseFold(accept);
 
                 // Where the code goes depends on why the form was opened. A new instruction
                 // replaces the current top-level fold. A change overwrites the fold under the

@@ -148,8 +148,8 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
 				string krl = krlCode.ToKrl();
 
-				// Call OnCloseInlineForm of WopInlineFormBase...
-				base.OnCloseInlineForm(accept);
+				// The host's close; this form writes its own fold below.
+				CloseWithoutBaseFold(accept);
 
 				if (OpenReason.OpenAction == OpenActions.ChangeFunction)
 				{

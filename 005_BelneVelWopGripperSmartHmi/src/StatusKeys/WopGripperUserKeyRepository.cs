@@ -6,6 +6,7 @@ using BelneVel.Common.ApplicationServices.Interfaces.Dialogs;
 using BelneVel.Common.ApplicationServices.UserkeyBar;
 using BelneVel.Common.ApplicationServices.UserkeyBar.Implementation;
 using BelneVel.Common.ResourceAccess;
+using BelneVel.CommonLegacy.Krc.ServiceLib;
 using BelneVel.SmartHMI.LegacySupport;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows;
 using BelneVel.Krl;
 using System.Windows.Media.Imaging;
+using BelneVel.SmartHMI.UIFrameworkServices.Graphics;
 
 namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
 {
