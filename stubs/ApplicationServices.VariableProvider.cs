@@ -2,5 +2,5 @@
 // the host's variable provider names them.
 namespace BelneVel.Common.ApplicationServices.Interfaces.VariableProvider
 {
-  public enum KrlVariableTypes { Undefined, Int, Real, Bool, Char, ENUM, Struc }
+  public enum KrlVariableTypes { Undefined, Int, Real, Bool, ENUM, Struc }
 }

@@ -19,8 +19,6 @@ namespace BelneVel.Atoms
       object value;
       return values.TryGetValue(name, out value) ? (T)Convert.ChangeType(value, typeof(T)) : defaultValue;
     }
-
-    public void SetValue(string name, object value) => values[name] = value;
   }
 }
 

@@ -13,9 +13,9 @@ namespace Ade.Components
 
   public class AuthorizationService : IAuthorizationService
   {
-    private readonly KrcUser user;
+    private readonly KRCModelImpl user;
 
-    public AuthorizationService(KrcUser user)
+    public AuthorizationService(KRCModelImpl user)
     {
       this.user = user;
     }
@@ -30,34 +30,6 @@ namespace Ade.Components
     {
       add { user.UserModeChanged += new EventHandler(value); }
       remove { user.UserModeChanged -= new EventHandler(value); }
-    }
-  }
-}
-
-namespace BelneVel.KRCModel
-{
-  /// <summary>The user logged on at the controller: level 10 operator, 20 expert, 30 administrator.</summary>
-  public class KrcUser
-  {
-    private int userLevel = 10;
-
-    public event EventHandler UserModeChanged;
-
-    /// <summary>The user level (user mode) as the controller's model shows it.</summary>
-    public int UserMode => UserLevel;
-
-    /// <summary>The controller's commands (module procedures invoked on it).</summary>
-    public Commands.KrcCommands Commands { get; } = new Commands.KrcCommands();
-
-    public int UserLevel
-    {
-      get { return userLevel; }
-      set
-      {
-        if (userLevel == value) return;
-        userLevel = value;
-        UserModeChanged?.Invoke(this, EventArgs.Empty);
-      }
     }
   }
 }

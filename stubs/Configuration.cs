@@ -12,12 +12,12 @@ namespace BelneVel.Common.Configuration
   public class ApplicationEnvironment : IApplicationEnvironment
   {
     /// <summary>Where the HMI runs: on the controller itself, or on a panel of its own (Smsp).</summary>
-    public Applications.InstallationType HmiInstallationType { get; set; } = Applications.InstallationType.Controller;
+    public Applications.InstallationType HmiInstallationType { get; } = Applications.InstallationType.Controller;
 
     Applications.InstallationType IApplicationEnvironment.InstallationType => HmiInstallationType;
 
     /// <summary>The environment of the running host; the stand-in host is a real robot installation.</summary>
-    public static ApplicationEnvironment Current { get; set; } = new ApplicationEnvironment();
+    public static ApplicationEnvironment Current { get; } = new ApplicationEnvironment();
 
     /// <summary>Where the controller's KRC:\ files lie on the host's disk.</summary>
     public string KRCMirrorPath => BelneVel.KRCModel.KrcSettings.MapPath("KRC:\\").TrimEnd('/', '\\');
@@ -25,7 +25,7 @@ namespace BelneVel.Common.Configuration
     /// <summary>The host's folder of installed technology packages.</summary>
     public string TechPackageDirectory => System.IO.Path.Combine(BelneVel.KRCModel.KrcSettings.DataFolder, "TechPackages");
 
-    public KRCInstallationType InstallationType { get; set; } = KRCInstallationType.Robot;
+    public KRCInstallationType InstallationType { get; } = KRCInstallationType.Robot;
   }
 }
 

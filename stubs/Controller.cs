@@ -43,7 +43,6 @@ namespace BelneVel.KRCModel.Robot
     T1,
     T2,
     AUT,
-    EXT,
     TEST,
     TEST_1 = T1,
     TEST_2 = T2
@@ -51,24 +50,12 @@ namespace BelneVel.KRCModel.Robot
 
   public class ModeOperationChangedEventArgs : EventArgs
   {
-    public ModeOperationChangedEventArgs(OperationModes mode)
-    {
-      ModeOperation = mode;
-    }
-
-    public OperationModes ModeOperation { get; }
   }
 
   public delegate void ModeOperationChangedEventHandler(object sender, ModeOperationChangedEventArgs e);
 
   public class OverrideChangedEventArgs : EventArgs
   {
-    public OverrideChangedEventArgs(int value)
-    {
-      Override = value;
-    }
-
-    public int Override { get; }
   }
 
   public interface IRobot
@@ -99,7 +86,7 @@ namespace BelneVel.KRCModel.Robot
       {
         if (modeOperation == value) return;
         modeOperation = value;
-        ModeOperationChanged?.Invoke(this, new ModeOperationChangedEventArgs(value));
+        ModeOperationChanged?.Invoke(this, new ModeOperationChangedEventArgs());
       }
     }
 
@@ -107,7 +94,7 @@ namespace BelneVel.KRCModel.Robot
     {
       ((KRLVariables)KRLVariables).VariableChanged += name =>
       {
-        if (name.Equals("$OV_PRO", StringComparison.OrdinalIgnoreCase)) OverrideChanged?.Invoke(this, new OverrideChangedEventArgs(Override));
+        if (name.Equals("$OV_PRO", StringComparison.OrdinalIgnoreCase)) OverrideChanged?.Invoke(this, new OverrideChangedEventArgs());
       };
     }
 
@@ -239,7 +226,7 @@ namespace BelneVel.SmartHMI.LegacySupport
   public interface ILegacyKRCInterface
   {
     IRobot Robot { get; }
-    KrcUser KRCModel { get; }
+    KRCModelImpl KRCModel { get; }
   }
 
   /// <summary>The host service over the stand-in robot.</summary>
@@ -252,7 +239,7 @@ namespace BelneVel.SmartHMI.LegacySupport
 
     public IRobot Robot { get; }
 
-    /// <summary>The user logged on at the controller.</summary>
-    public KrcUser KRCModel { get; } = new KrcUser();
+    /// <summary>The controller's model: the user logged on, its log book and messages.</summary>
+    public KRCModelImpl KRCModel { get; } = new KRCModelImpl();
   }
 }

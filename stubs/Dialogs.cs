@@ -18,7 +18,7 @@ namespace BelneVel.Common.ApplicationServices.Dialogs
   }
 
   [Flags]
-  public enum MessageBoxButtons { None = 0, OK = 1, Yes = 2, No = 4, Cancel = 8, YesNo = Yes | No, YesNoCancel = Yes | No | Cancel }
+  public enum MessageBoxButtons { None = 0, OK = 1, Yes = 2, No = 4, Cancel = 8, YesNo = Yes | No }
 
   public interface IDialogService
   {
@@ -28,11 +28,10 @@ namespace BelneVel.Common.ApplicationServices.Dialogs
     void EndBusy();
   }
 
-  /// <summary>The host's dialog service in the stand-in: question on Output, answer (number, key or text) from Input.</summary>
+  /// <summary>The host's dialog service in the stand-in: question on the console, answer (number, key or text) from Input.</summary>
   public class ConsoleDialogService : IDialogService
   {
     public TextReader Input { get; set; } = Console.In;
-    public TextWriter Output { get; set; } = Console.Out;
 
     /// <summary>Open busy indications (BeginBusy without its EndBusy yet).</summary>
     public int BusyCount { get; private set; }
@@ -60,8 +59,8 @@ namespace BelneVel.Common.ApplicationServices.Dialogs
       catch (FormatException)
       {
       }
-      Output.WriteLine("[{0}] {1}: {2}", symbol, resources.GetString(null, captionKey), message);
-      for (int i = 0; i < answers.Length; i++) Output.WriteLine("  {0}) {1}", i + 1, answers[i].Text);
+      Console.WriteLine("[{0}] {1}: {2}", symbol, resources.GetString(null, captionKey), message);
+      for (int i = 0; i < answers.Length; i++) Console.WriteLine("  {0}) {1}", i + 1, answers[i].Text);
       string line = Input.ReadLine()?.Trim();
       int n;
       if (int.TryParse(line, out n) && n >= 1 && n <= answers.Length) return answers[n - 1];

@@ -19,6 +19,14 @@ namespace BelneVel.Atoms.Atoms { internal static class ImportedNamespace { } }
 namespace BelneVel.KRL { internal static class ImportedNamespace { } }
 namespace BelneVel.SmartHMI.UIFrameworkServices.Graphics { internal static class ImportedNamespace { } }
 namespace BelneVel.CommonLegacy.Krc.ServiceLib { internal static class ImportedNamespace { } }
+namespace Ade.ObjectStore { internal static class ImportedNamespace { } }
+namespace BelneVel.CoreUtil.Windows { internal static class ImportedNamespace { } }
+namespace BelneVel.CoreUtil.Windows.Dialogs { internal static class ImportedNamespace { } }
+namespace BelneVel.CoreUtil.Collection { internal static class ImportedNamespace { } }
+namespace BelneVel.CoreUtil.Diagnostics.Trace { internal static class ImportedNamespace { } }
+namespace BelneVel.Common.Technology.ModelSupport { internal static class ImportedNamespace { } }
+namespace BelneVel.SmartHMI.ControlLibrary.Kep { internal static class ImportedNamespace { } }
+namespace BelneVel.SmartHMI.ControlLibrary.Helper { internal static class ImportedNamespace { } }
 
 namespace BelneVel.Common.Technology.InlineFormGeneration
 {

@@ -22,15 +22,12 @@ namespace BelneVel.Common.Technology.TechHandler2
     }
   }
 
-  /// <summary>Commands of a provider by name, run when their soft key is pressed.</summary>
+  /// <summary>Commands of a provider by name, run by the host when their soft key is pressed (the stand-in shows none).</summary>
   public class InlineFormCommands
   {
-    private readonly Dictionary<string, Action<object[]>> commands = new Dictionary<string, Action<object[]>>();
-
-    public void AddCommand(string name, string label, Action<object[]> execute) => commands[name] = execute;
-
-    /// <summary>What the host does when the command's soft key is pressed.</summary>
-    public void Execute(string name, params object[] args) => commands[name](args);
+    public void AddCommand(string name, string label, Action<object[]> execute)
+    {
+    }
   }
 
   /// <summary>Interpolation frame of a taught point: the base or an external TCP.</summary>

@@ -14,17 +14,9 @@ using BelneVel.Krl.Serialization;
 
 namespace BelneVel.Common.Technology.TechHandler2
 {
-  /// <summary>What a provider hands its structures: its name and texts.</summary>
+  /// <summary>What a provider hands its structures.</summary>
   public class InlineFormConfiguration
   {
-    public InlineFormConfiguration(string providerName, InlineFormResources resources)
-    {
-      ProviderName = providerName;
-      Resources = resources;
-    }
-
-    public string ProviderName { get; }
-    public InlineFormResources Resources { get; }
   }
 }
 
@@ -41,10 +33,7 @@ namespace BelneVel.Common.Technology.Krl
   {
     protected GenericStructure(InlineFormConfiguration configuration)
     {
-      Configuration = configuration;
     }
-
-    public InlineFormConfiguration Configuration { get; }
 
     /// <summary>The KRL variable the structure is declared as.</summary>
     public virtual string VariableName => null;
@@ -167,10 +156,7 @@ namespace BelneVel.Common.Technology.InlineFormGeneration.Attributes
   {
     public LabelAttribute(string key)
     {
-      Key = key;
     }
-
-    public string Key { get; }
   }
 
   /// <summary>Label (text key) of the structure's group in the parameter list.</summary>
@@ -179,10 +165,7 @@ namespace BelneVel.Common.Technology.InlineFormGeneration.Attributes
   {
     public GroupLabelAttribute(string key)
     {
-      Key = key;
     }
-
-    public string Key { get; }
   }
 
   [AttributeUsage(AttributeTargets.Property)]
@@ -190,10 +173,7 @@ namespace BelneVel.Common.Technology.InlineFormGeneration.Attributes
   {
     public MinAttribute(double value)
     {
-      Value = value;
     }
-
-    public double Value { get; }
   }
 
   [AttributeUsage(AttributeTargets.Property)]
@@ -201,10 +181,7 @@ namespace BelneVel.Common.Technology.InlineFormGeneration.Attributes
   {
     public StepAttribute(double value)
     {
-      Value = value;
     }
-
-    public double Value { get; }
   }
 
   /// <summary>The property is chosen from a list: the dictionary property named (value written, text shown).</summary>
@@ -213,10 +190,7 @@ namespace BelneVel.Common.Technology.InlineFormGeneration.Attributes
   {
     public IsListAttribute(string itemsProperty)
     {
-      ItemsProperty = itemsProperty;
     }
-
-    public string ItemsProperty { get; }
   }
 }
 

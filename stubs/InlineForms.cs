@@ -72,41 +72,32 @@ namespace BelneVel.Common.Technology.TechHandler2
       dialogs.ModalMessageBox(new FrameworkResourceAccessor(module, true), module, ToSymbol(symbol),
         buttons.Select(b => new DialogAnswer(b, b)).ToArray(), key, args ?? new object[0]).Key;
 
-    /// <summary>Messages shown in the host's message window, oldest first.</summary>
-    public List<string> MessageWindow { get; } = new List<string>();
-
-    public void ShowMessage(string key) => MessageWindow.Add(key);
+    /// <summary>A message in the host's message window (the stand-in's console).</summary>
+    public void ShowMessage(string key) => Console.WriteLine(key);
 
     private static MessageBoxSymbol ToSymbol(MessageBoxSymbols symbol) =>
       symbol == MessageBoxSymbols.Question ? MessageBoxSymbol.Question : symbol == MessageBoxSymbols.Information ? MessageBoxSymbol.Information
       : symbol == MessageBoxSymbols.Warning ? MessageBoxSymbol.Warning : MessageBoxSymbol.Error;
 
     /// <summary>A message box with caption and text of the module's texts.</summary>
-    public MessageBoxButtons ShowMessageBoxFromModule(string module, string captionKey, string key, MessageBoxButtons buttons, MessageBoxSymbols symbol, params object[] args)
-    {
-      var answers = new[] { MessageBoxButtons.OK, MessageBoxButtons.Yes, MessageBoxButtons.No, MessageBoxButtons.Cancel }
-        .Where(b => (buttons & b) != 0).Select(b => new DialogAnswer(b.ToString(), b.ToString())).ToArray();
-      var answer = dialogs.ModalMessageBox(new FrameworkResourceAccessor(module, true), captionKey,
-        symbol == MessageBoxSymbols.Question ? MessageBoxSymbol.Question : symbol == MessageBoxSymbols.Information ? MessageBoxSymbol.Information
-        : symbol == MessageBoxSymbols.Warning ? MessageBoxSymbol.Warning : MessageBoxSymbol.Error, answers, key, args);
-      return answer.Key == null ? MessageBoxButtons.None : (MessageBoxButtons)Enum.Parse(typeof(MessageBoxButtons), answer.Key);
-    }
+    public MessageBoxButtons ShowMessageBoxFromModule(string module, string captionKey, string key, MessageBoxButtons buttons, MessageBoxSymbols symbol, params object[] args) =>
+      (MessageBoxButtons)dialogs.ModalMessageBox(new FrameworkResourceAccessor(module, true), captionKey, ToSymbol(symbol),
+        (ApplicationServices.Dialogs.MessageBoxButtons)buttons, key, args);
   }
 
   public class SoftKeyBar
   {
-    public string Name { get; set; }
-    public string[] Commands { get; set; } = new string[0];
-    public bool IsShown { get; private set; }
-
-    public void Show() => IsShown = true;
+    /// <summary>The host shows the bar's soft keys; the stand-in shows none.</summary>
+    public void Show()
+    {
+    }
   }
 
   /// <summary>Soft-key bars of the technology package by name.</summary>
   public class SoftKeyBars : Dictionary<string, SoftKeyBar>
   {
     /// <summary>A bar with the commands of its soft keys (null: an empty key).</summary>
-    public void AddSoftKeyBar(string name, params string[] commands) => this[name] = new SoftKeyBar { Name = name, Commands = commands };
+    public void AddSoftKeyBar(string name, params string[] commands) => this[name] = new SoftKeyBar();
   }
 
   /// <summary>The controller's variables as an inline form reads them.</summary>
@@ -199,17 +190,15 @@ namespace BelneVel.Common.Technology.TechHandler2
     public Messages Messages { get; set; }
     public InlineFormResources Resources { get; set; }
     /// <summary>What the form's structures get from it.</summary>
-    public InlineFormConfiguration Configuration => new InlineFormConfiguration(ProviderName, Resources);
+    public InlineFormConfiguration Configuration => new InlineFormConfiguration();
     /// <summary>Values kept for all forms while the host runs.</summary>
     public BelneVel.Common.Technology.DataModel.GlobalCache GlobalCache => BelneVel.Common.Technology.DataModel.GlobalCache.Shared;
     public BelneVel.Common.Technology.MovementBasics.Jogging Jogging { get; set; }
     public InlineFormCommands Commands { get; } = new InlineFormCommands();
     /// <summary>The host's services.</summary>
     public IServiceProvider Services { get; set; }
-    public SoftKeyBars SoftKeyBars { get; } = new SoftKeyBars { { "Default", new SoftKeyBar { Name = "Default" } } };
+    public SoftKeyBars SoftKeyBars { get; } = new SoftKeyBars { { "Default", new SoftKeyBar() } };
     public InlineFormGenerator InlineFormGenerator { get; private set; }
-    /// <summary>The control shown while the form is open.</summary>
-    public object Control { get; private set; }
 
     protected virtual void OnFirstUsing()
     {
@@ -227,17 +216,6 @@ namespace BelneVel.Common.Technology.TechHandler2
     {
     }
 
-    /// <summary>What the host does on a touch-up from the editor on the provider's fold.</summary>
-    public void ExternalTouchUp(InlineFormParameters parameters)
-    {
-      if (!used)
-      {
-        used = true;
-        OnFirstUsing();
-      }
-      OnExternalTouchUp(parameters);
-    }
-
     /// <summary>The form's control; a provider without a form of its own (one that only gives structures) shows none.</summary>
     protected virtual Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters) => null;
 
@@ -245,7 +223,6 @@ namespace BelneVel.Common.Technology.TechHandler2
 
     protected virtual void OnCloseInlineForm(bool accept)
     {
-      Control = null;
     }
 
     /// <summary>What the host does to open the form: false when the provider refuses.</summary>
@@ -259,15 +236,7 @@ namespace BelneVel.Common.Technology.TechHandler2
       OpenReason = reason;
       if (!(reason.OpenAction == OpenActions.Change ? CanChangeInlineForm() : CanOpenInlineForm())) return false;
       InlineFormGenerator = new InlineFormGenerator();
-      Control = OnDisplayInlineForm(parameters ?? new InlineFormParameters(), transferParameters);
-      return true;
-    }
-
-    /// <summary>What the host does to close the form (accept: OK pressed): false when the provider keeps it open.</summary>
-    public bool Close(bool accept)
-    {
-      if (accept && !CanCloseInlineForm()) return false;
-      OnCloseInlineForm(accept);
+      OnDisplayInlineForm(parameters ?? new InlineFormParameters(), transferParameters);
       return true;
     }
   }
@@ -441,27 +410,20 @@ namespace BelneVel.Common.Technology.InlineFormGeneration
     public bool Translate { get; set; }
   }
 
-  /// <summary>A field with a value; the change callback runs when the operator changes the value.</summary>
+  /// <summary>A field with a value.</summary>
   public class InlineFormField<T> : ChildBase
   {
     public T Value { get; set; }
-    public Action<ChildBase, T, T> Changed { get; set; }
-
-    /// <summary>What the host does on the operator's input.</summary>
-    public virtual void Input(T value)
-    {
-      T old = Value;
-      Value = value;
-      Changed?.Invoke(this, old, value);
-    }
   }
 
   public class InlineFormListField : InlineFormField<string>
   {
-    public Dictionary<string, string> Items { get; private set; } = new Dictionary<string, string>();
     public bool TranslateValues { get; set; }
 
-    public void UpdateItems(Dictionary<string, string> items) => Items = new Dictionary<string, string>(items);
+    /// <summary>The host shows the new items; the stand-in shows none.</summary>
+    public void UpdateItems(Dictionary<string, string> items)
+    {
+    }
   }
 
   public class InlineFormBoolField : InlineFormField<bool>
@@ -532,75 +494,53 @@ namespace BelneVel.Common.Technology.InlineFormGeneration
   {
     public InlineFormParameterList ParameterList { get; } = new InlineFormParameterList();
     public int MaxLength { get; set; }
-    /// <summary>Runs when the operator closes the parameter list.</summary>
-    public Action Closed { get; set; }
   }
 
   public class InlineFormIntField : InlineFormField<int>
   {
-    public int Min { get; set; }
     public int Max { get; set; }
-
-    public override void Input(int value) => base.Input(Math.Max(Min, Math.Min(Max, value)));
   }
 
   public class InlineFormRealField : InlineFormField<double>
   {
-    public double Min { get; set; }
-    public double Max { get; set; }
-
-    public override void Input(double value) => base.Input(Math.Max(Min, Math.Min(Max, value)));
   }
 
-  /// <summary>Builds an inline form from its fields.</summary>
+  /// <summary>Builds an inline form from its fields (the host draws them, with their items, and passes the operator's input to
+  /// the change callbacks; the stand-in gives the fields with their values).</summary>
   public class InlineFormGenerator
   {
-    public List<ChildBase> Fields { get; } = new List<ChildBase>();
-
-    private T Add<T>(T field) where T : ChildBase
-    {
-      Fields.Add(field);
-      return field;
-    }
-
-    public InlineFormListField AddListField(string key, Dictionary<string, string> items, Action<ChildBase, string, string> changed)
-    {
-      var field = Add(new InlineFormListField { Key = key, Changed = changed });
-      field.UpdateItems(items);
-      return field;
-    }
+    public InlineFormListField AddListField(string key, Dictionary<string, string> items, Action<ChildBase, string, string> changed) =>
+      new InlineFormListField { Key = key };
 
     public InlineFormBoolField AddBoolField(string key, bool value, Action<ChildBase, bool, bool> changed) =>
-      Add(new InlineFormBoolField { Key = key, Value = value, Changed = changed });
+      new InlineFormBoolField { Key = key, Value = value };
 
     public InlineFormIntField AddIntField(string key, int min, int max, int value, Action<ChildBase, int, int> changed) =>
-      Add(new InlineFormIntField { Key = key, Min = min, Max = max, Value = value, Changed = changed });
+      new InlineFormIntField { Key = key, Max = max, Value = value };
 
     public InlineFormRealField AddRealField(string key, double min, double max, double value, Action<ChildBase, double, double> changed) =>
-      Add(new InlineFormRealField { Key = key, Min = min, Max = max, Value = value, Changed = changed });
+      new InlineFormRealField { Key = key, Value = value };
 
     public InlineFormTextField AddTextField(string key, string value, string label = null, Action<ChildBase, string, string> changed = null) =>
-      Add(new InlineFormTextField { Key = key, Value = value, Label = label, Changed = changed });
+      new InlineFormTextField { Key = key, Value = value, Label = label };
 
     /// <summary>The host redraws the form from its fields; the stand-in draws nothing.</summary>
     public void RefreshInlineForm()
     {
     }
 
-    public InlineFormParameterListButton AddParameterListButton(string key) => Add(new InlineFormParameterListButton { Key = key });
+    public InlineFormParameterListButton AddParameterListButton(string key) => new InlineFormParameterListButton { Key = key };
 
     /// <summary>A button whose parameter list shows the structures, one group each.</summary>
     public InlineFormParameterListButton AddParameterListButton(string key, Action<ChildBase, string, string> changed, Action closed, params Krl.GenericStructure[] structures)
     {
       var button = AddParameterListButton(key);
-      button.Changed = changed;
-      button.Closed = closed;
       foreach (var structure in structures) button.ParameterList.AddGroup(structure);
       return button;
     }
 
     public InlineFormListField AddListField<T>(string key, Dictionary<string, T> items, Action<ChildBase, string, string> changed) =>
-      AddListField(key, items.ToDictionary(i => i.Key, i => Convert.ToString(i.Value)), changed);
+      new InlineFormListField { Key = key };
 
     /// <summary>The host takes over what the operator is still typing; the stand-in's input is taken at once.</summary>
     public void UpdatePendingInputs()
@@ -612,17 +552,19 @@ namespace BelneVel.Common.Technology.InlineFormGeneration
     {
     }
 
-    /// <summary>The parameter list the operator has open, if any.</summary>
-    public InlineFormParameterListButton VisibleParameterList { get; set; }
+    /// <summary>The host closes the parameter list the operator has open; the stand-in has none open.</summary>
+    public void CloseVisibleParameterList()
+    {
+    }
 
-    public void CloseVisibleParameterList() => VisibleParameterList = null;
+    /// <summary>The host stops redrawing the form until the matching ResumeRefreshInlineForm; the stand-in draws nothing.</summary>
+    public void SuspendRefreshInlineForm()
+    {
+    }
 
-    /// <summary>Number of open SuspendRefreshInlineForm calls: the form is not redrawn while it is above zero.</summary>
-    public int RefreshSuspended { get; private set; }
-
-    public void SuspendRefreshInlineForm() => RefreshSuspended++;
-
-    public void ResumeRefreshInlineForm() => RefreshSuspended--;
+    public void ResumeRefreshInlineForm()
+    {
+    }
 
     public Control GenerateControl(string sectionLabel) => new ContentControl { Content = sectionLabel };
   }

@@ -7,17 +7,15 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 {
   public enum InterpreterTypes { Robot, Kss, Tech1, Tech2, Tech3, Tech4, Cor, Drive, Remoteui, Program = Robot, Interpreter1 = Robot, User = Robot, Submit = Kss }
 
-  public enum ProStates { Idle, Reset, Running, Stopped, End, All, Go = Running, Free = Idle }
+  public enum ProStates { Idle, Reset, Running, Stopped, All, Go = Running, Free = Idle }
 
   public class ProgramStateChangedEventArgs : EventArgs
   {
-    public ProgramStateChangedEventArgs(ProStates oldState, ProStates newState)
+    public ProgramStateChangedEventArgs(ProStates newState)
     {
-      OldState = oldState;
       NewState = newState;
     }
 
-    public ProStates OldState { get; }
     public ProStates NewState { get; }
   }
 
@@ -27,7 +25,6 @@ namespace BelneVel.KRCModel.Robot.Interpreter
   {
     InterpreterTypes Type { get; }
     ProStates ProgramState { get; }
-    event ProgramStateChangedEventHandler ProgramStateChanged;
     void Start();
     void Stop();
     void Cancel();
@@ -47,10 +44,9 @@ namespace BelneVel.KRCModel.Robot.Interpreter
       get { return programState; }
       set
       {
-        ProStates old = programState;
-        if (old == value) return;
+        if (programState == value) return;
         programState = value;
-        ProgramStateChanged?.Invoke(this, new ProgramStateChangedEventArgs(old, value));
+        ProgramStateChanged?.Invoke(this, new ProgramStateChangedEventArgs(value));
       }
     }
 

@@ -1,5 +1,6 @@
-// Stand-in for the robot controller's model (BelneVel.KRCModel, .LogBook, .Messages): its log book and the
-// messages shown in the HMI's message window.
+// Stand-in for the robot controller's model (BelneVel.KRCModel, .LogBook, .Messages): the user logged on, the
+// commands invoked, its log book and the messages shown in the HMI's message window.
+using System;
 using System.Collections.Generic;
 using BelneVel.KRCModel.LogBook;
 using BelneVel.KRCModel.Messages;
@@ -14,6 +15,28 @@ namespace BelneVel.KRCModel
 
   public class KRCModelImpl : IKRCModel
   {
+    private int userLevel = 10;
+
+    public event EventHandler UserModeChanged;
+
+    /// <summary>The user level (user mode) as the controller's model shows it.</summary>
+    public int UserMode => UserLevel;
+
+    /// <summary>The controller's commands (module procedures invoked on it).</summary>
+    public Commands.KrcCommands Commands { get; } = new Commands.KrcCommands();
+
+    /// <summary>The user logged on at the controller: level 10 operator, 20 expert, 30 administrator.</summary>
+    public int UserLevel
+    {
+      get { return userLevel; }
+      set
+      {
+        if (userLevel == value) return;
+        userLevel = value;
+        UserModeChanged?.Invoke(this, EventArgs.Empty);
+      }
+    }
+
     public KrcLogBook LogBook { get; } = new KrcLogBook();
     public KrcMessages Messages { get; } = new KrcMessages();
   }

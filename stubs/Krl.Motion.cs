@@ -165,7 +165,7 @@ namespace BelneVel.Krl
       Value = value;
     }
 
-    public T Value { get; set; }
+    public T Value { get; }
 
     public override string ToKrl(Version version, IndentationCounter indentationCounter) => KRLVariables.ToKrl(Value);
   }
@@ -235,7 +235,6 @@ namespace BelneVel.Krl.Serialization
   /// <summary>Indentation of the KRL text being written.</summary>
   public class IndentationCounter
   {
-    public int Level { get; set; }
   }
 
   public static class KrlValueExtensions

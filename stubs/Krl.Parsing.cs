@@ -1,5 +1,6 @@
 // Stand-in for the host SDK (BelneVel.Krl declarations, BelneVel.Krl.Parsing): the declarations of the controller's
-// KRL modules, read from the .dat files given to the model (lines numbered from 1), written back as KRL text.
+// KRL modules, read from the .dat files given to the model (lines numbered from 1), written back as KRL text; the
+// functions of their .src/.sub files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +92,7 @@ namespace BelneVel.Krl
   public class DeclarationList
   {
     public List<Declaration> Declarations { get; } = new List<Declaration>();
-    public int ParsedFromLine { get; set; } = 1;
+    public int ParsedFromLine { get; } = 1;
 
     public Declaration GetDeclaration(string name) =>
       Declarations.FirstOrDefault(d => string.Equals(d.Id.Name, name, StringComparison.OrdinalIgnoreCase));
@@ -174,16 +175,7 @@ namespace BelneVel.Krl.Parsing
     public void AddModuleParts(string[] files)
     {
       foreach (string file in files)
-      {
-        string path = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file));
-        if (!modules.TryGetValue(path, out Module module))
-        {
-          module = new Module { Name = Path.GetFileNameWithoutExtension(file), Path = path };
-          modules.Add(path, module);
-        }
-        if (string.Equals(Path.GetExtension(file), ".dat", StringComparison.OrdinalIgnoreCase))
-          ReadDataList(module, File.ReadAllLines(file));
-      }
+        AddModulePart(File.ReadAllText(file), file);
     }
 
     public void AddModulePart(string file) => AddModuleParts(new[] { file });

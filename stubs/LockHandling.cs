@@ -59,7 +59,7 @@ namespace BelneVel.Common.LockHandling
     }
   }
 
-  /// <summary>Holds while its predicate does; MessageKey names the text that tells why it is locked.</summary>
+  /// <summary>Holds while its predicate does.</summary>
   public class SimpleLockCondition : LockCondition
   {
     private readonly Predicate<object> predicate;
@@ -67,10 +67,7 @@ namespace BelneVel.Common.LockHandling
     public SimpleLockCondition(Predicate<object> predicate, IIndexedResourceAccessor resources, string messageKey)
     {
       this.predicate = predicate;
-      MessageKey = messageKey;
     }
-
-    public string MessageKey { get; }
 
     public override bool IsUnlocked => predicate(this);
   }

@@ -11,7 +11,6 @@ namespace BelneVel.Common.ApplicationServices.Popups
   public enum PopupEvent
   {
     Confirmed,
-    Cancelled,
     AfterClosed,
     /// <summary>The popup was closed by confirming a choice (the list selector's result is the chosen index).</summary>
     CloseConfirmed
@@ -44,12 +43,7 @@ namespace BelneVel.Common.ApplicationServices.Popups
   {
     public PopupAdapter(Control control, IServiceProvider serviceProvider)
     {
-      Control = control;
-      ServiceProvider = serviceProvider;
     }
-
-    public Control Control { get; }
-    public IServiceProvider ServiceProvider { get; }
 
     /// <summary>The popup open now: its content and the callback its closing calls.</summary>
     public object OpenContent { get; private set; }

@@ -36,15 +36,11 @@ namespace BelneVel.Common.ResourceAccess
     public FrameworkResourceAccessor(string module, bool withSharedResources)
     {
       Module = module;
-      WithSharedResources = withSharedResources;
       Strings = new ResourceStrings(this, module);
     }
 
     public string Module { get; }
-    public bool WithSharedResources { get; }
     public ResourceStrings Strings { get; }
-
-    public string GetString(string key) => GetString(Module, key);
 
     /// <summary>The stand-in has no translated texts: the key is the text.</summary>
     public string GetString(string module, string key) => key;
@@ -59,16 +55,8 @@ namespace BelneVel.Common.ResourceAccess
 {
   public class CultureChangedEventArgs : System.EventArgs
   {
-    public CultureChangedEventArgs(System.Globalization.CultureInfo culture, bool isAsync = false)
-    {
-      Culture = culture;
-      IsAsync = isAsync;
-    }
-
     /// <summary>False when the switch waits for the handlers (as CultureSwitch does).</summary>
     public bool IsAsync { get; }
-
-    public System.Globalization.CultureInfo Culture { get; }
   }
 
   /// <summary>The HMI's language; the operator switches it.</summary>
@@ -85,7 +73,7 @@ namespace BelneVel.Common.ResourceAccess
       {
         if (Equals(currentCulture, value)) return;
         currentCulture = value;
-        CultureChanged?.Invoke(null, new CultureChangedEventArgs(value));
+        CultureChanged?.Invoke(null, new CultureChangedEventArgs());
       }
     }
   }

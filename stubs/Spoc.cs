@@ -7,9 +7,9 @@ namespace BelneVel.Contracts.Spoc
 
   public class SpocStateEventArgs : EventArgs
   {
-    public SpocState State { get; set; }
-    public string Machine { get; set; }
-    public string User { get; set; }
+    public SpocState State { get; }
+    public string Machine { get; }
+    public string User { get; }
   }
 
   public interface ISpocManager

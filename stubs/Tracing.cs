@@ -37,8 +37,6 @@ namespace BelneVel.Common.Tracing
       }
     }
 
-    public string Name => source.Name;
-
     public void WriteLine(string message) => WriteLine(TraceEventType.Information, message);
 
     public void WriteLine(string format, params object[] args) => WriteLine(TraceEventType.Information, format, args);
@@ -48,8 +46,6 @@ namespace BelneVel.Common.Tracing
     public void WriteLine(TraceEventType eventType, string format, params object[] args) => source.TraceEvent(eventType, 0, format, args);
 
     public void WriteException(Exception exception, bool includeInnerExceptions) => WriteException(exception, includeInnerExceptions, "");
-
-    public void WriteException(Exception exception, string format, params object[] args) => WriteException(exception, true, format, args);
 
     public void WriteException(Exception exception, bool includeInnerExceptions, string format, params object[] args)
     {

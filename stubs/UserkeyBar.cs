@@ -37,7 +37,6 @@ namespace BelneVel.Common.ApplicationServices.UserkeyBar
   public interface IUserkeyBarRepository
   {
     IEnumerable<IUserkeyBar> UserkeyBarCollection { get; }
-    bool TryGetUserkeyBar(string barID, out IUserkeyBar userKeyBar);
   }
 
   public interface IUserkeyBar
@@ -61,19 +60,16 @@ namespace BelneVel.Common.ApplicationServices.UserkeyBar
 
   public interface IUserkeyBarProvider
   {
-    IUserkeyBar CurrentUserkeyBar { get; }
     event EventHandler<CurrentUserkeyBarChangedEventArgs> CurrentUserkeyBarChanged;
   }
 
   public class CurrentUserkeyBarChangedEventArgs : EventArgs
   {
-    public CurrentUserkeyBarChangedEventArgs(IUserkeyBar previous, IUserkeyBar current)
+    public CurrentUserkeyBarChangedEventArgs(IUserkeyBar current)
     {
-      Previous = previous;
       Current = current;
     }
 
-    public IUserkeyBar Previous { get; }
     public IUserkeyBar Current { get; }
   }
 
@@ -132,7 +128,6 @@ namespace BelneVel.Common.ApplicationServices.UserkeyBar.Implementation
   public class Userkey : IUserkey
   {
     public string Name { get; set; }
-    public bool IsToggle { get; set; }
     public int Position { get; set; }
     public LayoutedArea View { get; set; }
     public IUserkeyBar Bar { get; set; }
@@ -161,7 +156,7 @@ namespace BelneVel.Common.ApplicationServices.UserkeyBar.Implementation
 
     public static IUserkey CreateKey(string name, bool isToggle, int position, LayoutedArea view, IUserkeyBar bar)
     {
-      var key = new Userkey { Name = name, IsToggle = isToggle, Position = position, View = view, Bar = bar };
+      var key = new Userkey { Name = name, Position = position, View = view, Bar = bar };
       bar.Keys.Add(key);
       return key;
     }
@@ -199,9 +194,8 @@ namespace BelneVel.Common.ApplicationServices.UserkeyBar.Implementation
 
     public void Show(string barID)
     {
-      var previous = CurrentUserkeyBar;
       CurrentUserkeyBar = Bars.Single(b => b.BarID == barID);
-      CurrentUserkeyBarChanged?.Invoke(this, new CurrentUserkeyBarChangedEventArgs(previous, CurrentUserkeyBar));
+      CurrentUserkeyBarChanged?.Invoke(this, new CurrentUserkeyBarChangedEventArgs(CurrentUserkeyBar));
     }
 
     /// <summary>Press and release of a key of the current bar; false when the key did not react.</summary>

@@ -90,13 +90,10 @@ namespace BelneVel.SmartHMI.UIFramework.ViewModel
     {
     }
 
-    /// <summary>A view that keeps its state between openings (the host keeps it alive).</summary>
+    /// <summary>A view that keeps its state between openings (the real host keeps it alive; the stand-in shows none).</summary>
     public TouchViewBase(bool keepAlive)
     {
-      KeepAlive = keepAlive;
     }
-
-    public bool KeepAlive { get; }
 
     public ViewModelBase ConnectedViewModel { get; private set; }
 

@@ -8,8 +8,6 @@ namespace BelneVel.PlugIn.XEditor
 
   public class EditModeChangedEventArgs : EventArgs
   {
-    public EditModeChangedEventArgs(EditModes editMode) { EditMode = editMode; }
-    public EditModes EditMode { get; }
   }
 
   public delegate void EditModeChangedEventHandler(object sender, EditModeChangedEventArgs ea);
@@ -32,7 +30,7 @@ namespace BelneVel.PlugIn.XEditor
     {
       BufferPath = path;
       EditMode = editMode;
-      EditModeChanged?.Invoke(this, new EditModeChangedEventArgs(editMode));
+      EditModeChanged?.Invoke(this, new EditModeChangedEventArgs());
     }
 
     /// <summary>Closes the buffer, as the editor does when the robot program is cancelled: the editor is in Reset.</summary>
@@ -40,7 +38,7 @@ namespace BelneVel.PlugIn.XEditor
     {
       BufferPath = null;
       EditMode = EditModes.Reset;
-      EditModeChanged?.Invoke(this, new EditModeChangedEventArgs(EditModes.Reset));
+      EditModeChanged?.Invoke(this, new EditModeChangedEventArgs());
     }
   }
 }

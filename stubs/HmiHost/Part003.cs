@@ -7,10 +7,10 @@ using Ade.Components.Design;
 using BelneVel.AtomsServicesInterfaces;
 using BelneVel.Atoms.Device;
 using BelneVel.Common.ApplicationServices.ViewManager;
-using BelneVel.Common.Configuration;
 using BelneVel.Common.ViewModel;
 using BelneVel.Common.XmlResources.RuntimeClient;
 using BelneVel.KRCModel;
+using BelneVel.SmartHMI.LegacySupport;
 using BelneVel.SmartHMI.UIFramework.Configuration;
 using BelneVel.WopCore.SmartHmi.StatusBars;
 using BelneVel.WopCore.SmartHmi.ViewModels;
@@ -32,11 +32,10 @@ namespace HmiHost
 
     partial void StartPart003()
     {
-      KrcModel = AddHostService<IKRCModel, KRCModelImpl>(new KRCModelImpl());
+      KrcModel = AddHostService<IKRCModel, KRCModelImpl>(((ILegacyKRCInterface)Services.GetService(typeof(ILegacyKRCInterface))).KRCModel);
       Atoms = AddHostService<IAtomsServices, AtomsServices>(new AtomsServices { LocalDeviceController = new DeviceController() });
       Atoms.LocalDeviceController.Options.Add(new OptionDescription { Identifier = "WopCore", MinVersion = new Version(7, 2) });
       Views = AddHostService<IViewManager, ViewManager>(new ViewManager());
-      ApplicationEnvironment.Current = new ApplicationEnvironment { InstallationType = KRCInstallationType.Robot };
       UIFrameworkConfiguration.Current = new UIFrameworkConfiguration();
       foreach (string language in new[] { "en-US", "fr-FR", "de-DE" })
         UIFrameworkConfiguration.Current.Languages.Add(new LanguageConfiguration(language));

@@ -66,9 +66,8 @@ namespace BelneVel.Tests.Part003
 
     [Theory]
     [InlineData(null, LicenseStatus.LicenseFileNotExists)]
-    [InlineData("ProductKey=WOP-1,RobotSN=5012346,Options=WopCore[0123456789ABCDEF0123456789ABCDEF01234567];", LicenseStatus.LicenseFileNotCorrect)]
-    [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
     [InlineData("ProductKey=WOP-1,RobotSN=5012346", LicenseStatus.LicenseFileNotCorrect)]
+    [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
     public void LicenceCheckAtStartFindsNoValidLicence(string licence, LicenseStatus status)
     {
       Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);

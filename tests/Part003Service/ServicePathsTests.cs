@@ -30,7 +30,7 @@ namespace BelneVel.Tests.Part003Service
     private readonly Host host;
     private readonly UserServiceViewModel vm;
     private readonly IKRLVariables v;
-    private readonly KrcUser user;
+    private readonly KRCModelImpl user;
 
     public ServicePathsTests()
     {

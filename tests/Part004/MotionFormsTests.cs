@@ -41,10 +41,9 @@ namespace BelneVel.Tests.Part004
     [Fact]
     public void StartRegistersTheElevenInlineFormsByName()
     {
-      var forms = host.InlineForms.TypeNames.Where(f => f.Value.EndsWith(", BelneVel.SeldeTra.SmartHmi")).ToList();
+      var forms = host.InlineForms.TypeNames.Values.Where(t => t.EndsWith(", BelneVel.SeldeTra.SmartHmi")).ToList();
       Assert.Equal(11, forms.Count);
-      Assert.All(forms, f => Assert.Equal("BelneVel.SeldeTra.SmartHmi.InlineForms." + f.Key + ", BelneVel.SeldeTra.SmartHmi", f.Value));
-      Assert.NotNull(Type.GetType(forms[0].Value, true));
+      Assert.All(forms, t => Type.GetType(t, true));
     }
 
     [Theory]

@@ -31,7 +31,7 @@ namespace BelneVel.WopCore.Common.Production
         /// Runs the action on the dispatcher's thread, at once when already on it, as
         /// Dispatcher.Invoke does (Mono's WindowsBase has no working Invoke).
         /// </summary>
-        internal void Invoke(System.Action action)
+        public void Invoke(System.Action action)
         {
             if (Dispatcher.CheckAccess()) action();
             else Dispatcher.Invoke(DispatcherPriority.Send, action);

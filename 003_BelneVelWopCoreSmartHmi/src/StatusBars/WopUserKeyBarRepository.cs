@@ -10,6 +10,7 @@ using BelneVel.Common.ApplicationServices.GlobalState;
 using BelneVel.SmartHMI.LegacySupport;
 using Ade.Components;
 using BelneVel.WopCore.SmartHmi.Utils;
+using Ade.ObjectStore;
 using BelneVel.KRCModel.Robot;
 using BelneVel.WopCore.SmartHmi.LicenseCore;
 

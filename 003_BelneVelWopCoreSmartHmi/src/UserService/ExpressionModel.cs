@@ -1,3 +1,4 @@
+using BelneVel.CoreUtil.Windows;
 using BelneVel.WopCore.Common.Utils;
 using BelneVel.WopCore.Common.Production;
 

@@ -4,6 +4,7 @@ using System.IO;
 using BelneVel.KRL;
 using BelneVel.Common.ResourceAccess;
 using BelneVel.KrcFileLib;
+using BelneVel.CoreUtil.Windows;
 using BelneVel.WopCore.Common.Utils;
 
 namespace BelneVel.WopCore.SmartHmi.UserService

@@ -7,6 +7,7 @@ using System.Linq;
 
 namespace BelneVel.WopCore.SmartHmi.WopProduction
 {
+   using BelneVel.CoreUtil.Windows;
    using BelneVel.WopCore.Common.Utils;
 
    public class TrajectoryModel : NotifyPropertyChanged

@@ -66,9 +66,8 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
         /// </summary>
         private void ComponentFramework_StartupCompleted(object sender, EventArgs e)
         {
-            Dispatcher = Dispatcher.CurrentDispatcher;
             // The productions lie in the package's folder, the current one also in the controller's memory (KRC:\).
-            DataBase = new DataProduction(Path.Combine(ApplicationEnvironment.Current.TechPackageDirectory, ProductionAccess.WopProductionRootSourceFolder), ApplicationEnvironment.Current.KRCMirrorPath, Dispatcher);
+            DataBase = new DataProduction(Path.Combine(ApplicationEnvironment.Current.TechPackageDirectory, ProductionAccess.WopProductionRootSourceFolder), ApplicationEnvironment.Current.KRCMirrorPath, Dispatcher.CurrentDispatcher);
             globalRepository = new GlobalTrajectoriesRepository(this);
             DataBase.Initialize(globalRepository);
             submitsHandler = new ActiveSubmitsHandler(GetService(typeof(IApplicationEnvironment)) as IApplicationEnvironment, LegacyKRCInterface.Robot, XEdit);
@@ -93,20 +92,6 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
         }
 
         #region Properties
-
-        public Dispatcher Dispatcher { get; private set; }
-
-        /// <summary>
-        /// Runs the action on the view's thread, at once when already on it, as Dispatcher.Invoke does
-        /// (Mono's WindowsBase has no working Invoke).
-        /// </summary>
-        internal void Invoke(Action action)
-        {
-            if (Dispatcher.CheckAccess())
-                action();
-            else
-                Dispatcher.Invoke(DispatcherPriority.Send, action);
-        }
 
         public DataProduction DataBase { get; private set; }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using BelneVel.CoreUtil.Windows;
 using BelneVel.WopCore.Common.Utils;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.Common.ResourceAccess;

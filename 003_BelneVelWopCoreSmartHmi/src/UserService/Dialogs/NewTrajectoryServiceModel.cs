@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using BelneVel.CoreUtil.Windows;
 using BelneVel.WopCore.Common.Utils;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.KRL;

@@ -1,5 +1,6 @@
 namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
 {
+	using BelneVel.CoreUtil.Windows;
 	using BelneVel.WopCore.Common.Utils;
 	using BelneVel.Common.ResourceAccess;
 

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
+using BelneVel.CoreUtil.Diagnostics.Trace;
 using BelneVel.WopCore.Common.Production;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.SmartHMI.LegacySupport;

@@ -1,3 +1,4 @@
+using BelneVel.CoreUtil.Diagnostics.Trace;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.SmartHMI.LegacySupport;
 using BelneVel.WopCore.Common.Production;
@@ -86,7 +87,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
             if(HasError != oldEquationHasError)
             {
                 oldEquationHasError = HasError;
-                ProductionModel.Invoke(() => { commandOK?.RaiseCanExecuteChanged(); });
+                ProductionModel.DataBase.Invoke(() => { commandOK?.RaiseCanExecuteChanged(); });
             }
             
         }

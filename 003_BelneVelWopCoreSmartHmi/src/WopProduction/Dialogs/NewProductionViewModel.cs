@@ -5,10 +5,14 @@ using System.Linq;
 using System.Windows.Input;
 
 using BelneVel.CoreUtil.Windows.Input;
+using BelneVel.CoreUtil.Windows.Dialogs;
+using BelneVel.CoreUtil.Collection;
 
 using BelneVel.Common.ViewModel;
 using BelneVel.Common.ResourceAccess;
 
+using BelneVel.SmartHMI.ControlLibrary.Kep;
+using BelneVel.SmartHMI.ControlLibrary.Helper;
 
 using BelneVel.WopCore.Common;
 using BelneVel.WopCore.Common.Production;

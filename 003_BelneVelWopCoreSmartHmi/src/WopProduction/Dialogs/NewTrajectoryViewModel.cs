@@ -11,6 +11,7 @@ using System.Globalization;
 using BelneVel.Common.ViewModel;
 using BelneVel.CoreUtil.Windows.Input;
 using BelneVel.WopCore.Common.Production;
+using BelneVel.CoreUtil.Windows.Dialogs;
 using BelneVel.Common.ResourceAccess;
 using BelneVel.WopCore.SmartHmi.Utils;
 
