@@ -16,12 +16,16 @@ namespace BelneVel.KRCModel
   {
     public static string DataFolder { get; set; } = Path.GetFullPath("HmiHostData");
 
+    /// <summary>The controller's own name of the folder KRC:\ on its disk.</summary>
+    public const string KrcFolder = @"C:\KRC\ROBOTER\KRC";
+
     /// <summary>Maps a controller path ("KRC:\R1\Program\x.src") to the file under DataFolder; as on the controller,
-    /// a name matches an existing file or folder whatever its case.</summary>
+    /// a name matches an existing file or folder whatever its case, and C:\KRC\ROBOTER\KRC is the folder KRC:\.</summary>
     public static string MapPath(string krcPath)
     {
       // A path on the host's disk (as ApplicationEnvironment.KRCMirrorPath gives) is one already.
       if (Path.IsPathRooted(krcPath)) return krcPath;
+      if (krcPath.StartsWith(KrcFolder, StringComparison.OrdinalIgnoreCase)) krcPath = "KRC:" + krcPath.Substring(KrcFolder.Length);
       string path = krcPath.Replace('\\', '/');
       int colon = path.IndexOf(':');
       if (colon > 0) path = path.Substring(0, colon) + "/" + path.Substring(colon + 1);

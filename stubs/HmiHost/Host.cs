@@ -52,6 +52,7 @@ namespace HmiHost
       Directory.CreateDirectory(host.DataFolder);
       KrcSettings.DataFolder = host.DataFolder;
       host.Robot = RobotImpl.Instance = new RobotImpl();
+      host.Install();
       host.UserkeyBars = new UserkeyBarProvider(host.Robot.GetState, host.Dialogs);
       var krcInterface = new LegacyKRCInterface(host.Robot);
       host.Services.AddService(typeof(ILegacyKRCInterface), krcInterface);

@@ -41,19 +41,6 @@ namespace HmiHost
         UIFrameworkConfiguration.Current.Languages.Add(new LanguageConfiguration(language));
       // The host's resource modules (*.kxr); the installed WopCore brings its user message module.
       RuntimeClient.Instance = new RuntimeClient(KrcSettings.MapPath(@"C:\KRC\USER\Resources"));
-      Directory.CreateDirectory(RuntimeClient.Instance.ResourceFolder);
-      string userModule = Path.Combine(RuntimeClient.Instance.ResourceFolder, "WopUser.kxr");
-      if (!File.Exists(userModule))
-        File.WriteAllText(userModule, "<Resources><Module Name=\"WopUser\" /></Resources>");
-      // The variables of the installed WopCore KRL package, as the controller starts.
-      foreach (string name in new[] { "Sk_Disable_MoveRobot", "M_MoveRobot_Ok" })
-        if (Variables.GetVarState(name) == BelneVel.KRCModel.Robot.Variables.VarState.Undefined)
-          Variables.SetVar("", name, false);
-      if (Variables.GetVarState("$OV_PRO") == BelneVel.KRCModel.Robot.Variables.VarState.Undefined)
-        Variables.SetVar("", "$OV_PRO", 100);
-      // On Linux the controller's C:\KRC\USER tree is not there to create the licence folder in (a literal Windows
-      // path is one folder name in the working folder): the installation holds the (empty) licence folder.
-      Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);
 
       WopCoreBars = AddUserkeyBars(new WopUserKeyBarRepository());
       WopLicense = Initialize(new WopLicenseViewModel());

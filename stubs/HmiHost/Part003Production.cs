@@ -20,9 +20,6 @@ namespace HmiHost
       AddHostService<IApplicationEnvironment, ApplicationEnvironment>(ApplicationEnvironment.Current);
       // The editor closes the program the robot interpreter cancels.
       Robot.Interpreters[InterpreterTypes.Robot].Cancelled += (s, e) => Editor?.CloseBuffer();
-      // The production screen's KRL model reads the controller's C:\KRC\ROBOTER\KRC tree, which a literal Windows
-      // path names in the working folder on Linux: the installation has it.
-      Directory.CreateDirectory(@"C:\KRC\ROBOTER\KRC");
       WopCoreService = Initialize(new WopCoreService());
       Services.AddService(typeof(WopCoreService), WopCoreService);
       WopProduction = Initialize(new WopProductionViewModel());

@@ -17,6 +17,7 @@ namespace BelneVel.Tests.Part001
   <Param Name=""Code"" IsCrypted=""true""><Type>Int</Type><Path>X_CODE</Path><VisibilityCondition /></Param>
   <Param Name=""Label""><Type>String</Type><Path>X_LABEL</Path><VisibilityCondition /></Param>
   <Param Name=""On""><Type>Bool</Type><Path>X_ON</Path><VisibilityCondition>X_COUNT &gt; 3</VisibilityCondition></Param>
+  <Param Name=""Lamp""><Type>OutAddress</Type><Path>X_LAMP</Path><VisibilityCondition /></Param>
   <Param Name=""Grip""><Type>Signal</Type><Path>TechMod/SIG_GRIP</Path><VisibilityCondition /></Param>
   <Param Name=""Colors""><Type>DeclEnum</Type><Path>TechMod/COLOR_T</Path><VisibilityCondition /></Param>
 </Group></Collection>";
@@ -37,7 +38,7 @@ namespace BelneVel.Tests.Part001
       File.WriteAllText(dat, "DEFDAT TECHMOD PUBLIC\r\nDECL GLOBAL INT X_COUNT=5\r\nGLOBAL ENUM COLOR_T RED,GREEN\r\nSIGNAL SIG_GRIP $IN[10] TO $IN[17]\r\nENDDAT\r\n");
 
       host = Host.Start(data);
-      foreach (var v in new[] { "X_COUNT=5", "X_CODE=0", "X_LABEL=\"abc\"", "X_ON=TRUE", "$NUM_IN=4096" })
+      foreach (var v in new[] { "X_COUNT=5", "X_CODE=0", "X_LABEL=\"abc\"", "X_ON=TRUE", "X_LAMP=1" })
         host.Variables.SetVar("", v.Split('=')[0], v.Split('=')[1]);
       viewModel = host.OpenVariablesPage("Config|Tech|VarCfg");
       Host.RunDispatcher(TimeSpan.FromMilliseconds(50));
@@ -52,7 +53,7 @@ namespace BelneVel.Tests.Part001
     [Fact]
     public void PageBuiltFromConfig_ReadsWritesAndRefreshes()
     {
-      Assert.Equal(new[] { "Count", "Code", "Label", "On", "Grip", "Colors" }, Page.Elements.Select(e => e.Configuration.Name));
+      Assert.Equal(new[] { "Count", "Code", "Label", "On", "Lamp", "Grip", "Colors" }, Page.Elements.Select(e => e.Configuration.Name));
       var count = Param<IntVariableParameter>("Count");
       var label = Param<StringVariableParameter>("Label");
       Assert.Equal(5, count.CurrentValue);
@@ -65,6 +66,11 @@ namespace BelneVel.Tests.Part001
       Assert.Equal(42, code.ReadValue());
       label.CurrentValue = "";
       Assert.Equal("\"\"", host.Variables.ShowVar<string>("", "X_LABEL"));
+      var lamp = Param<InOutVariableParameter>("Lamp");
+      lamp.CurrentValue = 4097;
+      Assert.Equal("UpperOutOfRange", lamp["CurrentValue"]);
+      lamp.CurrentValue = 4096;
+      Assert.Equal(4096, host.Variables.ShowVar<int>("", "X_LAMP"));
 
       Assert.True(Param<BoolVariableParameter>("On").IsVisible);
       count.CurrentValue = 2;

@@ -6,10 +6,12 @@ using System.Reflection;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using BelneVel.Common.ApplicationServices.UserkeyBar;
+using BelneVel.KRCModel;
 using BelneVel.KRCModel.Robot;
 using BelneVel.KRCModel.Robot.Interpreter;
 using BelneVel.WopCore.Contracts;
 using BelneVel.WopCore.SmartHmi.Data.WopMessage;
+using BelneVel.WopCore.SmartHmi.HelperClass;
 using BelneVel.WopCore.SmartHmi.LicenseCore;
 using BelneVel.WopCore.SmartHmi.ViewModels;
 using HmiHost;
@@ -19,18 +21,17 @@ using Xunit;
 namespace BelneVel.Tests.Part003
 {
   /// <summary>
-  /// Part 003 as the host stand-in's start creates it. The licence folder is a literal Windows path: on Linux one
-  /// folder name in the working folder, where the licence test puts its file and takes it away again.
+  /// Part 003 as the host stand-in's start creates it.
   /// </summary>
   public class WopCoreTests : IDisposable
   {
     private readonly string folder = Path.Combine(Path.GetTempPath(), "part003-" + Guid.NewGuid());
-    private readonly string licenceFile = Path.Combine(WopLicenseViewModel.LICENSE_FOLDER_PATH, "License.klw");
+    /// <summary>The licence file in the controller's licence folder (C:\KRC\USER\WopCore\License).</summary>
+    private string licenceFile => Path.Combine(folder, "data", "C", "KRC", "USER", "WopCore", "License", "License.klw");
     private Host host;
 
     public void Dispose()
     {
-      File.Delete(licenceFile);
       Directory.Delete(folder, true);
     }
 
@@ -70,8 +71,7 @@ namespace BelneVel.Tests.Part003
     [InlineData("not a licence", LicenseStatus.LicenseFileNotCorrect)]
     public void LicenceCheckAtStartFindsNoValidLicence(string licence, LicenseStatus status)
     {
-      Directory.CreateDirectory(WopLicenseViewModel.LICENSE_FOLDER_PATH);
-      File.Delete(licenceFile);
+      Directory.CreateDirectory(Path.GetDirectoryName(licenceFile));
       if (licence != null)
         File.WriteAllText(licenceFile, licence);
       Start();
@@ -86,7 +86,6 @@ namespace BelneVel.Tests.Part003
     [Fact]
     public void LicenceOnANewDriveForAnotherRobotIsNotImported()
     {
-      File.Delete(licenceFile);
       Start();
       string drive = Path.Combine(folder, "usb");
       Directory.CreateDirectory(Path.Combine(drive, "a", "b"));
@@ -106,10 +105,8 @@ namespace BelneVel.Tests.Part003
     [Fact]
     public void MessageTextsServiceMakesTheKeysAndSavesAFaultMessageWithItsEquations()
     {
-      string faultModule = Path.Combine(folder, "data", "KRC", "R1", "TP", "WopCore", "User", "WopUserFaultMessage.sub");
-      Directory.CreateDirectory(Path.GetDirectoryName(faultModule));
-      File.WriteAllLines(faultModule, new[] { "DEF WopUserFaultMessage( )", "LOOP", "ENDLOOP", "END" });
       Start();
+      string faultModule = KrcSettings.MapPath(MessageHelper.FaultMessageModule);
       string kxr = Path.Combine(folder, "data", "C", "KRC", "USER", "Resources", "WopUser.kxr");
       Func<IEnumerable<XElement>> texts = () => XDocument.Load(kxr).Descendants("Text").Where(t => (string)t.Attribute("Language") == "en-US");
       Assert.Equal(200, texts().Count(t => t.Value == "Free"));

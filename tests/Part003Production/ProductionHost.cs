@@ -9,7 +9,7 @@ using Xunit;
 namespace BelneVel.Tests.Part003Production
 {
     /// <summary>
-    /// The host stand-in over a temporary folder; the installed WopCore package brings the template "Weld" and its
+    /// The host stand-in over a temporary folder; the installed WopCore package brings the template "Empty" and its
     /// production variables on the controller.
     /// </summary>
     public sealed class ProductionHost : IDisposable
@@ -20,18 +20,7 @@ namespace BelneVel.Tests.Part003Production
 
         public ProductionHost()
         {
-            string templates = Path.Combine(Folder, "TechPackages", ProductionAccess.WopProductionRootSourceFolder, ProductionAccess.TemplatesSourceFolder);
-            Directory.CreateDirectory(templates);
-            File.WriteAllText(Path.Combine(templates, "Weld.src"), "DEF Weld( )\nPTP HOME\nEND\n");
-            File.WriteAllText(Path.Combine(templates, "Weld.dat"), "DEFDAT Weld\nENDDAT\n");
             Host = Host.Start(Folder);
-            Set("X_ProductionMode_Enable", true);
-            Set("X_GlobalTrajMode_Enable", true);
-            Set("X_HmiProd_Watchdog", false);
-            Set(Ret + "RequestLoadProd", false);
-            Set(Ret + "Description[]", "\"\"");
-            foreach (var name in new[] { "RequestProdNumber", "ActualProdNumber", "Result" })
-                Set(Ret + name, 0);
         }
 
         public WopProductionViewModel Vm => Host.WopProduction;

@@ -39,6 +39,7 @@ namespace BelneVel.Tests.Part003Production
                 Assert.Null(vm.CurrentDialogViewModel);
                 var door = repo.GetProduction("Door");
                 Assert.Equal(2, door.CodePLC);
+                Assert.StartsWith("DEFDAT WopUserParams PUBLIC", File.ReadAllText(Path.Combine(door.SourceFolder, "WopUserParams.dat")));
 
                 // Door gets a trajectory called by a call, then is duplicated with and without them.
                 vm.AddNewTrajectory(door);
@@ -199,15 +200,15 @@ namespace BelneVel.Tests.Part003Production
             {
                 var vm = h.Vm;
                 var production = vm.CurrentProduction;
-                var weld = vm.DataBase.TrajectoryTemplateRepository.Templates.Single();
-                vm.DataBase.ProductionRepository.CreateNewProduction("Other", 2).AddNewTrajectory("Foreign", weld);
+                var template = vm.DataBase.TrajectoryTemplateRepository.Templates.Single();
+                vm.DataBase.ProductionRepository.CreateNewProduction("Other", 2).AddNewTrajectory("Foreign", template);
 
                 vm.AddNewTrajectory(production);
                 var add = h.Dialog<NewTrajectoryViewModel>();
                 add.Text = "Path1";
                 add.CommandOK.Execute(null);
                 var path = production.Trajectories.Single();
-                Assert.Same(weld, path.Template);
+                Assert.Same(template, path.Template);
                 Assert.Contains("DEF Path1(", File.ReadAllText(h.Ram(ProductionAccess.TrajectoriesKrcFolder, "Path1.src")));
 
                 vm.AddNewTrajectory(production);

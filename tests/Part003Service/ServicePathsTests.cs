@@ -40,12 +40,15 @@ namespace BelneVel.Tests.Part003Service
       user = ((ILegacyKRCInterface)host.Services.GetService(typeof(ILegacyKRCInterface))).KRCModel;
       user.UserLevel = 20;
       host.Robot.Interpreters[InterpreterTypes.Robot].ProgramState = ProStates.Reset;
+    }
+
+    /// <summary>The paths, services and variables that the tests start from, beside what the installation holds.</summary>
+    private void WriteInputs()
+    {
       foreach (string name in new[] { "Clean", "Hidden", "Old", "Purge" })
         Write(Paths + name + ".src", "DEF " + name + "( )\nEND\n");
       Write(Paths + "Mine.src", "&ACCESS RVP\n&COMMENT My path\nDEF Mine( )\nEND\n");
       Write(Paths + "Mine.dat", "DEFDAT Mine\nENDDAT\n");
-      Write(@"C:\KRC\ROBOTER\TEMPLATE\vorgabe.src", "DEF vorgabe( )\nEND\n");
-      Write(@"C:\KRC\ROBOTER\TEMPLATE\vorgabe.dat", "DEFDAT vorgabe\nENDDAT\n");
       Write(Sps, "DEF WopUserSps( )\nX_Clean_Req = $IN[7] ; cleaning\nX_UserService_Request[1] = $IN[1]\n" +
         string.Concat(Enumerable.Range(2, 4).Select(n => "X_UserService_Request[" + n + "] = FALSE\n")) + "END\n");
       // Slot 3 calls a system path that users may not assign: left unassigned; DEFAULT's lines belong to no slot.
@@ -56,8 +59,7 @@ namespace BelneVel.Tests.Part003Service
         "<UserServices><TrajectoryService Trajectory='Clean' CallStateExpression='X_Clean_Req' CallBy='X_Clean_UsReq' " +
         @"UserPathExpression='KRC:\R1\TP\WOPCore\User\WopUserSps.sub/X_Clean_Req' /><TrajectoryService Trajectory='Hidden' Masked='true' />" +
         "<TrajectoryService Trajectory='Purge' CallStateExpression='(FALSE)' CanBeAffectByUser='true' DisplayComment='TS-Purge' /></UserServices>");
-      foreach (var (name, value) in new (string, object)[] { ("X_Clean_Req", true), ("X_Clean_UsReq", true), ("X_UserService_Request[1]", false),
-        ("X_UserService_UsRequest[2]", false), ("$IN[3]", true), ("$IN[7]", false), ("$AXIS_ACT", "{A1 10, A2 -90}"), ("Xpt_LoopPos1", "{A1 0}"), ("Xpt_ParkingPos1", "{A1 5}") })
+      foreach (var (name, value) in new (string, object)[] { ("X_Clean_Req", true), ("X_Clean_UsReq", true), ("$IN[3]", true), ("$IN[7]", false), ("$AXIS_ACT", "{A1 10, A2 -90}"), ("Xpt_LoopPos1", "{A1 0}"), ("Xpt_ParkingPos1", "{A1 5}") })
         v.SetVar("", name, value);
     }
 
@@ -90,8 +92,10 @@ namespace BelneVel.Tests.Part003Service
 
     /// <summary>Opens the view as the host does. Under Mono OnConnected stops at UpdateState, which asks WPF's
     /// CommandManager to requery the commands (WPF is not there): its other steps are done here as it does them.</summary>
-    private void Connect()
+    private void Connect(bool inputs = true)
     {
+      if (inputs)
+        WriteInputs();
       Assert.Throws<FileNotFoundException>(() => vm.Connect());
       var trajectories = new ObservableCollection<Trajectory>();
       var services = new ObservableCollection<TrajectoryServiceItem>();
@@ -123,11 +127,30 @@ namespace BelneVel.Tests.Part003Service
       Assert.Equal(new[] { 1, 2 }, vm.Services.OfType<UserServiceItemModel>().Select(s => s.NumService));
 
       Tick(vm, "RefreshTimer_Tick");
-      // Literal FALSE is False, an expression evaluated FALSE Unknown, one the controller cannot evaluate Error.
-      Assert.True(new[] { ExpressionState.True, ExpressionState.False, ExpressionState.Unknown, ExpressionState.Error }.SequenceEqual(vm.Services.Select(s => s.StatusEquation)));
+      // Literal FALSE is False, an expression evaluated FALSE Unknown.
+      Assert.True(new[] { ExpressionState.True, ExpressionState.False, ExpressionState.Unknown, ExpressionState.Unknown }.SequenceEqual(vm.Services.Select(s => s.StatusEquation)));
       Assert.True(vm.Services[0].IsUsCalled);
       vm.Services[0].CommandCall.Execute(null);
       Assert.False(v.ShowVar<bool>("", "X_Clean_UsReq"));
+    }
+
+    [Fact]
+    public void FromTheInstallationAloneListsAreEmptyAndANewPathCannotTakeTheNameOfAModule()
+    {
+      Connect(false);
+      Assert.Empty(vm.Trajectories);
+      Assert.Empty(vm.Services);
+      vm.CommandAddTrajectory.Execute(null);
+      var dialog = (NewTrajectoryServiceModel)vm.CurrentDialogViewModel;
+      dialog.Text = "Inspect";
+      dialog.CommandOK.Execute(null);
+      vm.CommandAddTrajectory.Execute(null);
+      dialog = (NewTrajectoryServiceModel)vm.CurrentDialogViewModel;
+      // The names of the controller's modules arrive from a worker thread.
+      for (int i = 0; i < 100 && typeof(NewTrajectoryServiceModel).GetProperty("WrongTrajNames", Members).GetValue(dialog) == null; i++)
+        System.Threading.Thread.Sleep(50);
+      dialog.Text = "inspect";
+      Assert.Equal(("TS-TrajectoryNameWrong", false), (dialog.ErrorText, dialog.CommandOK.CanExecute(null)));
     }
 
     [Fact]
