@@ -39,6 +39,20 @@ namespace BelneVel.Tests.Part002
         }
 
         [Fact]
+        public void Duplicate_KeepsCallParameters()
+        {
+            using (var d = new Part002Data())
+            {
+                var chassis = d.Prod("Chassis", 5);
+                var call = chassis.AddNewCall();
+                call.Trajectory = chassis.AddNewTrajectory("Seam_B", d.Db.TrajectoryTemplateRepository.DefaultTemplate);
+                call.CallParameters = "7, TRUE";
+                var copy = d.Db.ProductionRepository.Duplicate("Copy", 6, new OptionProductionCopy(chassis, true, true));
+                Assert.Contains("Seam_B (7, TRUE)", d.Read(copy, Src));
+            }
+        }
+
+        [Fact]
         public void Parse_JoinsBothFiles_AndReportsErrors()
         {
             using (var d = new Part002Data())

@@ -241,6 +241,7 @@ namespace BelneVel.WopCore.Common.Production
 					}
 					if (options.WithTrajectories)
 					{
+						newCall.CallParameters = callSource.CallParameters;
 						if (callSource.Trajectory != null)
 						{
 							if (callSource.Trajectory is Trajectory)
