@@ -201,6 +201,8 @@ namespace BelneVel.Tests.Part003Production
                 var production = vm.CurrentProduction;
                 var weld = vm.DataBase.TrajectoryTemplateRepository.Templates.Single();
                 vm.DataBase.ProductionRepository.CreateNewProduction("Other", 2).AddNewTrajectory("Foreign", weld);
+                var changed = new List<string>();
+                vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
                 vm.AddNewTrajectory(production);
                 var add = h.Dialog<NewTrajectoryViewModel>();
@@ -228,6 +230,7 @@ namespace BelneVel.Tests.Part003Production
                 vm.CommandDuplicateTrajectory.Execute(path);
                 h.Dialog<NewTrajectoryViewModel>().CommandOK.Execute(null);
                 Assert.Equal(new[] { "Foreign.src", "Path3.src", "Path3Copy.src" }, h.RamTrajectories());
+                Assert.Equal(new[] { "Path3", "Foreign", "Path3Copy" }, vm.Trajectories.Select(m => m.PrimaryTitle));
                 Assert.Contains("DEF Path3Copy(", File.ReadAllText(h.Ram(ProductionAccess.TrajectoriesKrcFolder, "Path3Copy.src")));
                 vm.CommandDeleteTrajectory.Execute(production.Trajectories.Single(t => t.Name == "Path3Copy"));
                 h.Dialog<YesNoViewModel>().CommandYes.Execute(null);
@@ -242,6 +245,9 @@ namespace BelneVel.Tests.Part003Production
                 Assert.Equal("Path3", global.Name);
                 Assert.True(File.Exists(global.KrcModulPath + ".src"));
                 Assert.Equal(new[] { "Foreign.src" }, h.RamTrajectories());
+                var model = vm.GlobalTrajectories.Single();
+                Assert.Equal((global, true, production.Name), (model.Trajectory, model.IsCommonTraj, model.CommonProductions));
+                Assert.True(changed.Contains(nameof(vm.Trajectories)) && changed.Contains(nameof(vm.GlobalTrajectories)));
 
                 vm.CommandTransfertToLocal.Execute(global);
                 h.Dialog<NewTrajectoryViewModel>().CommandOK.Execute(null);

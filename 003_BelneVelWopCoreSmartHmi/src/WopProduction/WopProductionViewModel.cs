@@ -89,6 +89,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
             // Edits made in the editor meanwhile are in the controller's memory only.
             UpdateProductionFromRam();
             DataBase.Load();
+            FirePropertyChanged(nameof(Trajectories), nameof(GlobalTrajectories));
         }
 
         #region Properties
@@ -119,10 +120,18 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
                 if (currentProduction != value)
                 {
                     currentProduction = value;
-                    FirePropertyChanged(nameof(CurrentProduction));
+                    FirePropertyChanged(nameof(CurrentProduction), nameof(Trajectories));
                 }
             }
         }
+
+        /// <summary>
+        /// The current production's trajectories and the global ones as the view lists them, made anew
+        /// whenever they may have changed: another current production, each operation, each connection.
+        /// </summary>
+        public IEnumerable<TrajectoryModel> Trajectories => CurrentProduction?.Trajectories.Select(t => new TrajectoryModel(this, t)).ToList();
+
+        public IEnumerable<TrajectoryModel> GlobalTrajectories => globalRepository?.Trajectories.Select(t => new TrajectoryModel(this, t)).ToList();
 
         public object CurrentDialogViewModel
         {
@@ -709,6 +718,7 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
             finally
             {
                 isBusy = false;
+                FirePropertyChanged(nameof(Trajectories), nameof(GlobalTrajectories));
             }
         }
 
