@@ -1,5 +1,5 @@
 // Stand-in for the HMI host program: start of part 003 (licence service, "move enable" key bar, message texts
-// service, message and "job robot" inline forms).
+// service, the licence and message views, message and "job robot" inline forms).
 using System;
 using System.IO;
 using System.Threading;
@@ -14,6 +14,7 @@ using BelneVel.SmartHMI.LegacySupport;
 using BelneVel.SmartHMI.UIFramework.Configuration;
 using BelneVel.WopCore.SmartHmi.StatusBars;
 using BelneVel.WopCore.SmartHmi.ViewModels;
+using BelneVel.WopCore.SmartHmi.Views;
 using WopCore.Contracts;
 
 namespace HmiHost
@@ -62,6 +63,9 @@ namespace HmiHost
       var messagesType = Type.GetType("BelneVel.WopCore.SmartHmi.ViewModels.WopMessageViewModel, BelneVel.WopCore.SmartHmi", true);
       WopMessages = Initialize((ViewModelBase)Activator.CreateInstance(messagesType, true));
       Services.AddService(messagesType, WopMessages);
+      AddView(WopLicenseViewModel.VIEW_SYSTEMNAME_CONFIG, nameof(WopLicenseView), WopLicense);
+      AddView("WopMessage", nameof(WopMessageView), WopMessages);
+      Console.WriteLine("Licence view model: its reactions (override cap, message 205, licence view, drive detection) need WPF (Application.Current), not here");
       RegisterInlineForm("WopMessage", "BelneVel.WopCore.SmartHmi.InlineForms.WopMessageInlineForm, BelneVel.WopCore.SmartHmi",
         "DialogMessage", "NotifyMessage", "StateMessage", "QuitMessage", "DelStateMessage");
       RegisterInlineForm("WopWork", "BelneVel.WopCore.SmartHmi.InlineForms.WopWorkInlineForm, BelneVel.WopCore.SmartHmi", "WorkRobot");
@@ -77,6 +81,14 @@ namespace HmiHost
         Console.WriteLine("Licence of option WopCore (robot {0}): {1}", Robot.SerialNumber,
           licence.LicenseOptionOk("WopCore") == true ? "valid" : licence.LicenseOptionOk("WopCore") == false ? "not valid" : "not checked");
       };
+    }
+
+    /// <summary>Opening the view (by its system name) connects the host's view model. The view is WPF, which Mono
+    /// cannot load (and a failed load of one view type hides the failure of the next), so it is only named here.</summary>
+    private void AddView(string systemName, string view, ViewModelBase viewModel)
+    {
+      Views.ViewModels[systemName] = viewModel;
+      Console.WriteLine("View {0} ({1}, WPF: not loaded here): view model {2}", systemName, view, viewModel.GetType().Name);
     }
 
     /// <summary>Registers a host service unless the host already has one of that type.</summary>

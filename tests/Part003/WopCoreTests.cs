@@ -96,6 +96,19 @@ namespace BelneVel.Tests.Part003
       Assert.False(File.Exists(licenceFile));
     }
 
+    [Fact]
+    public void OpeningTheLicenceAndMessageViewsConnectsTheHostsViewModels()
+    {
+      File.Delete(licenceFile);
+      Start();
+      ILicenseCoreManager manager = ((ILicenseCoreProvider)host.WopLicense).LicenseManager;
+      File.WriteAllText(licenceFile, "not a licence");
+      // Both connections go on into WPF: the licence view model's reactions, the message view model's command refresh.
+      Assert.Throws<FileNotFoundException>(() => host.Views.OpenView(WopLicenseViewModel.VIEW_SYSTEMNAME_CONFIG));
+      Assert.Equal(LicenseStatus.LicenseFileNotCorrect, ((LicenseResult)manager.GetType().GetProperty("LicenseResult").GetValue(manager)).Status);
+      Assert.Contains("WopMessageViewModel.OnConnected", Assert.Throws<FileNotFoundException>(() => host.Views.OpenView("WopMessage")).StackTrace);
+    }
+
     private object Call(string method, params object[] args) =>
       host.WopMessages.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.WopMessages, args);
 
