@@ -1,7 +1,6 @@
 // Stand-in for the HMI host program: start of part 003 (licence service, "move enable" key bar, message texts
 // service, the licence and message views, message and "job robot" inline forms).
 using System;
-using System.IO;
 using System.Threading;
 using Ade.Components.Design;
 using BelneVel.AtomsServicesInterfaces;

@@ -1,7 +1,6 @@
 // Stand-in for the HMI host program: start of part 003's production screen (its view model and the WopCore
 // service), called from StartPart003.
 using System;
-using System.IO;
 using BelneVel.Common.Configuration;
 using BelneVel.KRCModel.Robot.Interpreter;
 using BelneVel.WopCore.SmartHmi.Services;
