@@ -13,9 +13,9 @@ namespace BelneVel.Variables.SmartHmi.Configuration
     [Serializable]
     public class LuxuriousConfiguration : BaseConfigData
     {
-        private int rowCount;
-        private int columnCount;
-        private string programName;
+        private int rowCount = -1;
+        private int columnCount = -1;
+        private string programName = "Program";
         /// <summary>
         /// These initial values are used when no file exists. An element missing from the file
         /// keeps this initial value.
@@ -30,7 +30,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
         /// The good value color key
         /// </summary>
         private string goodValueStringColor = "#376092";
-        private string localPath;
+        private string localPath = "%local";
 
         /// <summary>
         /// Row Count.
@@ -96,7 +96,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
         /// Check all cycle timer.
         /// </summary>
         [XmlElement(ElementName = "ChangeGroupTimerValue")]
-        [DefaultValue(250)]
+        [DefaultValue(500)]
         public int GroupTimerValue
         {
             get
