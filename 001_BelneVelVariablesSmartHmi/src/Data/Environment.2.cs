@@ -108,7 +108,7 @@ namespace BelneVel.Variables.SmartHmi.Data
         {
             get
             {
-                if (pluginResources == null && !string.IsNullOrEmpty(this.PluginTechnologyName))
+                if (pluginResources == null && !string.IsNullOrEmpty(this.PluginTechnologyFolder))
                 {
                     // For plugin "X" the candidate resource names are "Variables.X" and "XCfg".
                     // When both kxr files exist, the Cfg one is checked second and wins.
