@@ -176,8 +176,8 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
         }
 
         /// <summary>
-        /// The result is cached until RefreshList clears it. SelectedFilter must be set first,
-        /// because its Name is read without a null check.
+        /// The result is cached until RefreshList clears it. While SelectedFilter is not set, an
+        /// empty list is returned and nothing is cached.
         /// </summary>
         public IEnumerable<ParameterModelBase> ElementsFiltered
         {
@@ -185,6 +185,10 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
             {
                 if (elementsFiltered == null)
                 {
+                    if (this.SelectedFilter == null)
+                    {
+                        return Enumerable.Empty<ParameterModelBase>();
+                    }
                     // A filter whose name matches the technology name shows every element. Any
                     // other filter shows only the elements of its own group, matched without
                     // regard to case.
