@@ -260,8 +260,9 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                 content.Close(true);
                 LuxuriousViewModel.trace.WriteLine("End Save Signal:{0} in {1}", this.KrlSignal.Id.Name, path);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LuxuriousViewModel.trace.WriteLine("Write Signal failed: {0}", ex.Message);
             }
         }
     }
@@ -456,7 +457,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
         public override void WriteValue()
         {
             // The declaration's items are replaced in memory before the file write. If the write
-            // fails silently, memory and file disagree.
+            // fails, the error is logged and memory and file disagree.
             if (!HasError)
             {
                 this.KrlEnumeration.Items.Clear();
@@ -483,8 +484,9 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                     content.Close(true);
                     LuxuriousViewModel.trace.WriteLine("End Save Enum:'{0}' in {1}", this.KrlEnumeration.Name, path);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LuxuriousViewModel.trace.WriteLine("Write Enum failed: {0}", ex.Message);
                 }
             }
         }
