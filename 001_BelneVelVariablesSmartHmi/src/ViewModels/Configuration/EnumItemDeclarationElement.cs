@@ -73,12 +73,12 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                     bool allow = false;
                     if (parent.Items != null && parent.Items.Count > 0)
                     {
-                        // Editing is allowed when at least one non-empty parent value differs from
+                        // Editing is allowed when every non-empty parent value differs from
                         // this item, ignoring case; with an empty or missing item list editing is
                         // always allowed.
                         allow = parent.Items.Select(elem => elem.Value as string).
                         Where(val => !string.IsNullOrEmpty(val)).
-                        Any(enumStr => !string.Equals(enumStr, CurrentValue, StringComparison.InvariantCultureIgnoreCase));
+                        All(enumStr => !string.Equals(enumStr, CurrentValue, StringComparison.InvariantCultureIgnoreCase));
                     }
                     else
                         allow = true;
