@@ -28,8 +28,8 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
         {
             // Value "" marks "no image"; GetDataFromValue returns it for an empty stored string.
             Def_NoImage = new ImageData() { Source = new BitmapImage(new Uri("/BelneVel.Variables.SmartHmi;component/Resources/NoImage.png", UriKind.RelativeOrAbsolute)), Value = "" };
-            // Returned when the stored name matches no single file; its null Value makes
-            // ValidValue throw if it is checked.
+            // Returned when the stored name matches no single file; its Value is null, so
+            // ValidValue skips the length check for it.
             Def_Unknow = new ImageData() { Source = new BitmapImage(new Uri("/BelneVel.Variables.SmartHmi;component/Resources/UnknowImage.png", UriKind.RelativeOrAbsolute)), Value = null };
         }
 
@@ -110,7 +110,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                 maxValue = ((int)this.Configuration.MaxValue);
             }
             ImageData data = (value as ImageData);
-            if (data.Value.Length > maxValue)
+            if (data.Value != null && data.Value.Length > maxValue)
                 return "UpperOutOfRangeChar";
 
             return null;
