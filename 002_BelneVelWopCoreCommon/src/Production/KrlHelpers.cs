@@ -96,10 +96,10 @@ namespace BelneVel.WopCore.Common.Production
             lines.RemoveRange(0, linesComments.Count);
             foreach (var att in attributes)
             {
-                // Every header line containing the key anywhere is dropped, not just the matching
-                // &PARAM line. The new "&PARAM key = value" line is then added at the end of the
-                // header.
-                linesComments.RemoveAll(a => a.Contains(att.Key));
+                // Only the &PARAM line whose key equals this key is dropped. The new
+                // "&PARAM key = value" line is then added at the end of the header.
+                linesComments.RemoveAll(a => a.Trim().StartsWith("&PARAM", StringComparison.InvariantCultureIgnoreCase)
+                    && a.Trim().Substring("&PARAM".Length).Split('=')[0].Trim().Equals(att.Key, StringComparison.InvariantCultureIgnoreCase));
                 linesComments.Add("&PARAM " + att.Key + " = " + att.Value);
             }
             lines.InsertRange(0, linesComments);
