@@ -75,7 +75,7 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
 
             try
             {
-                fs = new FileStream(filename, FileMode.Open);
+                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 // On failure, result keeps the object that was passed in.
                 result = xmlSerializer.Deserialize(fs);
                 // Closing here and again in finally is harmless, because closing a stream a second
