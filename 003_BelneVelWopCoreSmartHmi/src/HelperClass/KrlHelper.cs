@@ -532,13 +532,13 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
                     return KrlVariableTypes.Undefined;
                 }
 
-                // The controller's type name is uppercased and prefixed to match the enum member
-                // names, e.g. "int" gives "#TYP_INT".
-                string resKey = "#TYP_" + result.ToUpper();
+                // The controller's type name, without a leading #, is matched case-insensitively
+                // against the enum member names, e.g. "int" gives Int.
+                string resKey = result.Trim().TrimStart('#').ToUpper();
 
                 try
                 {
-                    res = (KrlVariableTypes)Enum.Parse(typeof(KrlVariableTypes), resKey);
+                    res = (KrlVariableTypes)Enum.Parse(typeof(KrlVariableTypes), resKey, true);
                     if (KrlVariableTypes.Undefined == res)
                     {
                         // When the type cannot be resolved, the variable's current value is read
