@@ -492,14 +492,16 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
 
             // ecriture du Content pour le message et les SK
             AddMessageText(parameters.MessageNumber, parameters.MessageText,ConvertMessageType(parameters.MessageType));
-            // Only non-empty answers are written. Clearing an answer leaves its old text in the
-            // store untouched.
+            // Only non-empty answers are written. Clearing an answer empties its stored text in
+            // the current language.
             if (parameters.MessageType == FormType.DialogMessage)
             {
                 for (int i = 1; i <= 7; i++)
                 {
                     if(!string.IsNullOrEmpty(parameters.SksValue[i-1]))
                         AddUiText(parameters.SksKey[i - 1], parameters.SksValue[i - 1]);
+                    else if (!string.IsNullOrEmpty(GetUiText(parameters.SksKey[i - 1])))
+                        AddUiText(parameters.SksKey[i - 1], "");
                 }
             }
 
@@ -922,7 +924,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
         private int GetFirstEmptyKxr()
         {
             // A message counts as free only if it exists and every language text is "libre" or
-            // "free", ignoring case. A number with no stored element is skipped. If nothing is
+            // "free", ignoring case. A number with no stored element is free. If nothing is
             // free, 1 is used.
             if (WopUserModuleKxr.HasElements)
             {
@@ -930,7 +932,9 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 {
                     var messageKeyToCheck = GetMessageSrcKey(i);
                     var contentToChec = WopUserModuleKxr.GetElementByKey(messageKeyToCheck);
-                    if (contentToChec != null)
+                    if (contentToChec == null)
+                        return i;
+                    else
                     {
                         bool vide = contentToChec.TextElements.Select(txtelem => txtelem.Content.ToLower()).All(content => (content == "libre" || content == "free"));
 
