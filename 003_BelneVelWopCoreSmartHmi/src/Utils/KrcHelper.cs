@@ -63,7 +63,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
                     // A leading "#" marks an enum result.
                     if (eval.StartsWith("#"))
                     {
-                        value = flag;
+                        value = eval;
                         flag = ExpressionBaseTypeFlags.Expression | ExpressionBaseTypeFlags.Enum;
                     }
                     else if (eval.StartsWith("\"") && eval.EndsWith("\""))
