@@ -17,6 +17,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
     {
         private static BelneVel.Krl.Parsing.KrlModel _krlModel;
         private static MessageHandler _krlmessage;
+        private static readonly object _loadLock = new object();
         /// <summary>
         /// Runs the first Load on a thread-pool thread so the caller does not wait for the
         /// directory scan and parsing. EndInvoke in the callback completes the asynchronous call;
@@ -24,7 +25,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         /// </summary>
         internal static void Initialize()
         { 
-            Func<bool> asyncLoad = new Func<bool>(KrlModel.Load);
+            Func<bool> asyncLoad = new Func<bool>(() => { lock (_loadLock) { return KrlModel.Load(); } });
             asyncLoad.BeginInvoke(delegate (IAsyncResult asyncResult)
             {
                 AsyncResult result = (AsyncResult)asyncResult;
@@ -144,18 +145,24 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         /// </summary>
         public static IEnumerable<string> GetAllFunctionsName()
         {
-            Load();
-            IEnumerable<string> fct = _krlModel.GetFunctions().Where(f => f.IsMainfunction || f.Global).Select(f => f.Name).ToList();
-            return fct;
+            lock (_loadLock)
+            {
+                Load();
+                IEnumerable<string> fct = _krlModel.GetFunctions().Where(f => f.IsMainfunction || f.Global).Select(f => f.Name).ToList();
+                return fct;
+            }
         }
         public static IEnumerable<string> GetGlobalVariableName()
         {
-            Load();
-            IEnumerable<Krl.Contexts.ContextDeclaration> allGlobalDeclaration = _krlModel.Modules.SelectMany(module => module.GetGlobalDeclarations());
-            // The query is lazy and runs against the model each time the result is enumerated.
-            // Only ContextId declarations yield names.
-            IEnumerable<string> globalVariableNamee = allGlobalDeclaration.OfType<Krl.Contexts.ContextId>().Select(v => v.Id.Name);
-            return globalVariableNamee;
+            lock (_loadLock)
+            {
+                Load();
+                IEnumerable<Krl.Contexts.ContextDeclaration> allGlobalDeclaration = _krlModel.Modules.SelectMany(module => module.GetGlobalDeclarations());
+                // The names are materialised right after the reload.
+                // Only ContextId declarations yield names.
+                IEnumerable<string> globalVariableNamee = allGlobalDeclaration.OfType<Krl.Contexts.ContextId>().Select(v => v.Id.Name).ToList();
+                return globalVariableNamee;
+            }
         }      
         /// <summary>
         /// A null, empty or whitespace-only name returns false without reloading. The match is
