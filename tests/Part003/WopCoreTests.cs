@@ -159,6 +159,11 @@ namespace BelneVel.Tests.Part003
       ((System.Windows.Input.ICommand)host.WopMessages.GetType().GetProperty("CancelEditCommand").GetValue(host.WopMessages)).Execute(message);
       Assert.Equal("Door %1 open", message.Message);
       Assert.Equal("$IN[5] AND NOT $IN[6]", message.Equation);
+
+      // Stopped by the user after the save, the interpreter is not started when the view closes.
+      interpreter.Stop();
+      Call("OnDisconnecting");
+      Assert.Equal(ProStates.Stopped, interpreter.ProgramState);
     }
   }
 }

@@ -144,6 +144,7 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             // message is being edited.
             refreshEquationsTimer.Interval = TimeSpan.FromMilliseconds(500);
             refreshEquationsTimer.Tick += onRefreshEquationsTick;
+            if (Editing && SelectedElement is MessageSub) refreshEquationsTimer.Start();
         }
 
         protected override void OnDisconnecting()
@@ -152,6 +153,12 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             CultureSwitch.CultureChanged -= OnCultureChanged;
             LegacyKRCInterface.Robot.ModeOperationChanged -= OnModeOperationChanged;
             LegacyKRCInterface.Robot.Interpreters[InterpreterTypes.Program].ProgramStateChanged -= OnProgramStateChanged;
+
+            if (refreshEquationsTimer != null)
+            {
+                refreshEquationsTimer.Stop();
+                refreshEquationsTimer.Tick -= onRefreshEquationsTick;
+            }
 
             // The filter list is rebuilt from the resources the next time the view connects.
             availableFilters = null;
@@ -837,12 +844,10 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             // Stop  message interpreter
             messageInterpreter = LegacyKRCInterface.Robot.Interpreters[MessageHelper.MessageInterpreterIndex];
 
-            // The previous state is recorded only when the interpreter is not idle. If it is idle,
-            // messageInterOldState keeps the value from an earlier stop.
+            // The previous state is recorded on every stop, including when the interpreter is idle.
+            messageInterOldState = messageInterpreter.ProgramState;
             if (messageInterpreter.ProgramState != ProStates.Idle)
             {
-                messageInterOldState = messageInterpreter.ProgramState;
-
                 // A running interpreter is stopped before it is cancelled. A stopped or otherwise
                 // non-idle one is only cancelled.
                 if (messageInterpreter.ProgramState == ProStates.Running)
@@ -867,6 +872,7 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 // started twice.
                 messageInterpreter.Start();
             }
+            messageInterOldState = ProStates.Idle;
         }
 
         /// <summary>
