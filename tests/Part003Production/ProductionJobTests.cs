@@ -224,9 +224,14 @@ namespace BelneVel.Tests.Part003Production
                 Assert.Equal("Foreign", add.Text);
                 add.CommandOK.Execute(null);
 
+                // With no template left on the controller a path can still be renamed.
+                foreach (var file in Directory.GetFiles(Path.Combine(vm.DataBase.DataFolder, "TrajectoriesTemplates")))
+                    File.Delete(file);
+                vm.DataBase.TrajectoryTemplateRepository.Load();
                 vm.CommandRenameTrajectory.Execute(path);
                 var rename = h.Dialog<NewTrajectoryViewModel>();
                 rename.Text = "Path3";
+                Assert.True(rename.CommandOK.CanExecute(null));
                 rename.CommandOK.Execute(null);
                 vm.CommandDuplicateTrajectory.Execute(path);
                 h.Dialog<NewTrajectoryViewModel>().CommandOK.Execute(null);

@@ -418,7 +418,8 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
 
         private bool onCanExecuteOK()
         {
-            bool choice = (ByImportMode  && SelectedTrajectory != null)
+            bool choice = !IsCreateMode
+                       || (ByImportMode  && SelectedTrajectory != null)
                        || (ByTemplateMode && SelectedTemplate != null);
 
             // An empty error text means the name is accepted.
