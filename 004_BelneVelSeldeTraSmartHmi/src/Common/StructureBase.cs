@@ -61,8 +61,11 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
 
             foreach (string item in elements)
             {
-                string[] part = item.Trim().Split(' ');
-                items.Add(part[0].Trim(), part[1].Trim());
+                string[] part = item.Trim().Split(new[] { ' ' }, 2);
+                string name = part[0].Trim();
+                if (name.EndsWith("[]"))
+                    name = name.Substring(0, name.Length - 2);
+                items.Add(name, part[1].Trim().Trim('"'));
             }
 
             PropertyInfo[] properties = GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
@@ -148,7 +151,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
                         }
                         else if (krlEntryAttribute.ConvertToString)
                         {
-                            var constant = new ConstantCustom(Convert.ToString(propertyInfo.GetValue(this, null),
+                            var constant = new ConstantString(Convert.ToString(propertyInfo.GetValue(this, null),
                                 CultureInfo.InvariantCulture));
                             component.Constant = constant;
 
