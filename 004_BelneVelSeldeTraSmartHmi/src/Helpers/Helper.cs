@@ -111,7 +111,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         /// <summary>
         /// Regular expression to check if the name given of a point is valid
         /// </summary>
-        private const string REGEX_POINT_NAME = @"[\w\d]{1,23}";
+        private const string REGEX_POINT_NAME = @"^[\w\d]{1,23}\z";
 
         /// <summary>
         /// Regular expression to check if globalsPoints variable file is selected
@@ -698,7 +698,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         /// <remarks> Point name has to be 1-23 chars length. Precluded chars are ".,[],)"</remarks>
         public static bool IsPointNameValid(string pointName)
         {
-            // The pattern is not anchored, so any name holding at least one word character passes.
+            // The pattern is anchored, so the whole name must be 1 to 23 word characters.
             return Regex.IsMatch(pointName, REGEX_POINT_NAME);
         }
 
