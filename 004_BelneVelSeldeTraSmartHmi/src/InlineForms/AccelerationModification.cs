@@ -3,6 +3,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
     using BelneVel.Krl;
     using System;
     using System.Text;
+    using System.Globalization;
     using System.Windows.Controls;
     using System.Collections.Generic;
     using BelneVel.Common.Technology.Krl;
@@ -291,11 +292,11 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
         /// <returns>Una instrucción KRL con los dos parámetros.</returns>
         private BelneVel.Krl.Call GenerateSimpleBody()
         {
-            // Both arguments are written as raw identifiers, so a number or a variable name passes
-            // through unchanged. Value 50 with PTP gives AccModif(50, #PTP_); the argument order
-            // is value first, then motion type.
+            // Both arguments are written as identifiers; a variable name passes through unchanged
+            // and a number is written with the invariant decimal separator. Value 50 with PTP
+            // gives AccModif(50, #PTP_); the argument order is value first, then motion type.
             object[] parameters = new object[2];
-            parameters[0] = new BelneVel.Krl.Id(this.FieldValueModif.Value);
+            parameters[0] = new BelneVel.Krl.Id(this.IsFloat() ? Convert.ToSingle(this.FieldValueModif.Value).ToString(CultureInfo.InvariantCulture) : this.FieldValueModif.Value);
             parameters[1] = new BelneVel.Krl.Id(this.FieldMotionType.Value);
             BelneVel.Krl.Call statement = new BelneVel.Krl.Call("AccModif", parameters);
             return statement;
