@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -281,9 +282,10 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
 		private Call GenerateSimpleBody()
 		{
-			// Both the value and the motion type are written as identifiers, exactly as they were
-			// entered.
-			Call statementBody = new Call("ApproxModif", new Id(FieldValueModif.Value), new Id(FieldMotionType.Value));
+			// Both the value and the motion type are written as identifiers; a numeric value is
+			// written with the invariant decimal separator, anything else exactly as entered.
+			string value = IsFloat() ? Convert.ToSingle(FieldValueModif.Value).ToString(CultureInfo.InvariantCulture) : FieldValueModif.Value;
+			Call statementBody = new Call("ApproxModif", new Id(value), new Id(FieldMotionType.Value));
 			return statementBody;
 		}
 
