@@ -79,6 +79,8 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 			Parameters.AddOrChange("EndPoint", "P1");
 			Parameters.AddOrChange("HelpPoint", "PA");
 			Parameters.AddOrChange("Cont", false);
+			Parameters.AddOrChange("IsGlobal", false);
+			Parameters.AddOrChange("ExternalTcp", false);
 			
 			if (parameters.ContainsKey("MoveType"))
 			{
@@ -232,6 +234,16 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 				parameters.Add("HelpPoint", Parameters.GetValue<string>("HelpPoint"));
 			}
 			parameters.Add("Cont", Parameters.GetValue<string>("Cont"));
+			if (Parameters.ContainsKey("Tool"))
+			{
+				parameters.Add("Tool", Parameters.GetValue<string>("Tool"));
+			}
+			if (Parameters.ContainsKey("Base"))
+			{
+				parameters.Add("Base", Parameters.GetValue<string>("Base"));
+			}
+			parameters.Add("IsGlobal", Parameters.GetValue<bool>("IsGlobal").ToString());
+			parameters.Add("ExternalTcp", Parameters.GetValue<bool>("ExternalTcp").ToString());
 			return parameters;
 		}
 
