@@ -120,7 +120,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
             if (IsFloatVelocity())
             {
                 //if float check inrange
-                if (Convert.ToSingle(FieldVelocity.Value) <= 0 || Convert.ToSingle(FieldVelocity.Value) > 100)
+                if (Convert.ToSingle(FieldVelocity.Value, CultureInfo.InvariantCulture) <= 0 || Convert.ToSingle(FieldVelocity.Value, CultureInfo.InvariantCulture) > 100)
                 {
                     MessageBoxButtons answer = Messages.ShowMessageBox("SeldeTraName", "MessageSpeedValueFalse", MessageBoxButtons.OK, MessageBoxSymbols.Warning);
                     return false;
@@ -582,8 +582,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
         {
             // There are nine arguments, and the order is fixed by the called routine: direction,
             // frame, base, tool, distance, velocity, interrupt number, sensor number, sensor type.
-            // Each is an Id, so the text is written as it stands. A velocity entered as a variable
-            // name appears unquoted, as in SearchAndStop(#X,#BASE,1,1,100,100,...).
+            // Each is an Id, so the text is written as it stands; a numeric distance or velocity
+            // is written in invariant notation. A velocity entered as a variable name appears
+            // unquoted, as in SearchAndStop(#X,#BASE,1,1,100,100,...).
             object[] args = new object[9];
             args[0] = new Id(FieldDirection.Value);
             args[1] = new Id(FieldAlongFrame.Value);
@@ -603,8 +604,8 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 args[3] = new Id(FieldTool.Value);
             }
 
-            args[4] = new Id(FieldSearchDist.Value);
-            args[5] = new Id(FieldVelocity.Value);
+            args[4] = new Id(IsFloatSearchDist() ? Convert.ToSingle(FieldSearchDist.Value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : FieldSearchDist.Value);
+            args[5] = new Id(IsFloatVelocity() ? Convert.ToSingle(FieldVelocity.Value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : FieldVelocity.Value);
 
             //Ajout Struc sensor dans la code
             args[6] = new Id(OptionsSensor.InterruptNum.ToString());
