@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 
 using BelneVel.Common.Technology;
 using FileWork = BelneVel.Common.Technology.TechHandler2.FileWork;
@@ -299,9 +300,10 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
 		private Call GenerateSimpleBody()
 		{
-			// Both arguments are emitted as raw identifiers, so a variable name, a number or
-			// "#LIN_" appears verbatim in the call.
-			Call statementBody = new Call("SpeedModif", new Id(FieldValueModif.Value), new Id(FieldMotionType.Value));
+			// Both arguments are emitted as raw identifiers, so a variable name or "#LIN_"
+			// appears verbatim in the call; a number is written in invariant notation.
+			string valueText = IsFloat() ? Convert.ToSingle(FieldValueModif.Value).ToString(CultureInfo.InvariantCulture) : FieldValueModif.Value;
+			Call statementBody = new Call("SpeedModif", new Id(valueText), new Id(FieldMotionType.Value));
 			return statementBody;
 		}
 
