@@ -337,6 +337,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 string pointNameValue = Parameters.GetValue<string>("EndPoint");
                 bool isGlobal = Helper.isGlobalVariable(Variables, pointNameValue);
                 Parameters.AddOrChange("IsGlobal", isGlobal);
+                optionsStructure.IsGlobal = isGlobal;
             }
 
             if (parameters.ContainsKey("CoordsType"))
