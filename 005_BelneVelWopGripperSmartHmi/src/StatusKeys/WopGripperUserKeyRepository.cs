@@ -983,8 +983,8 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
                             Action1GripperKey_View.SetImage(LayoutPosition.Center, BdImages[DefaultNone].Image);
                             Action1GripperKey_View.SetText(LayoutPosition.Center, ActionName(1));
                         }
-                        memNameAction1 = ActionName(1);
-                        memImage1 = ImageName(1);
+                        memNameAction1 = ActionName(1) ?? "";
+                        memImage1 = ImageName(1) ?? "";
                     }
 
                     if (!memNameAction2.Equals(ActionName(2), StringComparison.InvariantCultureIgnoreCase)
@@ -1000,8 +1000,8 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
                             Action2GripperKey_View.SetImage(LayoutPosition.Center, BdImages[DefaultNone].Image);
                             Action2GripperKey_View.SetText(LayoutPosition.Center, ActionName(2));
                         }
-                        memImage2 = ImageName(2);
-                        memNameAction2 = ActionName(2);
+                        memImage2 = ImageName(2) ?? "";
+                        memNameAction2 = ActionName(2) ?? "";
                     }
 
                     if (Action3Enable)
@@ -1019,8 +1019,8 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
                                 Action3GripperKey_View.SetImage(LayoutPosition.Center, BdImages[DefaultNone].Image);
                                 Action3GripperKey_View.SetText(LayoutPosition.Center, ActionName(3));
                             }
-                            memImage3 = ImageName(3);
-                            memNameAction3 = ActionName(3);
+                            memImage3 = ImageName(3) ?? "";
+                            memNameAction3 = ActionName(3) ?? "";
                             Action3Displayed = true;
                         }
                         Action3Cleared = false;
@@ -1049,7 +1049,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
                             SelectGripperKey_View.SetImage(LayoutPosition.Center, BdImages[DefaultNone].Image);
                             SelectGripperKey_View.SetText(LayoutPosition.Center, GripperName);
                         }
-                        memNameGrip = GripperName;
+                        memNameGrip = GripperName ?? "";
                     }
                     RefreshLeds();
                     RefreshKeysEnable();
