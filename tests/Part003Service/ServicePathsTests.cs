@@ -151,6 +151,8 @@ namespace BelneVel.Tests.Part003Service
         System.Threading.Thread.Sleep(50);
       dialog.Text = "inspect";
       Assert.Equal(("TS-TrajectoryNameWrong", false), (dialog.ErrorText, dialog.CommandOK.CanExecute(null)));
+      dialog.Text = "WopUserSps";
+      Assert.Equal("TS-TrajectoryNameWrong", dialog.ErrorText);
     }
 
     [Fact]
