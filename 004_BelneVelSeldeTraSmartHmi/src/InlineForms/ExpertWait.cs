@@ -3,6 +3,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
     using BelneVel.Krl;
     using System;
     using System.Text;
+    using System.Globalization;
     using System.Windows.Controls;
     using System.Collections.Generic;
     using BelneVel.Common.Technology.Krl;
@@ -419,9 +420,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
             {
                 case "1":
                     // Message number and timeout are written unquoted, so they may be numbers or
-                    // variable names. The equation appears twice: quoted here, and as a plain
-                    // expression in ExpertWait.
-                    sb.AppendFormat("ExpertWaitInit({0},{1},\"{2}\")", (this.FieldMessageNum.Value), (this.FieldTimeout.Value), (this.FieldEquation.Value));
+                    // variable names; a numeric timeout is written in invariant notation. The
+                    // equation appears twice: quoted here, and as a plain expression in ExpertWait.
+                    sb.AppendFormat("ExpertWaitInit({0},{1},\"{2}\")", (this.FieldMessageNum.Value), (this.IsFloatTimeout() ? Convert.ToSingle(this.FieldTimeout.Value).ToString(CultureInfo.InvariantCulture) : this.FieldTimeout.Value), (this.FieldEquation.Value));
                     break;
                 case "2":
                     sb.AppendFormat("ExpertWait({0})", this.FieldEquation.Value);
