@@ -54,7 +54,7 @@ namespace BelneVel.Variables.SmartHmi.Helper
             FileStream fs = null;
             try
             {
-                fs = new FileStream(filename, FileMode.Open);
+                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 // On failure result is not assigned and keeps the instance the caller passed in.
                 result = xs.Deserialize(fs);
                 fs.Close();
@@ -86,7 +86,7 @@ namespace BelneVel.Variables.SmartHmi.Helper
             FileStream fs = null;
             try
             {
-                fs = new FileStream(filename, FileMode.Open);
+                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
                 result = (T)xs.Deserialize(fs);
                 fs.Close();
             }
