@@ -99,10 +99,10 @@ namespace BelneVel.WopLoadData.SmartHmi.InlineForms
                     if (Module.CursorWasOnClosedFoldOnOpening)
                     {
                         // Fold verschieben, wenn Methode auf geschlossenem Fold ausgeführt wird
-                        int numberinsertedlines = Module.InsertLinesAfterCurrentFold(krlcode);
-                        // The cursor is placed one line past the count of inserted lines that
+                        int endLine = Module.InsertLinesAfterCurrentFold(krlcode);
+                        // The cursor is placed one line past the line index that
                         // InsertLinesAfterCurrentFold returns.
-                        Module.LineCursorIsOn = numberinsertedlines + 1;
+                        Module.LineCursorIsOn = endLine + 1;
                     }
                     else
                     {

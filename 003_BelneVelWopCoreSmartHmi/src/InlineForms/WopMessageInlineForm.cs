@@ -181,8 +181,8 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             {
                 // On a closed fold the new instruction goes after the whole fold, not inside it.
                 // The cursor is then placed on the line after the returned index.
-                int lines = Module.InsertLinesAfterCurrentFold(text);
-                Module.LineCursorIsOn = lines + 1;
+                int endLine = Module.InsertLinesAfterCurrentFold(text);
+                Module.LineCursorIsOn = endLine + 1;
             }
             else
             {

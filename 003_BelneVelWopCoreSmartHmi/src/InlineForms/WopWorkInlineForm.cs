@@ -116,10 +116,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 {
                     if (Module.CursorWasOnClosedFoldOnOpening)
                     {
-                        int lines = Module.InsertLinesAfterCurrentFold(str);
-                        // The cursor goes to the line after the count that
+                        int endLine = Module.InsertLinesAfterCurrentFold(str);
+                        // The cursor goes to the line after the index that
                         // InsertLinesAfterCurrentFold returns.
-                        Module.LineCursorIsOn = lines + 1;
+                        Module.LineCursorIsOn = endLine + 1;
                     }
                     else
                     {

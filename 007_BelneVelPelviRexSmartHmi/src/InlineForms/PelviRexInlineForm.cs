@@ -117,8 +117,8 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
         else if (Module.CursorWasOnClosedFoldOnOpening)
         {
           // The cursor moves to the line after the inserted index, not onto the index itself.
-          int newlyInstertedLineIndex = Module.InsertLinesAfterCurrentFold(resultKrl);
-          Module.LineCursorIsOn = newlyInstertedLineIndex + 1;
+          int newlyInsertedLineIndex = Module.InsertLinesAfterCurrentFold(resultKrl);
+          Module.LineCursorIsOn = newlyInsertedLineIndex + 1;
         }
         else
         {
