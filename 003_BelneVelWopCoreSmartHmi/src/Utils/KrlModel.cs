@@ -101,8 +101,8 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         }
         private static void AddKrlFile(string krlFilePath)
         {
-            string virtualFilePath = krlFilePath;
             string realFilePath = krlFilePath;
+            string virtualFilePath = krlFilePath;
             // Path.GetExtension returns null only for a null path, so files listed by
             // Directory.GetFiles always pass the check.
             string extension = Path.GetExtension(krlFilePath);
@@ -110,19 +110,19 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             {
                 if (extension.Equals(".Dat", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    realFilePath = krlFilePath;
+                    virtualFilePath = krlFilePath;
                 }
                 if (extension.Equals(".Src", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    realFilePath = krlFilePath;
+                    virtualFilePath = krlFilePath;
                 }
                 if (extension.Equals(".Sub", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Only .sub gets a changed path, e.g. "...\X.sub" becomes "...\X.src". Other
                     // extensions keep the path unchanged.
-                    realFilePath = Path.ChangeExtension(krlFilePath, "src");
+                    virtualFilePath = Path.ChangeExtension(krlFilePath, "src");
                 }
-                KrlfileInfo krlfileInfo = new KrlfileInfo(virtualFilePath, realFilePath);
+                KrlfileInfo krlfileInfo = new KrlfileInfo(realFilePath, virtualFilePath);
                 RegisteredFiles.Add(krlfileInfo);
                 _krlModel.AddModulePart(File.ReadAllText(krlfileInfo.RealFilePath), krlfileInfo.VirtualFilePath);
             }
