@@ -429,19 +429,19 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         /// rest is parsed without regard to case. Any read or parse failure maps to Unknown, which
         /// turns all LEDs off.
         /// </summary>
-        private GrippperStateType GripperState
+        private GripperStateType GripperState
         {
             get
             {
                 try
                 {
                     string state = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Control_Gripper[{GripperSelected}].State").TrimStart('#');
-                    return (GrippperStateType)Enum.Parse(typeof(GrippperStateType), state, true);
+                    return (GripperStateType)Enum.Parse(typeof(GripperStateType), state, true);
                 }
                 catch (Exception)
                 {
                 }
-                return GrippperStateType.Unknown;
+                return GripperStateType.Unknown;
             }
         }
         private bool ActualGripperEnable
@@ -1195,31 +1195,31 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         {
             if (GripperNbrConfig > 0)
             {
-                GrippperStateType gripState = GripperState;
+                GripperStateType gripState = GripperState;
                 switch (gripState)
                 {
-                    case GrippperStateType.Action1:
+                    case GripperStateType.Action1:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action2:
+                    case GripperStateType.Action2:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3:
+                    case GripperStateType.Action3:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action1_InProgress:
+                    case GripperStateType.Action1_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
@@ -1227,42 +1227,42 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
 
                         }
                         break;
-                    case GrippperStateType.Action2_InProgress:
+                    case GripperStateType.Action2_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3_InProgress:
+                    case GripperStateType.Action3_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action1_InFault:
+                    case GripperStateType.Action1_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action2_InFault:
+                    case GripperStateType.Action2_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3_InFault:
+                    case GripperStateType.Action3_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Unknown:
+                    case GripperStateType.Unknown:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);

@@ -5,7 +5,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
   /// <summary>
   /// Describes possible states of the gripper.
   /// </summary>
-  public enum GrippperStateType
+  public enum GripperStateType
   {
     /// <summary>
     /// Indicates that the state is not known.
