@@ -185,39 +185,39 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         {
             if (arg.Key == Action1GripperKey)
             {
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(1));
+                    return string.Format(confirmFormat, GripperName, ActionName(1));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
                 }
             }
             else if (arg.Key == Action2GripperKey)
             {
 
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(2));
+                    return string.Format(confirmFormat, GripperName, ActionName(2));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
                 }
             }
             else if (arg.Key == Action3GripperKey)
             {
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(3));
+                    return string.Format(confirmFormat, GripperName, ActionName(3));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
 
                 }
             }
@@ -607,10 +607,10 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
             // Runs only after userkeyBarCollection is assigned, so later reads of
             // UserkeyBarCollection do not rebuild the bars. It subscribes to bar changes, which is
             // what starts and stops the timer.
-            InitilizeGripperBarState();
+            InitializeGripperBarState();
         }
 
-        private void InitilizeGripperBarState()
+        private void InitializeGripperBarState()
         {
             SelectGripperKey_View.SetText(LayoutPosition.Center, GripperName);
 
@@ -834,20 +834,18 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         }
         private BitmapImage GetImage(int numAction)
         {
-            string imageActionPath = " ";
-            string imageActionPathSecondary = " ";
-            string actionNamePath = " ";
+            string imageName = " ";
+            string actionName = " ";
+            string gripperName = " ";
             if (numAction != 4)
             {
-                imageActionPath = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Image{numAction}[]").Trim('"');
-                imageActionPathSecondary = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Action{numAction}[]").Trim('"');
+                imageName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Image{numAction}[]").Trim('"');
+                actionName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Action{numAction}[]").Trim('"');
             }
-            actionNamePath = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].FullName[]").Trim('"');
+            gripperName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].FullName[]").Trim('"');
 
-            // Argument order is shuffled on purpose: the static overload takes (gripperName,
-            // actionName, imageAction), so FullName goes first, the Action{n} text second and the
-            // Image{n} text third. For key 4 only FullName is read, and the other two stay " ".
-            return GetImage(actionNamePath, imageActionPathSecondary, imageActionPath, ActualGripperEnable, numAction);
+            // For key 4 only FullName is read; the action and image names stay " ".
+            return GetImage(gripperName, actionName, imageName, ActualGripperEnable, numAction);
         }
 
         /// <summary>
