@@ -561,7 +561,7 @@ namespace BelneVel.WopGripper.SmartHmi.InlineForms
             // Transfert the type of inlineForm
             this.GripperIlf = (FormType)Enum.Parse(typeof(FormType), this.ProviderCommand, true);
             
-            // if not gripper(method GetGripperName) 
+            // No gripper configured (X_NberGripper_Config below 1): the form is not opened.
             if (this.ListGripper.Count == 0)
             {
                 Messages.ShowMessageBox("WopGripper", "FaultNoGripperConfigured", MessageBoxButtons.Ok, MessageBoxSymbols.Cancel);

@@ -801,8 +801,8 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
             }
             if (numAction == 4)
             {
-                // Null becomes "" so the file probe builds a path from the extension alone instead
-                // of failing on string concatenation.
+                // Null becomes "" because the name is used as a BdImages key, which cannot be null;
+                // the file probe then builds a path from the extension alone.
                 imageActionPathSecondary = gripperName ?? "";
                 actionNamePath = " ";
             }
@@ -926,7 +926,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         /// </summary>
         private void Timer_Tick(object sender, EventArgs e)
         {
-            //Clear keys if gripper untiliazable
+            // With no gripper configured (else branch below), the keys are cleared once.
             if (GripperNbrConfig > 0)
             {
                 if (!(ActualGripperEnable))
@@ -1185,7 +1185,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
 
 
         /// <summary>
-        /// Exactly one action LED reflects the gripper state: green when done, in-progress while
+        /// At most one action LED is lit (none for Unknown): green when done, in-progress while
         /// running, red on fault. Key 3's LED is touched only when the gripper type enables it.
         /// Nothing changes when no gripper is configured.
         /// </summary>
