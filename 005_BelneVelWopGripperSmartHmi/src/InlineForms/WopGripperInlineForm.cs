@@ -592,9 +592,6 @@ namespace BelneVel.WopGripper.SmartHmi.InlineForms
         /// <param name="transferParameters"></param>
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-            string IlfName = this.ProviderName;
-            string IlfCommand = this.ProviderCommand;
-
             try
             {
                 // A provider command that cannot be parsed falls back to Command. A Type stored in
