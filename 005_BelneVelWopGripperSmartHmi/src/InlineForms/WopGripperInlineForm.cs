@@ -561,7 +561,7 @@ namespace BelneVel.WopGripper.SmartHmi.InlineForms
             // Transfert the type of inlineForm
             this.GripperIlf = (FormType)Enum.Parse(typeof(FormType), this.ProviderCommand, true);
             
-            // if not gripper(method GetGripperName) 
+            // No gripper configured (X_NberGripper_Config below 1): the form is not opened.
             if (this.ListGripper.Count == 0)
             {
                 Messages.ShowMessageBox("WopGripper", "FaultNoGripperConfigured", MessageBoxButtons.Ok, MessageBoxSymbols.Cancel);
@@ -592,9 +592,6 @@ namespace BelneVel.WopGripper.SmartHmi.InlineForms
         /// <param name="transferParameters"></param>
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-            string IlfName = this.ProviderName;
-            string IlfCommand = this.ProviderCommand;
-
             try
             {
                 // A provider command that cannot be parsed falls back to Command. A Type stored in

@@ -185,39 +185,39 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         {
             if (arg.Key == Action1GripperKey)
             {
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(1));
+                    return string.Format(confirmFormat, GripperName, ActionName(1));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
                 }
             }
             else if (arg.Key == Action2GripperKey)
             {
 
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(2));
+                    return string.Format(confirmFormat, GripperName, ActionName(2));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
                 }
             }
             else if (arg.Key == Action3GripperKey)
             {
-                string formattedKey = ResourceAccessor.Strings[dial_ConfirmActionKey];
+                string confirmFormat = ResourceAccessor.Strings[dial_ConfirmActionKey];
                 try
                 {
-                    return string.Format(formattedKey, GripperName, ActionName(3));
+                    return string.Format(confirmFormat, GripperName, ActionName(3));
                 }
                 catch (Exception)
                 {
-                    return formattedKey;
+                    return confirmFormat;
 
                 }
             }
@@ -429,19 +429,19 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         /// rest is parsed without regard to case. Any read or parse failure maps to Unknown, which
         /// turns all LEDs off.
         /// </summary>
-        private GrippperStateType GripperState
+        private GripperStateType GripperState
         {
             get
             {
                 try
                 {
                     string state = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Control_Gripper[{GripperSelected}].State").TrimStart('#');
-                    return (GrippperStateType)Enum.Parse(typeof(GrippperStateType), state, true);
+                    return (GripperStateType)Enum.Parse(typeof(GripperStateType), state, true);
                 }
                 catch (Exception)
                 {
                 }
-                return GrippperStateType.Unknown;
+                return GripperStateType.Unknown;
             }
         }
         private bool ActualGripperEnable
@@ -607,10 +607,10 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
             // Runs only after userkeyBarCollection is assigned, so later reads of
             // UserkeyBarCollection do not rebuild the bars. It subscribes to bar changes, which is
             // what starts and stops the timer.
-            InitilizeGripperBarState();
+            InitializeGripperBarState();
         }
 
-        private void InitilizeGripperBarState()
+        private void InitializeGripperBarState()
         {
             SelectGripperKey_View.SetText(LayoutPosition.Center, GripperName);
 
@@ -801,8 +801,8 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
             }
             if (numAction == 4)
             {
-                // Null becomes "" so the file probe builds a path from the extension alone instead
-                // of failing on string concatenation.
+                // Null becomes "" because the name is used as a BdImages key, which cannot be null;
+                // the file probe then builds a path from the extension alone.
                 imageActionPathSecondary = gripperName ?? "";
                 actionNamePath = " ";
             }
@@ -834,20 +834,18 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         }
         private BitmapImage GetImage(int numAction)
         {
-            string imageActionPath = " ";
-            string imageActionPathSecondary = " ";
-            string actionNamePath = " ";
+            string imageName = " ";
+            string actionName = " ";
+            string gripperName = " ";
             if (numAction != 4)
             {
-                imageActionPath = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Image{numAction}[]").Trim('"');
-                imageActionPathSecondary = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Action{numAction}[]").Trim('"');
+                imageName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Image{numAction}[]").Trim('"');
+                actionName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].Action{numAction}[]").Trim('"');
             }
-            actionNamePath = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].FullName[]").Trim('"');
+            gripperName = LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", $"X_Gripper_Name[{GripperSelected}].FullName[]").Trim('"');
 
-            // Argument order is shuffled on purpose: the static overload takes (gripperName,
-            // actionName, imageAction), so FullName goes first, the Action{n} text second and the
-            // Image{n} text third. For key 4 only FullName is read, and the other two stay " ".
-            return GetImage(actionNamePath, imageActionPathSecondary, imageActionPath, ActualGripperEnable, numAction);
+            // For key 4 only FullName is read; the action and image names stay " ".
+            return GetImage(gripperName, actionName, imageName, ActualGripperEnable, numAction);
         }
 
         /// <summary>
@@ -928,7 +926,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         /// </summary>
         private void Timer_Tick(object sender, EventArgs e)
         {
-            //Clear keys if gripper untiliazable
+            // With no gripper configured (else branch below), the keys are cleared once.
             if (GripperNbrConfig > 0)
             {
                 if (!(ActualGripperEnable))
@@ -1187,7 +1185,7 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
 
 
         /// <summary>
-        /// Exactly one action LED reflects the gripper state: green when done, in-progress while
+        /// At most one action LED is lit (none for Unknown): green when done, in-progress while
         /// running, red on fault. Key 3's LED is touched only when the gripper type enables it.
         /// Nothing changes when no gripper is configured.
         /// </summary>
@@ -1195,31 +1193,31 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
         {
             if (GripperNbrConfig > 0)
             {
-                GrippperStateType gripState = GripperState;
+                GripperStateType gripState = GripperState;
                 switch (gripState)
                 {
-                    case GrippperStateType.Action1:
+                    case GripperStateType.Action1:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action2:
+                    case GripperStateType.Action2:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3:
+                    case GripperStateType.Action3:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Success, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action1_InProgress:
+                    case GripperStateType.Action1_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
@@ -1227,42 +1225,42 @@ namespace BelneVel.WopGripper.SmartHmi.StatusKeys
 
                         }
                         break;
-                    case GrippperStateType.Action2_InProgress:
+                    case GripperStateType.Action2_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3_InProgress:
+                    case GripperStateType.Action3_InProgress:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.InProgress, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action1_InFault:
+                    case GripperStateType.Action1_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action2_InFault:
+                    case GripperStateType.Action2_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Action3_InFault:
+                    case GripperStateType.Action3_InFault:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             if (Action3Enable) Action3GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Error, LedSize.Normal);
                         }
                         break;
-                    case GrippperStateType.Unknown:
+                    case GripperStateType.Unknown:
                         {
                             Action1GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
                             Action2GripperKey.View.SetLed(LayoutPosition.BottomRight, LedType.Off, LedSize.Normal);
