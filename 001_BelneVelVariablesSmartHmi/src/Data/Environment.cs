@@ -252,9 +252,9 @@ namespace BelneVel.Variables.SmartHmi.Data
             // last segment is the name. A path without '/' is searched globally.
             if (variablePath.Contains("/"))
             {
-                string[] completParts = variablePath.Split(new char[] { '/' });
-                moduleName = completParts[completParts.Length-2];
-                and = completParts.Last();
+                string[] pathParts = variablePath.Split(new char[] { '/' });
+                moduleName = pathParts[pathParts.Length-2];
+                and = pathParts.Last();
             }
             else
             {

@@ -14,7 +14,7 @@ namespace BelneVel.Variables.SmartHmi.Model
     public class GroupModel : ModelBase
     {
         private string displayName;
-        private bool isVisiblity;
+        private bool isVisible;
         public ParametersGroupConfigData Groupconfig;
 
         public GroupModel(PageModel page) : base(page.Environment)
@@ -75,9 +75,9 @@ namespace BelneVel.Variables.SmartHmi.Model
             }
             // Notifies only on a real change. The field starts false, so the first refresh that
             // yields true raises IsVisible.
-            if (this.isVisiblity != isVisible)
+            if (this.isVisible != isVisible)
             {
-                this.isVisiblity = isVisible;
+                this.isVisible = isVisible;
                 base.FirePropertyChanged("IsVisible");
             }
         }
@@ -183,7 +183,7 @@ namespace BelneVel.Variables.SmartHmi.Model
         {
             get
             {
-                return this.isVisiblity;
+                return this.isVisible;
             }
         }
 

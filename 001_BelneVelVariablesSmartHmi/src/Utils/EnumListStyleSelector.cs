@@ -14,16 +14,16 @@ namespace BelneVel.Variables.SmartHmi.Utils
             FrameworkElement element = container as FrameworkElement;
             if ((element != null) && (item != null))
             {
-                string styleNama = "DefaultEnumListStyle";
+                string styleName = "DefaultEnumListStyle";
                 // The add row is tested first because it derives from EnumItemDeclarationElement
                 // and would otherwise get the item style.
                 if (item is EnumItemAddElement)
                 {
-                    styleNama = "EnumItemAddEnumListStyle";
+                    styleName = "EnumItemAddEnumListStyle";
                 }
                 else if (item is EnumItemDeclarationElement)
                 {
-                    styleNama = "EnumItemEnumListStyle";
+                    styleName = "EnumItemEnumListStyle";
                 }
                 else
                 {
@@ -31,7 +31,7 @@ namespace BelneVel.Variables.SmartHmi.Utils
                     return null;
                 }
 
-                var style = element.TryFindResource(styleNama) as Style;
+                var style = element.TryFindResource(styleName) as Style;
                 return style;
 
             }

@@ -32,7 +32,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels
         private IDialogService dialogService;
         private ILegacyKRCInterface legacykrcinterface;
         private IAuthorizationService authorizationService;
-        private IMessageService messageSerivce;
+        private IMessageService messageService;
 
         private PageModel page;
         private Environment Environment;
@@ -249,14 +249,14 @@ namespace BelneVel.Variables.SmartHmi.ViewModels
         {
             get
             {
-                if (messageSerivce == null)
+                if (messageService == null)
                 {
-                    messageSerivce = GetService(typeof(IMessageService)) as IMessageService;
-                    if (messageSerivce == null)
+                    messageService = GetService(typeof(IMessageService)) as IMessageService;
+                    if (messageService == null)
                         throw new ServiceNotFoundException("IMessageService");
                 }
 
-                return messageSerivce;
+                return messageService;
             }
         }
         /// <summary>

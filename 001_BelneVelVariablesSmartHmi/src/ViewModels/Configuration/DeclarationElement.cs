@@ -412,7 +412,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
         {
             // Empty names add no separator while the result is still empty, so the text can differ
             // from the item list.
-            string str = items.Aggregate("", (cum, curent) => string.IsNullOrEmpty(cum) ? curent : cum + ", " + curent);
+            string str = items.Aggregate("", (cum, current) => string.IsNullOrEmpty(cum) ? current : cum + ", " + current);
             return str;
         }
 
