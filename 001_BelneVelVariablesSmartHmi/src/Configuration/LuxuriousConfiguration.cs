@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Media;
-using FileAccess = BelneVel.CoreUtil.IO.XmlSerializerHelper;
+using XmlSerializerHelper = BelneVel.CoreUtil.IO.XmlSerializerHelper;
 using System.Xml.Serialization;
 namespace BelneVel.Variables.SmartHmi.Configuration
 {
@@ -284,7 +284,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
                 path = Path.Combine(path, @"Data\SmartHMI.exe.Variables.cfg");
                 if (File.Exists(path))
                 {
-                    conf = FileAccess.DeserializeFromFile<LuxuriousConfiguration>(path);
+                    conf = XmlSerializerHelper.DeserializeFromFile<LuxuriousConfiguration>(path);
                 }
                 else
                 {

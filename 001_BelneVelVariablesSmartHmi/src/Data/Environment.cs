@@ -247,18 +247,18 @@ namespace BelneVel.Variables.SmartHmi.Data
         {
             Declaration    search = null;
             string moduleName = "";
-            string and = "";
+            string variableName = "";
             // In a path such as "a/Module/Var", the second-to-last segment is the module and the
             // last segment is the name. A path without '/' is searched globally.
             if (variablePath.Contains("/"))
             {
                 string[] pathParts = variablePath.Split(new char[] { '/' });
                 moduleName = pathParts[pathParts.Length-2];
-                and = pathParts.Last();
+                variableName = pathParts.Last();
             }
             else
             {
-                and = variablePath;
+                variableName = variablePath;
             }
             if (KrlRobot != null)
             {
@@ -266,16 +266,16 @@ namespace BelneVel.Variables.SmartHmi.Data
                 // later match overwrites an earlier one, so a struct of the same name wins.
                 if (string.IsNullOrEmpty(moduleName))
                 {
-                    if (KrlRobot.GetGlobalDeclaration(and)!=null)
+                    if (KrlRobot.GetGlobalDeclaration(variableName)!=null)
                     {
-                        search = ((ContextDeclaration)KrlRobot.GetGlobalDeclaration(and)).Declaration;
+                        search = ((ContextDeclaration)KrlRobot.GetGlobalDeclaration(variableName)).Declaration;
                     }
-                    var enu = KrlRobot.GetGlobalEnumeration(and);
+                    var enu = KrlRobot.GetGlobalEnumeration(variableName);
                     if (enu != null)
                     {
                         search = enu;
                     }
-                    var str = KrlRobot.GetStruct(and);
+                    var str = KrlRobot.GetStruct(variableName);
                     if (str != null)
                     {
                         search = str;
@@ -288,17 +288,17 @@ namespace BelneVel.Variables.SmartHmi.Data
                     var module = KrlRobot.Modules.SingleOrDefault(mo => mo.Name.ToLower() == moduleName.ToLower());
                     if (module!=null)
 	                {
-                        var varModule = module.DeclarationList.GetDeclaration(and);
+                        var varModule = module.DeclarationList.GetDeclaration(variableName);
                         if (varModule!=null)
                         {
                             search = varModule;
                         }
-                        var enuModule = module.GetEnumeration(and, SearchScope.Local);
+                        var enuModule = module.GetEnumeration(variableName, SearchScope.Local);
                         if (enuModule!=null)
                         {
                             search = enuModule;
                         }
-                        var strModule = module.GetStruct(and, SearchScope.Local);
+                        var strModule = module.GetStruct(variableName, SearchScope.Local);
                         if (strModule!=null)
                         {
                             search = strModule;
@@ -618,18 +618,18 @@ namespace BelneVel.Variables.SmartHmi.Data
         }
         public double Encrypt(string variable, double value)
         {
-            byte[] intByte = BitConverter.GetBytes(value);
+            byte[] doubleBytes = BitConverter.GetBytes(value);
             byte[] IDBytes = encoder.GetBytes(variable);
-            byte[] result = Encrypt(intByte, IDBytes);
+            byte[] result = Encrypt(doubleBytes, IDBytes);
             // A double needs a name of at least 8 bytes, otherwise the null result makes
             // BitConverter throw.
             return BitConverter.ToDouble(result, 0);
         }
         public double Decrypt (string variable, double cryptedData)
         {
-            byte[] intByte = BitConverter.GetBytes(cryptedData);
+            byte[] doubleBytes = BitConverter.GetBytes(cryptedData);
             byte[] IDBytes = encoder.GetBytes(variable);
-            byte[] result = Decrypt(intByte, IDBytes);
+            byte[] result = Decrypt(doubleBytes, IDBytes);
             return BitConverter.ToDouble(result, 0);
         }
         private static byte[] Encrypt(byte[] value, byte[] Key)

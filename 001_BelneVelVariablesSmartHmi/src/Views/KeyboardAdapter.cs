@@ -34,15 +34,15 @@ namespace BelneVel.Variables.SmartHmi.Views
             {
                 if (editControl is WPFInputControl)
                 {
-                    WPFInputControl section = (editControl as WPFInputControl);
-                    if(section.Control != null)
+                    WPFInputControl inputControl = (editControl as WPFInputControl);
+                    if(inputControl.Control != null)
                     {
-                        if(DependencyHelper.GetEnsureUpadateSource(section.Control))
+                        if(DependencyHelper.GetEnsureUpadateSource(inputControl.Control))
                         {
                             BindingExpression be = null;
                             // Only TextBox controls are handled. Any other control type leaves be
                             // null, so nothing is written back.
-                            var textBox = section.Control as TextBox;
+                            var textBox = inputControl.Control as TextBox;
                             if (textBox != null)
                             {
                                 be = textBox.GetBindingExpression(TextBox.TextProperty);

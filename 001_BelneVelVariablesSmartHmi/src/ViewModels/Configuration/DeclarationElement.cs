@@ -243,10 +243,10 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                 KRCFileContent content = new KRCFileContent(path, OpenModes.opEdit_WorkingCopy2, EditModes.Normal);
                 var lines = content.GetLines();
                 var fromLine = this.KrlSignal.Module.DeclarationList.ParsedFromLine;
-                var precLineInFile = this.KrlSignal.ParsedFromLine;
+                var declarationFromLine = this.KrlSignal.ParsedFromLine;
                 // The declaration's line range is inclusive. For example, lines 12 to 14 give a
                 // count of 3.
-                var count = this.KrlSignal.ParsedToLine - precLineInFile + 1;
+                var count = this.KrlSignal.ParsedToLine - declarationFromLine + 1;
                 this.KrlSignal.StartIo.Index = this.StartIndex;
                 if (this.KrlSignal.EndIo != null && EndIndex.HasValue)
                 {
@@ -255,7 +255,7 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                 var newText = this.KrlSignal.ToKrl();
                 // Line numbers are made relative to the start of the module's declaration list
                 // before the lines are replaced by the regenerated declaration.
-                content.ReplaceLines(precLineInFile - fromLine, count, new[] { newText });
+                content.ReplaceLines(declarationFromLine - fromLine, count, new[] { newText });
                 LuxuriousViewModel.trace.WriteLine("Save Signal:{0} in {1}", this.KrlSignal.Id.Name, path);
                 content.Close(true);
                 LuxuriousViewModel.trace.WriteLine("End Save Signal:{0} in {1}", this.KrlSignal.Id.Name, path);
@@ -475,11 +475,11 @@ namespace BelneVel.Variables.SmartHmi.ViewModels.Configuration
                     LuxuriousViewModel.trace.WriteLine("Write Enum:'{0}' in {1}", this.KrlEnumeration.Name, path);
 
                     var fromLine = this.KrlEnumeration.Module.DeclarationList.ParsedFromLine;
-                    var precLineInFile = this.KrlEnumeration.ParsedFromLine;
-                    var count = this.KrlEnumeration.ParsedToLine - precLineInFile + 1;
+                    var declarationFromLine = this.KrlEnumeration.ParsedFromLine;
+                    var count = this.KrlEnumeration.ParsedToLine - declarationFromLine + 1;
                     KRCFileContent content = new KRCFileContent(path, OpenModes.opEdit_WorkingCopy2, EditModes.Normal);
                     var lines = content.GetLines();
-                    content.ReplaceLines(precLineInFile - fromLine, count, new[] { this.KrlEnumeration.ToKrl() });
+                    content.ReplaceLines(declarationFromLine - fromLine, count, new[] { this.KrlEnumeration.ToKrl() });
                     LuxuriousViewModel.trace.WriteLine("Save Enum:'{0}' in {1}", this.KrlEnumeration.Name, path);
                     content.Close(true);
                     LuxuriousViewModel.trace.WriteLine("End Save Enum:'{0}' in {1}", this.KrlEnumeration.Name, path);
