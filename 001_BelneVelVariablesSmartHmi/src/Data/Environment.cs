@@ -367,13 +367,13 @@ namespace BelneVel.Variables.SmartHmi.Data
         public LockCondition GetLockCondition(int Userlevel, OperationModeCondition ModeToEdit)
         {
             UserModeCondition userMode;
-            if (Userlevel < 20)
+            if (Userlevel < (int)UserModeCondition.ExpertUser)
             {
                 userMode = UserModeCondition.AllUser;
             }
             else
             {
-                if (Userlevel < 30)
+                if (Userlevel < (int)UserModeCondition.AdministratorUser)
                 {
                     userMode = UserModeCondition.ExpertUser;
                 }
