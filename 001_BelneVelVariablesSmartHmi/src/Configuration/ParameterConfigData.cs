@@ -13,7 +13,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
    public class ParameterConfigData : BaseConfigData
    {
       /// <summary>
-      /// Holds the group name.
+      /// Holds the parameter name.
       /// </summary>
       private string name;
 
@@ -122,7 +122,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
       }
 
       /// <summary>
-      /// Gets or sets the group name.
+      /// Gets or sets the parameter name.
       /// </summary>
       [XmlAttribute]
       public string Name

@@ -281,7 +281,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
       /// </summary>
       private int columnNbr;
       /// <summary>
-      /// Holds the progress name.
+      /// Holds the program name.
       /// </summary>
       private string progName;
 
@@ -341,7 +341,7 @@ namespace BelneVel.Variables.SmartHmi.Configuration
       }
 
       /// <summary>
-      /// Gets or sets the progress name.
+      /// Gets or sets the program name.
       /// </summary>
       public string ProgName
       {

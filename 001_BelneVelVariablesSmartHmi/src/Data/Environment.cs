@@ -306,8 +306,7 @@ namespace BelneVel.Variables.SmartHmi.Data
 	                }
                 }
             }
-            // Whatever match was found is returned cast to Declaration. Anything that is not a
-            // Declaration comes back as null.
+            // The last match found is returned, or null when nothing matched.
             return search as Declaration;
         }
 
