@@ -251,8 +251,8 @@ namespace BelneVel.WopCore.Common.Production
             else
             {
                 // add X_CodePlc global declaration
-                int lastdecType = (lines.FindIndex(line => line.TrimStart().StartsWith("DEFDAT", StringComparison.InvariantCultureIgnoreCase))) + 1;
-                lines.Insert(lastdecType, string.Format("GLOBAL INT {0}={1}", "X_CodePlc", newCodePlc));
+                int afterDefdatIndex = (lines.FindIndex(line => line.TrimStart().StartsWith("DEFDAT", StringComparison.InvariantCultureIgnoreCase))) + 1;
+                lines.Insert(afterDefdatIndex, string.Format("GLOBAL INT {0}={1}", "X_CodePlc", newCodePlc));
             }
             var newKrlContent = lines.AggregateLines();
             return newKrlContent.Trim();
@@ -368,19 +368,19 @@ namespace BelneVel.WopCore.Common.Production
         {
             // for the moment, insert the user call in the file
             var lines = krlContent.ToList();
-            var lineNum = lines.Select((Line, num) => new { Ligne = Line.Trim(), Index = num });
-            var isSwitchline = lineNum.FirstOrDefault(ano => ano.Ligne.StartsWith("SWITCH", StringComparison.InvariantCultureIgnoreCase));
-            var isDefaultline = lineNum.FirstOrDefault(ano => ano.Ligne.StartsWith("DEFAULT", StringComparison.InvariantCultureIgnoreCase));
-            var isEndSwitchLine = lineNum.FirstOrDefault(ano => ano.Ligne.StartsWith("ENDSWITCH", StringComparison.InvariantCultureIgnoreCase));
+            var numberedLines = lines.Select((Line, num) => new { Ligne = Line.Trim(), Index = num });
+            var switchEntry = numberedLines.FirstOrDefault(ano => ano.Ligne.StartsWith("SWITCH", StringComparison.InvariantCultureIgnoreCase));
+            var defaultEntry = numberedLines.FirstOrDefault(ano => ano.Ligne.StartsWith("DEFAULT", StringComparison.InvariantCultureIgnoreCase));
+            var endSwitchEntry = numberedLines.FirstOrDefault(ano => ano.Ligne.StartsWith("ENDSWITCH", StringComparison.InvariantCultureIgnoreCase));
 
             string newKrlUserWorkPath;
             // The call lines sit between SWITCH and DEFAULT, or ENDSWITCH when there is no
             // DEFAULT. A file without SWITCH, or without both closing keywords, comes back
             // unchanged apart from line joining.
-            if (isSwitchline != null && (isDefaultline != null || isEndSwitchLine!=null))
+            if (switchEntry != null && (defaultEntry != null || endSwitchEntry!=null))
             {
-                var switchLine = isSwitchline.Index;
-                var endAsignation = isDefaultline == null ? isEndSwitchLine.Index : isDefaultline.Index;
+                var switchLine = switchEntry.Index;
+                var endAsignation = defaultEntry == null ? endSwitchEntry.Index : defaultEntry.Index;
                 var startKrlIndex = switchLine + 1;
                 var endKrlIndex = endAsignation - 1;
                 var contents = krlCalls;
@@ -434,11 +434,11 @@ namespace BelneVel.WopCore.Common.Production
 
                 // look for duplicated assigned
                 var lineEquationPartsgroupBy = lineEquationParts.GroupBy(LineEquationParts => LineEquationParts.Variable + LineEquationParts.StrucElem, StringComparer.InvariantCultureIgnoreCase);
-                foreach (var duplicAssigGroupIten in lineEquationPartsgroupBy)
+                foreach (var duplicateAssignGroup in lineEquationPartsgroupBy)
                 {
-                    if (duplicAssigGroupIten.Count() > 1)
+                    if (duplicateAssignGroup.Count() > 1)
                     {
-                        duplicAssigGroupIten.ToList().ForEach(item => errors.Add(new ProductionParseError { Type = "Multi Assignments", Target = "WopUserCycleEquation", LineNum = item.NumLine, Text = duplicAssigGroupIten.Key }));
+                        duplicateAssignGroup.ToList().ForEach(item => errors.Add(new ProductionParseError { Type = "Multi Assignments", Target = "WopUserCycleEquation", LineNum = item.NumLine, Text = duplicateAssignGroup.Key }));
                     }
                 }
 
@@ -449,13 +449,13 @@ namespace BelneVel.WopCore.Common.Production
                 var groupByCalls = assignByCalls.GroupBy(Parts => Parts.Variable, StringComparer.InvariantCultureIgnoreCase);
                 if (groupByCalls != null)
                 {
-                    foreach (var assigmentByCall in groupByCalls)
+                    foreach (var assignmentsByCall in groupByCalls)
                     {
                         // search call contract usage
                         int callIndex = -1;
                         // callIndex stays -1 when the variable carries no bracketed number. Index,
                         // by contrast, is just the order of appearance.
-                        Match decl = Regex_EquationVariable.Match(assigmentByCall.Key);
+                        Match decl = Regex_EquationVariable.Match(assignmentsByCall.Key);
                         if (decl.Success)
                         {
                             if (int.TryParse(decl.Groups["callIndex"].Value, out int call))
@@ -465,7 +465,7 @@ namespace BelneVel.WopCore.Common.Production
                         }
                         // Element names are looked up case-insensitively, so "CycleCode" and
                         // "cyclecode" are the same key.
-                        var contractValues = assigmentByCall.ToDictionary(elems => elems.StrucElem, expr => expr.Expression, StringComparer.InvariantCultureIgnoreCase);
+                        var contractValues = assignmentsByCall.ToDictionary(elems => elems.StrucElem, expr => expr.Expression, StringComparer.InvariantCultureIgnoreCase);
                         arrWopUserCycles.Add(new StrUserCycleWop
                         {
                             Index = index,
@@ -524,7 +524,7 @@ namespace BelneVel.WopCore.Common.Production
         /// <returns></returns>
         internal static IEnumerable<CallModuleStatement> ParseUserWorkPathKrl(string krlContent, IList<ProductionParseError> errors)
         {
-            var modules = new List<CallStatement>();
+            var caseStatements = new List<CallStatement>();
 
             if (!string.IsNullOrEmpty(krlContent))
             {
@@ -581,7 +581,7 @@ namespace BelneVel.WopCore.Common.Production
                                     lc++;
                                 }
                                 var callStat = new CallStatement { NumLine = numLine, CodeCycle = caseValue, Modules = moduleCallsCurCase.ToArray() };
-                                modules.Add(callStat);
+                                caseStatements.Add(callStat);
                                 continue;
                             }
                         }
@@ -595,15 +595,15 @@ namespace BelneVel.WopCore.Common.Production
                     // Only the first module of each case is returned. A case with no call yields
                     // an entry with an empty module name, so every parsed CASE keeps a place.
                     var moduleCalls = new List<CallModuleStatement>();
-                    foreach (var module in modules)
+                    foreach (var caseStatement in caseStatements)
                     {
-                        if (module.Modules.Length > 0)
+                        if (caseStatement.Modules.Length > 0)
                         {
-                            moduleCalls.Add(module.Modules.First());
+                            moduleCalls.Add(caseStatement.Modules.First());
                         }
                         else
                         {
-                            moduleCalls.Add(new CallModuleStatement { NumLine = module.NumLine, CodeCycle = module.CodeCycle, ModuleCalled = "", ModuleParameters = "" });
+                            moduleCalls.Add(new CallModuleStatement { NumLine = caseStatement.NumLine, CodeCycle = caseStatement.CodeCycle, ModuleCalled = "", ModuleParameters = "" });
                         }
                     }
 
@@ -687,13 +687,13 @@ namespace BelneVel.WopCore.Common.Production
                     var prodinfoLines = File.ReadAllLines(idFilepath);
                     foreach (var line in prodinfoLines)
                     {
-                        var removeComments = line.Trim();
+                        var trimmedLine = line.Trim();
 
                         // The first line starting with "ID=" wins. Any IO failure is swallowed and
                         // reported as false with a null id.
-                        if (removeComments.StartsWith("ID=", StringComparison.InvariantCultureIgnoreCase))
+                        if (trimmedLine.StartsWith("ID=", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            productId = removeComments.Substring("ID=".Length).Trim();
+                            productId = trimmedLine.Substring("ID=".Length).Trim();
                             return true;
                         }
                     }

@@ -351,28 +351,28 @@ namespace BelneVel.WopCore.Common.Production
         /// </summary>
         public void CleanWorkingTrajectories()
         {
-            var folderWorkintTraj = new DirectoryInfo(Path.Combine(SourceFolder, "Working Paths"));
+            var workingPathsFolder = new DirectoryInfo(Path.Combine(SourceFolder, "Working Paths"));
 
-            if (folderWorkintTraj.Exists)
+            if (workingPathsFolder.Exists)
             {
-                foreach (FileInfo srcFile in folderWorkintTraj.GetFiles("*.src"))
+                foreach (FileInfo srcFile in workingPathsFolder.GetFiles("*.src"))
                 {
                     srcFile.Delete();
                 }
 
-                foreach (FileInfo datFile in folderWorkintTraj.GetFiles("*.dat"))
+                foreach (FileInfo datFile in workingPathsFolder.GetFiles("*.dat"))
                 {
                     datFile.Delete();
                 }
 
-                foreach (DirectoryInfo subfolder in folderWorkintTraj.GetDirectories("*.*"))
+                foreach (DirectoryInfo subfolder in workingPathsFolder.GetDirectories("*.*"))
                 {
                     subfolder.Delete(true);
                 }
             }
             else
             {
-                folderWorkintTraj.Create();
+                workingPathsFolder.Create();
             }
         }
 
@@ -444,7 +444,7 @@ namespace BelneVel.WopCore.Common.Production
 
             string ctlcyclefile = Path.Combine(SourceFolder, "WopUserCycleEquation.sub");
             string workpathfile = Path.Combine(SourceFolder, "WopUserWorkPath.src");
-            UdapteCalls(File.ReadAllText(ctlcyclefile), File.ReadAllText(workpathfile));
+            UpdateCalls(File.ReadAllText(ctlcyclefile), File.ReadAllText(workpathfile));
         }
 
         public void RefreshCodePlcFromSource()
@@ -506,7 +506,7 @@ namespace BelneVel.WopCore.Common.Production
             }
         }
 
-        private void UdapteCalls(string cycleEquationKrl, string workPathKrl)
+        private void UpdateCalls(string cycleEquationKrl, string workPathKrl)
         {
             // Calls is cleared first, so any call found by cycle code later in this method was
             // created during this same parse.
@@ -517,11 +517,11 @@ namespace BelneVel.WopCore.Common.Production
 
             List<ProductionParseError> callErrors = new List<ProductionParseError>();
             // WopUserCycleEquation
-            List<StrUserCycleWop> UdpateCallsDivision = KrlHelpers.ParseUserCycleEquationKrl(cycleEquationKrl, callErrors).ToList();
+            List<StrUserCycleWop> UpdateCallsDivision = KrlHelpers.ParseUserCycleEquationKrl(cycleEquationKrl, callErrors).ToList();
 
             // Equation entries sharing a cycle code are not merged: each copy is reported as a
             // "Multi CycleCode" error and still goes through the join below.
-            List<IGrouping<int, StrUserCycleWop>> errorDivCycles = UdpateCallsDivision.GroupBy(callOfEq => callOfEq.CodeCycle).ToList();
+            List<IGrouping<int, StrUserCycleWop>> errorDivCycles = UpdateCallsDivision.GroupBy(callOfEq => callOfEq.CodeCycle).ToList();
             foreach (var groupError in errorDivCycles)
             {
                 if (groupError.Count() > 1)
@@ -547,7 +547,7 @@ namespace BelneVel.WopCore.Common.Production
 
             // Inner join on cycle code: a code present in both files gets its equations and its
             // called module together. Duplicated codes on either side multiply the joined rows.
-            var JoinCodeCycleEqual = UdpateCallsDivision.Join(UpdateCallsTrajectories, callOfEq => callOfEq.CodeCycle, callOfTraj => callOfTraj.CodeCycle, (callOfEq, callOfTraj) => new CallJoint
+            var JoinCodeCycleEqual = UpdateCallsDivision.Join(UpdateCallsTrajectories, callOfEq => callOfEq.CodeCycle, callOfTraj => callOfTraj.CodeCycle, (callOfEq, callOfTraj) => new CallJoint
             {
                 Index = callOfEq.Index,
                 CodeCycle = callOfEq.CodeCycle,
@@ -561,7 +561,7 @@ namespace BelneVel.WopCore.Common.Production
 
             // Equation entries with no matching CASE become calls with no module, which
             // FindTrajectoryBase turns into a null trajectory.
-            var MissingEquationForCall = UdpateCallsDivision.Where(callOfEq => !JoinCodeCycleEqual.Any(joinEqual => joinEqual.CodeCycle.Equals(callOfEq.CodeCycle))).Select(callOfEq => new CallJoint
+            var MissingEquationForCall = UpdateCallsDivision.Where(callOfEq => !JoinCodeCycleEqual.Any(joinEqual => joinEqual.CodeCycle.Equals(callOfEq.CodeCycle))).Select(callOfEq => new CallJoint
             {
                 Index = callOfEq.Index,
                 CodeCycle = callOfEq.CodeCycle,
@@ -605,14 +605,14 @@ namespace BelneVel.WopCore.Common.Production
                 {
                     // Reuses a call whose Position equals the entry's Index instead of adding
                     // another one.
-                    var ExistPosition = calls.SingleOrDefault(callElem => callElem.Position == callJoint.Index);
-                    if (ExistPosition == null)
+                    var callAtPosition = calls.SingleOrDefault(callElem => callElem.Position == callJoint.Index);
+                    if (callAtPosition == null)
                     {
                         TempCall = AddExistingCall(callJoint.CodeCycle);
                     }
                     else
                     {
-                        TempCall = ExistPosition;
+                        TempCall = callAtPosition;
                     }
                 }
 

@@ -294,10 +294,10 @@ namespace BelneVel.WopCore.Common.Production
 		/// </summary>
 		public void Load()
 		{
-			this.LoadWind(Path.Combine(this.DataBase.DataFolder, "Productions"));
+			this.LoadFromFolder(Path.Combine(this.DataBase.DataFolder, "Productions"));
 		}
 
-		private void LoadWind(string folder)
+		private void LoadFromFolder(string folder)
 		{
 			// Known productions are keyed by source folder path, compared case-insensitively
 			// against the folders found on disk.

@@ -54,26 +54,26 @@ namespace BelneVel.WopCore.Common.Production
             
         }
 
-        public void GetTemplateContents(TrajectoryTemplate template,string moduleName, out string scrContent, out string datContent)
+        public void GetTemplateContents(TrajectoryTemplate template,string moduleName, out string srcContent, out string datContent)
         {
             var fileWithoutExt = template.GetTemplateSourceFilePath();
             //BEWARE : opting for this method to standardize the source with .src and .dat
 
-            string scrpath = fileWithoutExt+".src";
+            string srcPath = fileWithoutExt+".src";
             string _src_content = "";
-            if (File.Exists(scrpath))
+            if (File.Exists(srcPath))
             {
-                _src_content = File.ReadAllText(scrpath);
+                _src_content = File.ReadAllText(srcPath);
                 // The template name is stamped into the source text before the module is renamed,
                 // so the generated file records which template it came from.
                 _src_content = KrlHelpers.AddOrChangeParamAttributes(_src_content, new[] { new KeyValuePair<string, string>("WOPTEMPLATENAME", template.Name) });
-                scrContent = KrlHelpers.RenameModuleSrc(_src_content, moduleName);
+                srcContent = KrlHelpers.RenameModuleSrc(_src_content, moduleName);
             }
             else
             {
                 // With no template source, a minimal empty DEF...END module named after moduleName
                 // is produced instead.
-                scrContent = "DEF " + moduleName + " () " + Environment.NewLine + Environment.NewLine + " END" + Environment.NewLine;
+                srcContent = "DEF " + moduleName + " () " + Environment.NewLine + Environment.NewLine + " END" + Environment.NewLine;
             }
 
             var datpath = fileWithoutExt+".dat";
@@ -94,16 +94,16 @@ namespace BelneVel.WopCore.Common.Production
 
         public void Load()
         {
-            LoadWind(Path.Combine(DataBase.DataFolder, "TrajectoriesTemplates"));
+            LoadFromFolder(Path.Combine(DataBase.DataFolder, "TrajectoriesTemplates"));
            
             
         }
 
-        private void LoadWind(string folder)
+        private void LoadFromFolder(string folder)
         {
             // Existing templates are recorded as full .src paths so they can be diffed against the
             // files now on disk.
-            var existingJpr = templates.Select( t=> t.SourceFilePath +".src").ToList();
+            var existingSrcFiles = templates.Select( t=> t.SourceFilePath +".src").ToList();
             // The default template is rebuilt on every load, so its image is read again on next use.
             DefaultTemplate = new TrajectoryTemplate(DataBase, "Empty");
 
@@ -112,17 +112,17 @@ namespace BelneVel.WopCore.Common.Production
                 
                 // Templates are keyed by file name and SourceFilePath assumes the top folder, so
                 // only the top folder is searched.
-                var currentsJpr = Directory.GetFiles(folder, "*.src", SearchOption.TopDirectoryOnly);
-                var newJpr = currentsJpr.Except(existingJpr, StringComparer.InvariantCultureIgnoreCase).Select(rel => Path.ChangeExtension(rel, null)).ToList();
-                var deletedJpr =existingJpr.Except(currentsJpr, StringComparer.InvariantCultureIgnoreCase).ToList();
+                var currentSrcFiles = Directory.GetFiles(folder, "*.src", SearchOption.TopDirectoryOnly);
+                var newTemplatePaths = currentSrcFiles.Except(existingSrcFiles, StringComparer.InvariantCultureIgnoreCase).Select(rel => Path.ChangeExtension(rel, null)).ToList();
+                var deletedSrcFiles =existingSrcFiles.Except(currentSrcFiles, StringComparer.InvariantCultureIgnoreCase).ToList();
 
-                if (newJpr?.Any() == true)
+                if (newTemplatePaths?.Any() == true)
                 {
-                    foreach (var informationsFile in newJpr)
+                    foreach (var templatePath in newTemplatePaths)
                     {
                         try
                         {
-                            string templateName = Path.GetFileNameWithoutExtension(informationsFile);
+                            string templateName = Path.GetFileNameWithoutExtension(templatePath);
                             // A failing template is skipped so one bad file does not stop the
                             // others from loading.
                             AddExistingTrajectoryTemplate(templateName);
@@ -133,15 +133,15 @@ namespace BelneVel.WopCore.Common.Production
 
                     }
                 }
-                if (deletedJpr?.Any() == true)
+                if (deletedSrcFiles?.Any() == true)
                 {
-                    foreach (var deleted in deletedJpr)
+                    foreach (var deleted in deletedSrcFiles)
                     {
                         var removedModul = Path.ChangeExtension(deleted, null);
-                        var oldTraj = templates.SingleOrDefault(t => t.SourceFilePath.Equals(removedModul, StringComparison.InvariantCultureIgnoreCase));
-                        if (oldTraj != null)
+                        var oldTemplate = templates.SingleOrDefault(t => t.SourceFilePath.Equals(removedModul, StringComparison.InvariantCultureIgnoreCase));
+                        if (oldTemplate != null)
                         {
-                            templates.Remove(oldTraj);
+                            templates.Remove(oldTemplate);
                         }
                     }
                 }

@@ -489,9 +489,9 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
 
         #region Calls
 
-        public void AddNewCall(Production targetProductions)
+        public void AddNewCall(Production targetProduction)
         {
-            ChangeProduction(targetProductions, "Add Call", () => targetProductions.AddNewCall());
+            ChangeProduction(targetProduction, "Add Call", () => targetProduction.AddNewCall());
         }
 
         public void DeleteCall(IEnumerable<Call> calls)
@@ -530,13 +530,13 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
 
         #region Trajectories
 
-        public void AddNewTrajectory(Production targetProductions)
+        public void AddNewTrajectory(Production targetProduction)
         {
             CurrentDialogViewModel = new NewTrajectoryViewModel(this, "WopCore#WP-CaptionNewTrajectory", true, TrajectoryNameValidationContext.Local)
             {
                 CloseAction = CloseDialogAction,
-                ValidTemplateAction = (name, template) => ChangeProduction(targetProductions, "Add Trajectory " + name, () => targetProductions.AddNewTrajectory(name, template)),
-                ValidImportAction = (name, trajectory) => ChangeProduction(targetProductions, "Import Trajectory " + name, () => ImportInto(targetProductions, trajectory, name))
+                ValidTemplateAction = (name, template) => ChangeProduction(targetProduction, "Add Trajectory " + name, () => targetProduction.AddNewTrajectory(name, template)),
+                ValidImportAction = (name, trajectory) => ChangeProduction(targetProduction, "Import Trajectory " + name, () => ImportInto(targetProduction, trajectory, name))
             };
         }
 

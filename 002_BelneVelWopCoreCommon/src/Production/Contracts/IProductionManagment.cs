@@ -46,8 +46,8 @@ namespace BelneVel.WopCore.Common.Production.Contracts
         /// <summary>
         /// Renames a <see cref="Production"/>.
         /// </summary>
-        /// <param name="productions">the production to rename</param>
-        void RenameProduction(Production productions, string newName);
+        /// <param name="production">the production to rename</param>
+        void RenameProduction(Production production, string newName);
 
         /// <summary>
         /// Recodes a <see cref="Production"/>.
@@ -58,8 +58,8 @@ namespace BelneVel.WopCore.Common.Production.Contracts
         /// <summary>
         /// Adds a new <see cref="Call"/> to the current <see cref="Production"/> without any <see cref="Call.Trajectory"/> targeted.
         /// </summary>
-        /// <param name="targetProductions"></param>
-        void AddNewCall(Production targetProductions);
+        /// <param name="targetProduction"></param>
+        void AddNewCall(Production targetProduction);
 
         /// <summary>
         /// Deletes the selected collection of <see cref="Call"/> calls.
@@ -76,8 +76,8 @@ namespace BelneVel.WopCore.Common.Production.Contracts
         /// <summary>
         /// Adds a new local <see cref="Trajectory" /> into the target <see cref="Production" />.
         /// </summary>
-        /// <param name="targetProductions">The target production.</param>
-        void AddNewTrajectory(Production targetProductions);
+        /// <param name="targetProduction">The target production.</param>
+        void AddNewTrajectory(Production targetProduction);
         /// <summary>
         /// Shows a window for renaming a local trajectory.
         /// </summary>
