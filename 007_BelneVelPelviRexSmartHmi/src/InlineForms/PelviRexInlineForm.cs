@@ -399,10 +399,10 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
     private StatementList GenerateBodyTriggerSteering()
     {
       StatementList result = new StatementList();
-      Call generateCallSimpleHandshake = GenerateBodySimpleSteering(true);
+      Call triggeredCall = GenerateBodySimpleSteering(true);
       // The distance key "0" or "1" is parsed as 0.0 or 1.0, and the delay is passed as set in the
       // field.
-      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, generateCallSimpleHandshake);
+      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, triggeredCall);
       result.Add(trigger);
 
       return result;
@@ -419,8 +419,8 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
     private StatementList GenerateBodyTriggerControl()
     {
       StatementList result = new StatementList();
-      Call generateCallSimpleHandshake = GenerateBodySimpleControl(true);
-      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, generateCallSimpleHandshake);
+      Call triggeredCall = GenerateBodySimpleControl(true);
+      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, triggeredCall);
       result.Add(trigger);
 
       return result;

@@ -285,13 +285,13 @@ public class PelviRexUserKeyRepository : AdeComponent, IUserkeyBarRepository
     this.userkeyBarCollection = new List<IUserkeyBar>();
     this.userkeyBarCollection.Add(this.PelviRexBar);
 
-    InitilizeToolChangerBarState();
+    InitializeToolChangerBarState();
   }
 
   /// <summary>
   /// Initialisation de la barre outil changer
   /// </summary>
-  private void InitilizeToolChangerBarState()
+  private void InitializeToolChangerBarState()
   {
     RefreshLeds();
     RefreshKeysEnable();
@@ -354,13 +354,13 @@ public class PelviRexUserKeyRepository : AdeComponent, IUserkeyBarRepository
     String answerConfirm = this.ResourceAccessor.Strings[dial_AnswerConfirm];
     String answerCancel = this.ResourceAccessor.Strings[dial_AnswerCancel];
 
-    DialogAnswer[] dil_answers = new DialogAnswer[] {
+    DialogAnswer[] dialogAnswers = new DialogAnswer[] {
             new DialogAnswer("_Reponse1", answerConfirm),
             new DialogAnswer("_Reponse2", answerCancel)
         };
 
 
-    DialogAnswer reponse = this.DialogService.ModalMessageBox(this.ResourceAccessor, dialogCaption, MessageBoxSymbol.Warning, dil_answers, confirmUnClampMessage, null, null);
+    DialogAnswer reponse = this.DialogService.ModalMessageBox(this.ResourceAccessor, dialogCaption, MessageBoxSymbol.Warning, dialogAnswers, confirmUnClampMessage, null, null);
     // Only the first answer confirms. Any other key returned by the dialog counts as a cancel.
     switch (reponse.Key)
     {
