@@ -253,7 +253,7 @@ namespace BelneVel.WopLoadData.SmartHmi.InlineForms
                     // variable reads.
                     for (int i = 0; i < 100; i++)
                     {
-                        listLoadData.Add(((int)i + 1).ToString(), ((int)i + 1).ToString()+" - "+GetLoadDataName((int)i + 1));
+                        listLoadData.Add((i + 1).ToString(), (i + 1).ToString()+" - "+GetLoadDataName(i + 1));
                     }
 
                 }
@@ -273,7 +273,7 @@ namespace BelneVel.WopLoadData.SmartHmi.InlineForms
                     // Gripper.
                     for (int i = 0; i < 16; i++)
                     {
-                        listToolData.Add(((int)i + 1).ToString(), ((int)i + 1).ToString() + " - " + GetToolDataName((int)i + 1));
+                        listToolData.Add((i + 1).ToString(), (i + 1).ToString() + " - " + GetToolDataName(i + 1));
                     }
 
                 }
