@@ -512,9 +512,6 @@ namespace BelneVel.WopCore.Common.Production
             // created during this same parse.
             DataBase.Invoke(() => calls.Clear());
 
-            // Read right after the clear, so this list is always empty.
-            List<int> ListAddedCalls = Calls.Select(c => c.CycleCode).ToList();
-
             List<ProductionParseError> callErrors = new List<ProductionParseError>();
             // WopUserCycleEquation
             List<StrUserCycleWop> UpdateCallsDivision = KrlHelpers.ParseUserCycleEquationKrl(cycleEquationKrl, callErrors).ToList();
