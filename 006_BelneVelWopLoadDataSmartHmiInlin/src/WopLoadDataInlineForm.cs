@@ -47,8 +47,6 @@ namespace BelneVel.WopLoadData.SmartHmi.InlineForms
         // - ueberlagertes inline Formular (Popup) erzeugen und zurueckgeben 
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-            string ipro = ProviderName;
-            string icmd = ProviderCommand;
             InitializeSoftKeyBar();
             CreateFields();
             InitFieldsFromParameters(parameters);
