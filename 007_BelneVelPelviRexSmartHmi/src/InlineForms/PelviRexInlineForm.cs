@@ -42,8 +42,6 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
 
     protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
     {
-      string providerName = ProviderName;
-      string providerCommand = ProviderCommand;
       try
       {
         // ProviderCommand is parsed case-insensitively. An unknown or null command falls back to

@@ -345,10 +345,8 @@ public class PelviRexUserKeyRepository : AdeComponent, IUserkeyBarRepository
   /// <returns>True si l'utilisateur confirme</returns>
   private Boolean ConfirmUnClamp()
   {
-    const String dial_CaptionKey = "PelviRex";
     String dialogCaption = this.ResourceAccessor.Strings[dial_CaptionKey];
 
-    const String dial_ConfirmUnClampKey = "ConfirmUnClamp";
     String confirmUnClampMessage = this.ResourceAccessor.Strings[dial_ConfirmUnClampKey];
 
     String answerConfirm = this.ResourceAccessor.Strings[dial_AnswerConfirm];
