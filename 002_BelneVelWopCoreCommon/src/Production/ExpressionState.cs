@@ -1,7 +1,7 @@
 namespace BelneVel.WopCore.Common.Production
 {
     /// <summary>
-    /// Represents the state of <see cref="Call.Expression"/>.
+    /// Represents the state of <see cref="Call.Equation"/> (held in <see cref="Call.StatusEquation"/>).
     /// </summary>
     public enum ExpressionState
     {

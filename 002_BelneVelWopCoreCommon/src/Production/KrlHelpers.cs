@@ -485,7 +485,7 @@ namespace BelneVel.WopCore.Common.Production
         }
 
         /// <summary>
-        /// replace all the variable Equationxxx in the GlobalEquation by the valure in page Equation
+        /// Replaces each X_UserCycle_WOP[n].EquationK reference in the global equation by "ConditionK", and records an error when n is not callNum.
         /// </summary>
         /// <param name="expressionKrl"></param>
         /// <param name="callNum"></param>

@@ -131,8 +131,8 @@ namespace BelneVel.WopCore.Common.Production
             {
                 plcCodeReal = 0;
             }
-            // Counts up from the requested value; a start of 0 only ends once IsValidCode accepts
-            // some value.
+            // Counts up from the requested value (negative requests start at 0); 0 itself is
+            // always accepted, since it is valid and never counted as held.
             while (!this.IsUniqueCode(plcCodeReal))
             {
                 plcCodeReal++;

@@ -14,7 +14,7 @@ namespace BelneVel.WopCore.Common.Utils
         {
             var normalizedChildPath = NormalizePath(childPath);
             var normalizedParentPath = NormalizePath(parentPath);
-            // The \ char is important, because otherwise the string "Program" is recognized as a child path of "Programs".
+            // The separator check below matters: otherwise "Programs" would be recognized as a child path of "Program".
             if (normalizedChildPath.StartsWith(normalizedParentPath, StringComparison.InvariantCultureIgnoreCase))
             {
                 var postfix = normalizedChildPath.Substring(normalizedParentPath.Length);
