@@ -42,8 +42,6 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
 
     protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
     {
-      string providerName = ProviderName;
-      string providerCommand = ProviderCommand;
       try
       {
         // ProviderCommand is parsed case-insensitively. An unknown or null command falls back to
@@ -399,10 +397,10 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
     private StatementList GenerateBodyTriggerSteering()
     {
       StatementList result = new StatementList();
-      Call generateCallSimpleHandshake = GenerateBodySimpleSteering(true);
+      Call triggeredCall = GenerateBodySimpleSteering(true);
       // The distance key "0" or "1" is parsed as 0.0 or 1.0, and the delay is passed as set in the
       // field.
-      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, generateCallSimpleHandshake);
+      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, triggeredCall);
       result.Add(trigger);
 
       return result;
@@ -419,8 +417,8 @@ namespace BelneVel.PelviRex.SmartHmi.InlineForms
     private StatementList GenerateBodyTriggerControl()
     {
       StatementList result = new StatementList();
-      Call generateCallSimpleHandshake = GenerateBodySimpleControl(true);
-      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, generateCallSimpleHandshake);
+      Call triggeredCall = GenerateBodySimpleControl(true);
+      Trigger trigger = new Trigger(true, double.Parse(FieldTriggerDistance.Value), FieldTriggerDelay.Value, triggeredCall);
       result.Add(trigger);
 
       return result;
