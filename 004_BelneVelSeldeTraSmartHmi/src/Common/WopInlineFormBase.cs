@@ -123,8 +123,8 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
                 {
                     // On a closed fold the block goes after that fold and the cursor moves to the
                     // line after the inserted count.
-                    int insertedLineCount = Module.InsertLinesAfterCurrentFold(krlTextToWrite);
-                    Module.LineCursorIsOn = insertedLineCount + 1;
+                    int endLine = Module.InsertLinesAfterCurrentFold(krlTextToWrite);
+                    Module.LineCursorIsOn = endLine + 1;
                 }
                 else
                 {

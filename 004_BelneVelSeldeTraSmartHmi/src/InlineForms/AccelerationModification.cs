@@ -155,14 +155,14 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 }
                 else if (base.OpenReason.OpenAction == OpenActions.Edit)
                 {
-                    FoldModelFold folder = ((FoldModelFold)base.Module.FoldModel).GetFoldByLineNumber(base.Module.LineCursorWasOnOpening);
-                    base.Module.DeleteLines(base.Module.LineCursorWasOnOpening, folder.Lines.Count());
+                    FoldModelFold fold = ((FoldModelFold)base.Module.FoldModel).GetFoldByLineNumber(base.Module.LineCursorWasOnOpening);
+                    base.Module.DeleteLines(base.Module.LineCursorWasOnOpening, fold.Lines.Count());
                     base.Module.InsertLines(base.Module.LineCursorWasOnOpening - 1, text);
                 }
                 else if (base.Module.CursorWasOnClosedFoldOnOpening)
                 {
-                    int num = base.Module.InsertLinesAfterCurrentFold(text);
-                    base.Module.LineCursorIsOn = num + 1;
+                    int endLine = base.Module.InsertLinesAfterCurrentFold(text);
+                    base.Module.LineCursorIsOn = endLine + 1;
                 }
                 else
                 {

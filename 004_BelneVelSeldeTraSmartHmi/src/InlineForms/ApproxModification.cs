@@ -160,8 +160,8 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 					if (Module.CursorWasOnClosedFoldOnOpening)
 					{
 						// Next instruction was not executed and position is set at the end
-						int lastInsertedLine = Module.InsertLinesAfterCurrentFold(krl);
-						Module.LineCursorIsOn = lastInsertedLine + 1;
+						int endLine = Module.InsertLinesAfterCurrentFold(krl);
+						Module.LineCursorIsOn = endLine + 1;
 					}
 					else
 					{

@@ -260,16 +260,16 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                     // On Edit, the existing fold under the opening cursor line is deleted by its
                     // line count. The new text is then inserted at the line before it, so it lands
                     // where the old fold was.
-                    FoldModelFold folder = ((FoldModelFold)base.Module.FoldModel).GetFoldByLineNumber(base.Module.LineCursorWasOnOpening);
-                    base.Module.DeleteLines(base.Module.LineCursorWasOnOpening, folder.Lines.Count());
+                    FoldModelFold fold = ((FoldModelFold)base.Module.FoldModel).GetFoldByLineNumber(base.Module.LineCursorWasOnOpening);
+                    base.Module.DeleteLines(base.Module.LineCursorWasOnOpening, fold.Lines.Count());
                     base.Module.InsertLines(base.Module.LineCursorWasOnOpening - 1, text);
                 }
                 else if (base.Module.CursorWasOnClosedFoldOnOpening)
                 {
                     // When the cursor was on a closed fold, the text goes after that fold, and the
                     // cursor moves to the line after the returned number.
-                    int num = base.Module.InsertLinesAfterCurrentFold(text);
-                    base.Module.LineCursorIsOn = num + 1;
+                    int endLine = base.Module.InsertLinesAfterCurrentFold(text);
+                    base.Module.LineCursorIsOn = endLine + 1;
                 }
                 else
                 {

@@ -171,9 +171,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 					if (Module.CursorWasOnClosedFoldOnOpening)
 					{
 						// Next instruction was not executed and position is set at the end
-						int lastInsertedLine = Module.InsertLinesAfterCurrentFold(krl);
+						int endLine = Module.InsertLinesAfterCurrentFold(krl);
 						// The cursor lands on the line after the inserted fold.
-						Module.LineCursorIsOn = lastInsertedLine + 1;
+						Module.LineCursorIsOn = endLine + 1;
 					}
 					else
 					{
