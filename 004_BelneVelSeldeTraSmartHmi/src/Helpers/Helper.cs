@@ -548,9 +548,9 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                 string path = "C:\\KRC\\ROBOTER\\KRC\\R1";
                 // Every .src file under the robot folder and its subfolders is loaded into the
                 // model.
-                string[] fileDat = Directory.GetFiles(path, "*.src", SearchOption.AllDirectories);
+                string[] srcFiles = Directory.GetFiles(path, "*.src", SearchOption.AllDirectories);
                 string[] fileSrc = Directory.GetFiles(path, "*.dat", SearchOption.AllDirectories);
-                KRC.AddModuleParts(fileDat);
+                KRC.AddModuleParts(srcFiles);
             }
         }
 
@@ -714,7 +714,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
             {
                 string pointTable = pointName;
                 string value;
-                int startIndex = 0;
+                int indexEnd = 0;
                 int lastIndex = 0;
 
                 // Walks the bracket indices left to right, one more pass than there are commas,
@@ -735,11 +735,11 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                     // Every index but the last ends at a comma; the last one ends at the closing
                     // bracket.
                     if (EOMTableIndex >= 1)
-                        startIndex = sousChaine.IndexOf(',');
+                        indexEnd = sousChaine.IndexOf(',');
                     else
-                        startIndex = sousChaine.IndexOf("]");
+                        indexEnd = sousChaine.IndexOf("]");
 
-                    string subString = sousChaine.Substring(0, startIndex);
+                    string subString = sousChaine.Substring(0, indexEnd);
 
                     // If an index cannot be read as a variable, the marker string is returned in
                     // place of a name.

@@ -1187,11 +1187,11 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         private string getToolText(string toolNum)
         {
             string toolName = GetToolName(toolNum);
-            VariableType varBaseType = Helper.GetFieldValueType(provider.Variables, toolNum);
+            VariableType varToolType = Helper.GetFieldValueType(provider.Variables, toolNum);
 
             // A tool given as a variable name is shown as "Tool=name"; a number is shown as
             // "Tool[n]", plus ":name" when a user name exists.
-            if (Helper.Is(varBaseType, VariableType.Variable))
+            if (Helper.Is(varToolType, VariableType.Variable))
             {
                 return "Tool=" + toolNum;
             }

@@ -316,19 +316,19 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
     private string GetBaseDataName(string numBaseData)
     {
-      string toolDataName = "";
+      string baseDataName = "";
 
       try
       {
         // Quotes are trimmed from the returned string value. If the read fails, the name becomes
         // "Error" rather than aborting the list build.
-        toolDataName = this.Variables.GetVariable<string>("", "Base_NAME[" + numBaseData + ",]").Trim(new char[] { '"' });
+        baseDataName = this.Variables.GetVariable<string>("", "Base_NAME[" + numBaseData + ",]").Trim(new char[] { '"' });
       }
       catch (Exception)
       {
-        toolDataName = "Error";
+        baseDataName = "Error";
       }
-      return toolDataName;
+      return baseDataName;
 
     }
 

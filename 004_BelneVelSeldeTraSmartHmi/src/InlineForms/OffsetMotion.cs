@@ -312,8 +312,8 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 			// This flag is true when the point name is empty, which is the "relative to current
 			// position" mode. Only in that mode is one of the base or tool offset fields shown,
 			// chosen by the offset reference.
-			bool hasPointValue = String.IsNullOrEmpty(FieldPointName.Value);
-			if (hasPointValue)
+			bool isRelativeToCurrentPos = String.IsNullOrEmpty(FieldPointName.Value);
+			if (isRelativeToCurrentPos)
 			{
 				FieldPointName.IsVisible = false;
 				FieldRelativeMode.Value = RelativeToPos;
@@ -349,7 +349,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 			FieldBaseOffset.Value = Parameters.GetValue<string>(ParamBaseOffsetKey);
 			FieldToolOffset.Value = Parameters.GetValue<string>(ParamToolOffsetKey);
 
-			if (hasPointValue)
+			if (isRelativeToCurrentPos)
 			{
 				bool isOffsetOnBase = relDirection == RelativeDirection.RELFRAME_ON_BASE;
 				FieldBaseOffset.IsVisible = isOffsetOnBase;
@@ -925,9 +925,9 @@ protected override void OnCloseInlineForm(bool accept)
 			MovementBase move = null;
 			//Construction du générateur de l'instruction LIN ou PTP
 
-			bool hasEndPoint = string.IsNullOrEmpty(Parameters.GetValue<string>("EndPoint"));
+			bool isRelativeMove = string.IsNullOrEmpty(Parameters.GetValue<string>("EndPoint"));
 			ExpressionGeometric expressionGeometric;
-			if (hasEndPoint)
+			if (isRelativeMove)
 			{
 				if (relDir == RelativeDirection.RELFRAME_ON_BASE) {
 					// "$NULLFRAME" stands in when the offset structure has no variable name, so
@@ -959,8 +959,8 @@ protected override void OnCloseInlineForm(bool accept)
 				case MotionType.TYP_LIN:
 					Lin lin = new Lin();
 					lin.Point = expressionGeometric;
-					lin.Relative = hasEndPoint;
-					if (hasEndPoint)
+					lin.Relative = isRelativeMove;
+					if (isRelativeMove)
 					{
 						lin.RelativeDirection = Parameters.GetValue<RelativeDirection>(ParamOffsetRefKey);
 					}
@@ -969,8 +969,8 @@ protected override void OnCloseInlineForm(bool accept)
 				default:
 					Ptp ptp = new Ptp();
 					ptp.Point = expressionGeometric;
-					ptp.Relative = hasEndPoint;
-					if (hasEndPoint)
+					ptp.Relative = isRelativeMove;
+					if (isRelativeMove)
 					{
 						ptp.RelativeDirection = Parameters.GetValue<RelativeDirection>(ParamOffsetRefKey);
 					}

@@ -1081,20 +1081,20 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
             PositionType positiontype = optionsStructure.getPointType();
             MovementBase result = null;
-            ExpressionGeometric startSpotType = getCallMotion(endPointName, positiontype);
+            ExpressionGeometric endPointExpression = getCallMotion(endPointName, positiontype);
 
             switch (mT)
             {
                 case MotionType.TYP_LIN:
-                    result = new Lin { Point = startSpotType };
+                    result = new Lin { Point = endPointExpression };
                     break;
                 case MotionType.TYP_CIRC:
-                    ExpressionGeometric CircRest = getCallMotion(helpPointName, positiontype);
-                    result = new Circ { HelpPoint = CircRest, Point = startSpotType };
+                    ExpressionGeometric helpPointExpression = getCallMotion(helpPointName, positiontype);
+                    result = new Circ { HelpPoint = helpPointExpression, Point = endPointExpression };
                     break;
                 case MotionType.TYP_PTP:
                 default:
-                    result = new Ptp { Point = startSpotType };
+                    result = new Ptp { Point = endPointExpression };
                     break;
             }
 
@@ -1797,9 +1797,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                     string ipoModeval = Variables.GetVariable<string>(point.ipoModeEltName);
                     // This comparison is case-sensitive, unlike the case-insensitive "#TCP" checks
                     // elsewhere in this class.
-                    bool ipoModeval2 = string.Equals(ipoModeval, "#TCP");
-                    Parameters.AddOrChange("ExternalTcp", ipoModeval2);
-                    FieldExternalTcp.Value = ipoModeval2;
+                    bool isExternalTcp = string.Equals(ipoModeval, "#TCP");
+                    Parameters.AddOrChange("ExternalTcp", isExternalTcp);
+                    FieldExternalTcp.Value = isExternalTcp;
                 }
 
                 // Update "IsGlobal" flag and lock in options
