@@ -126,10 +126,10 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         /// <returns></returns>
         public static Assignment OutAssignment(string index, object value)
         {
-            IdReference varilable = new IdReference { Name = "$OUT" };
+            IdReference variable = new IdReference { Name = "$OUT" };
             // The index text is put into the brackets of $OUT unchanged.
-            varilable.Indices.Add(new ExpressionArithmetic { DummyExpression = index });
-            Assignment OUT = new Assignment(varilable);
+            variable.Indices.Add(new ExpressionArithmetic { DummyExpression = index });
+            Assignment OUT = new Assignment(variable);
             bool boolValue = value is bool ? (bool)value : false;
             // A bool is used as is; a string reading true or false, in any case, becomes a bool
             // literal; any other string is written as a variable or signal name.

@@ -333,17 +333,17 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
 
             try
             {
-                string trimedText = text.Trim();
+                string trimmedText = text.Trim();
                 // When parsing fails, TryParse sets num to 0. It is reset to -1 only by the catch
                 // block, so an unknown or non-Int name gives 0 here, not -1.
-                if (int.TryParse(trimedText, out num) == false)
+                if (int.TryParse(trimmedText, out num) == false)
                 {
-                    VariableType varType = Helper.GetFieldValueType(this.Provider.Variables, trimedText);
+                    VariableType varType = Helper.GetFieldValueType(this.Provider.Variables, trimmedText);
                     if (Helper.IsVariableDeclaredLocalOrGlobal(varType))
                     {
                         if (Helper.Is(varType, VariableType.Int))
                         {
-                            num = this.Provider.Variables.GetIntVariable(trimedText);
+                            num = this.Provider.Variables.GetIntVariable(trimmedText);
                         }
                     }
                 }
