@@ -57,8 +57,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
         /// <returns>Un objeto control, correspondiente a la parte visual del ilf correspondiente.</returns>
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-            string directory = this.ProviderName;   // directorio donde están los datos del ProRobot
-            string offeredMode = this.ProviderCommand;   // último modo seleccionado en función del menú en el que estemos (instrucciones, funciones avanzadas, etc.*/
 
             this.SoftKeyBars["Default"].Show();   // abrimos la barra de opciones
 

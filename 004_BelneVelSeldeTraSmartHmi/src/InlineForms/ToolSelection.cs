@@ -37,8 +37,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-            string providerName = this.ProviderName;
-            string providerCommand = this.ProviderCommand;
 
             base.SoftKeyBars["Default"].Show();
 

@@ -1697,14 +1697,12 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
                 Parameters.AddOrChange("BlendMode", Declare.ToBlendingMode(selectableBlending));
                 FieldApoMode.Value = selectableBlending;
 
-                bool cont = Parameters.GetValue<bool>("Cont");
                 UpdateVisibleBlendingOption();
             }
         }
 
         private void RefreshListOriType()
         {
-            MotionType mT = Parameters.GetValue<MotionType>("MoveType");
             if (listOriTypes == null)
             {
                 listOriTypes = new ListElement<string, string, string>();
@@ -1734,7 +1732,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
         private void RefreshListCircOriType()
         {
-            MotionType mT = Parameters.GetValue<MotionType>("MoveType");
             if (listCircOriTypes == null)
             {
                 listCircOriTypes = new ListElement<string, string, string>();
