@@ -122,7 +122,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Common
                 else if (Module.CursorWasOnClosedFoldOnOpening)
                 {
                     // On a closed fold the block goes after that fold and the cursor moves to the
-                    // line after the inserted count.
+                    // first inserted line, just after the fold's last line.
                     int endLine = Module.InsertLinesAfterCurrentFold(krlTextToWrite);
                     Module.LineCursorIsOn = endLine + 1;
                 }

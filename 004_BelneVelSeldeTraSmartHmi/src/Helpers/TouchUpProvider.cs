@@ -324,8 +324,8 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         }
 
         /// <summary>
-        /// Returns the integer literal, or the value of an Int variable with that name. In every
-        /// other case, including any exception, it returns -1.
+        /// Returns the integer literal, or the value of a declared Int variable with that name; any
+        /// other text gives 0 (TryParse's value), and only an exception gives -1.
         /// </summary>
         internal int getNumOrVarValue(string text)
         {
@@ -741,7 +741,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                 if (!point.name.Contains("[") && !point.name.Contains("]") && !point.name.Contains("."))
                 {
                     // Pas de "table" ou de "structure" alors on crée la Frame
-                    if (point.name.Length < 24) // limit name var to 24 character
+                    if (point.name.Length < 24) // names shorter than 24 characters (23 at most)
                     {
                         MessageBoxButtons answer = provider.Messages.ShowMessageBox("SeldeTraName"
                                                      , "MessageCreatePoint"             // le nom ... n'existe pas, voulez-vous le créer ?

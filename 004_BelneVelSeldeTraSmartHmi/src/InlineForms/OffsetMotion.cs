@@ -338,7 +338,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 			FieldCont.Value = Parameters.GetValue<bool>("Cont");
 			/* Blending */
 			FieldApo.Value = Parameters.GetValue<string>("Blend");
-			FieldApo.Unit = Helper.GetApoUnit(Declare.ToBlendingMode(FieldApoMode.Value)); // ms if CDIS, %[]+mm if CVEL, %[]+deg if CORI
+			FieldApo.Unit = Helper.GetApoUnit(Declare.ToBlendingMode(FieldApoMode.Value)); // mm if CDIS, % if CVEL, GRAD if CORI
 			FieldApoMode.Value = Parameters.GetValue<string>("BlendMode");
 
 			/* RelativeTo */
@@ -685,7 +685,7 @@ protected override void OnCloseInlineForm(bool accept)
 		{
 			BlendingMode blendMode = Declare.ToBlendingMode(newValue);
 			Parameters.AddOrChange("BlendMode", blendMode);
-			FieldApo.Unit = Helper.GetApoUnit(blendMode); // ms if CDIS, %[]+mm if CVEL, %[]+deg if CORI
+			FieldApo.Unit = Helper.GetApoUnit(blendMode); // mm if CDIS, % if CVEL, GRAD if CORI
 			InlineFormGenerator.RefreshInlineForm();
 		}
 

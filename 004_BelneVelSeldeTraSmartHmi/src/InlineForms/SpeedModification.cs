@@ -170,7 +170,7 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 					{
 						// Next instruction was not executed and position is set at the end
 						int endLine = Module.InsertLinesAfterCurrentFold(krl);
-						// The cursor lands on the line after the inserted fold.
+						// The cursor lands on the first inserted line, just after the current fold.
 						Module.LineCursorIsOn = endLine + 1;
 					}
 					else
