@@ -324,8 +324,8 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         }
 
         /// <summary>
-        /// Returns the integer literal, or the value of an Int variable with that name. In every
-        /// other case, including any exception, it returns -1.
+        /// Returns the integer literal, or the value of a declared Int variable with that name; any
+        /// other text gives 0 (TryParse's value), and only an exception gives -1.
         /// </summary>
         internal int getNumOrVarValue(string text)
         {
@@ -333,17 +333,17 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
 
             try
             {
-                string trimedText = text.Trim();
+                string trimmedText = text.Trim();
                 // When parsing fails, TryParse sets num to 0. It is reset to -1 only by the catch
                 // block, so an unknown or non-Int name gives 0 here, not -1.
-                if (int.TryParse(trimedText, out num) == false)
+                if (int.TryParse(trimmedText, out num) == false)
                 {
-                    VariableType varType = Helper.GetFieldValueType(this.Provider.Variables, trimedText);
+                    VariableType varType = Helper.GetFieldValueType(this.Provider.Variables, trimmedText);
                     if (Helper.IsVariableDeclaredLocalOrGlobal(varType))
                     {
                         if (Helper.Is(varType, VariableType.Int))
                         {
-                            num = this.Provider.Variables.GetIntVariable(trimedText);
+                            num = this.Provider.Variables.GetIntVariable(trimmedText);
                         }
                     }
                 }
@@ -741,7 +741,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
                 if (!point.name.Contains("[") && !point.name.Contains("]") && !point.name.Contains("."))
                 {
                     // Pas de "table" ou de "structure" alors on crée la Frame
-                    if (point.name.Length < 24) // limit name var to 24 character
+                    if (point.name.Length < 24) // names shorter than 24 characters (23 at most)
                     {
                         MessageBoxButtons answer = provider.Messages.ShowMessageBox("SeldeTraName"
                                                      , "MessageCreatePoint"             // le nom ... n'existe pas, voulez-vous le créer ?
@@ -1187,11 +1187,11 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         private string getToolText(string toolNum)
         {
             string toolName = GetToolName(toolNum);
-            VariableType varBaseType = Helper.GetFieldValueType(provider.Variables, toolNum);
+            VariableType varToolType = Helper.GetFieldValueType(provider.Variables, toolNum);
 
             // A tool given as a variable name is shown as "Tool=name"; a number is shown as
             // "Tool[n]", plus ":name" when a user name exists.
-            if (Helper.Is(varBaseType, VariableType.Variable))
+            if (Helper.Is(varToolType, VariableType.Variable))
             {
                 return "Tool=" + toolNum;
             }

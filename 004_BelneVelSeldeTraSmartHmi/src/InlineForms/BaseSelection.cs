@@ -38,8 +38,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
     protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
     {
-      string providerName = this.ProviderName;
-      string providerCommand = this.ProviderCommand;
 
       base.SoftKeyBars["Default"].Show();
 
@@ -316,19 +314,19 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
     private string GetBaseDataName(string numBaseData)
     {
-      string toolDataName = "";
+      string baseDataName = "";
 
       try
       {
         // Quotes are trimmed from the returned string value. If the read fails, the name becomes
         // "Error" rather than aborting the list build.
-        toolDataName = this.Variables.GetVariable<string>("", "Base_NAME[" + numBaseData + ",]").Trim(new char[] { '"' });
+        baseDataName = this.Variables.GetVariable<string>("", "Base_NAME[" + numBaseData + ",]").Trim(new char[] { '"' });
       }
       catch (Exception)
       {
-        toolDataName = "Error";
+        baseDataName = "Error";
       }
-      return toolDataName;
+      return baseDataName;
 
     }
 

@@ -44,8 +44,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
 		protected override System.Windows.Controls.Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
 		{
-			string providerName = ProviderName;
-			string providerCommand = ProviderCommand;
 
 			// Which soft key bars will be displayed?
 			SoftKeyBars["Default"].Show();
@@ -171,9 +169,9 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 					if (Module.CursorWasOnClosedFoldOnOpening)
 					{
 						// Next instruction was not executed and position is set at the end
-						int lastInsertedLine = Module.InsertLinesAfterCurrentFold(krl);
-						// The cursor lands on the line after the inserted fold.
-						Module.LineCursorIsOn = lastInsertedLine + 1;
+						int endLine = Module.InsertLinesAfterCurrentFold(krl);
+						// The cursor lands on the first inserted line, just after the current fold.
+						Module.LineCursorIsOn = endLine + 1;
 					}
 					else
 					{
