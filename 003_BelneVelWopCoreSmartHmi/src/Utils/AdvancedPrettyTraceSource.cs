@@ -173,7 +173,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         #endregion
 
 
-        private bool HasOpennedBlock
+        private bool HasOpenBlock
         {
             get => Blocks.Count > 0;
         }
@@ -207,7 +207,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         {
             try
             {
-                if (HasOpennedBlock)
+                if (HasOpenBlock)
                 {
                     Blocks.Last().LogText.AppendLine(message);
                     Blocks.Last().SetType(TraceEventType.Information);
@@ -227,7 +227,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         {
             try
             {
-                if (HasOpennedBlock)
+                if (HasOpenBlock)
                 {
                     Blocks.Last().LogText.AppendLine(string.Format(format, args));
                     Blocks.Last().SetType(TraceEventType.Information);
@@ -247,7 +247,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         {
             try
             {
-                if (HasOpennedBlock)
+                if (HasOpenBlock)
                 {
                     Blocks.Last().LogText.AppendLine(message);
                     Blocks.Last().SetType(eventType);
@@ -267,7 +267,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         {
             try
             {
-                if (HasOpennedBlock)
+                if (HasOpenBlock)
                 {
                     Blocks.Last().LogText.AppendLine(string.Format(format, args));
                     Blocks.Last().SetType(eventType);
@@ -294,7 +294,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             var includeInnerExceptions = true;
             try
             {
-                if (HasOpennedBlock)
+                if (HasOpenBlock)
                 {
                     StringBuilder sb = new StringBuilder();
 
@@ -332,8 +332,8 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             try
             {
                 var lines = SplitLines(text);
-                var x1 = lines.Select((l) => indent + l);
-                string x2 = x1?.Aggregate("", (cum, line) => cum + line + Environment.NewLine).TrimEnd();
+                var indentedLines = lines.Select((l) => indent + l);
+                string x2 = indentedLines?.Aggregate("", (cum, line) => cum + line + Environment.NewLine).TrimEnd();
                 return x2;
             }
             catch (Exception)

@@ -160,8 +160,8 @@ namespace BelneVel.WopCore.SmartHmi.Utils
                 IEnumerable<Krl.Contexts.ContextDeclaration> allGlobalDeclaration = _krlModel.Modules.SelectMany(module => module.GetGlobalDeclarations());
                 // The names are materialised right after the reload.
                 // Only ContextId declarations yield names.
-                IEnumerable<string> globalVariableNamee = allGlobalDeclaration.OfType<Krl.Contexts.ContextId>().Select(v => v.Id.Name).ToList();
-                return globalVariableNamee;
+                IEnumerable<string> globalVariableNames = allGlobalDeclaration.OfType<Krl.Contexts.ContextId>().Select(v => v.Id.Name).ToList();
+                return globalVariableNames;
             }
         }      
         /// <summary>
@@ -181,8 +181,8 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         {
             if (!string.IsNullOrEmpty(name?.Trim()))
             {
-                IEnumerable<string> allFct = GetGlobalVariableName();
-                return allFct.Any(var => var.Equals(name.Trim(), StringComparison.InvariantCultureIgnoreCase));
+                IEnumerable<string> allVariables = GetGlobalVariableName();
+                return allVariables.Any(var => var.Equals(name.Trim(), StringComparison.InvariantCultureIgnoreCase));
             }
             return false;
         }

@@ -23,7 +23,7 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         /// null when not initialized or when either step throws. The log entry is added first, so
         /// it remains even if adding the message fails.
         /// </summary>
-        public static MessageData ShowQuitt(string plugginName, int messageNo, string key, params string[] parameter)
+        public static MessageData ShowQuitt(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return null;
@@ -32,9 +32,9 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             {
                 // The unchecked cast wraps negative numbers, so messageNo -1 is logged as
                 // 4294967295, while the message keeps the int value.
-                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.Quit, LogData.LogTypes.K4, plugginName, (uint)messageNo, key, parameter));
+                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.Quit, LogData.LogTypes.K4, pluginName, (uint)messageNo, key, parameter));
 
-                return KrcModel.Messages.Add(CreateQuitt(plugginName, messageNo, key, parameter));
+                return KrcModel.Messages.Add(CreateQuitt(pluginName, messageNo, key, parameter));
             }
             catch (Exception e)
             {
@@ -42,16 +42,16 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             }
         }
 
-        public static MessageData ShowState(string plugginName, int messageNo, string key, params string[] parameter)
+        public static MessageData ShowState(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return null;
 
             try
             {
-                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.State, LogData.LogTypes.K4, plugginName, (uint)messageNo, key, parameter));
+                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.State, LogData.LogTypes.K4, pluginName, (uint)messageNo, key, parameter));
 
-                return KrcModel.Messages.Add(CreateState(plugginName, messageNo, key, parameter));
+                return KrcModel.Messages.Add(CreateState(pluginName, messageNo, key, parameter));
             }
             catch (Exception e)
             {
@@ -59,16 +59,16 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             }
         }
 
-        public static MessageData ShowInfo(string plugginName, int messageNo, string key, params string[] parameter)
+        public static MessageData ShowInfo(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return (MessageData) null;
 
             try
             {
-                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.Info, LogData.LogTypes.K4, plugginName, (uint)messageNo, key, parameter));
+                KrcModel.LogBook.Add(CreateLog(LogData.LogClasses.Info, LogData.LogTypes.K4, pluginName, (uint)messageNo, key, parameter));
 
-                return KrcModel.Messages.Add(CreateInfo(plugginName, messageNo, key, parameter));
+                return KrcModel.Messages.Add(CreateInfo(pluginName, messageNo, key, parameter));
             }
             catch (Exception e)
             {
@@ -79,22 +79,22 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         /// <summary>
         /// This short form always logs with class Info and type K3.
         /// </summary>
-        internal static LogData CreateLog(string plugginName, uint messageNo, string key, params string[] parameter)
+        internal static LogData CreateLog(string pluginName, uint messageNo, string key, params string[] parameter)
         {
-            return CreateLog(LogData.LogClasses.Info, LogData.LogTypes.K3, plugginName, messageNo, key, parameter);
+            return CreateLog(LogData.LogClasses.Info, LogData.LogTypes.K3, pluginName, messageNo, key, parameter);
         }
 
         /// <summary>
         /// ModuleKxr is passed as the module for every entry. Returns null instead of throwing.
         /// </summary>
-        internal static LogData CreateLog(LogData.LogClasses logClass, LogData.LogTypes logType, string plugginName, uint messageNo, string key, params string[] parameter)
+        internal static LogData CreateLog(LogData.LogClasses logClass, LogData.LogTypes logType, string pluginName, uint messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return (LogData) null;
 
             try
             {
-                return KrcModel.LogBook.CreateLog(logClass, logType, plugginName, messageNo, ModuleKxr, key, parameter);
+                return KrcModel.LogBook.CreateLog(logClass, logType, pluginName, messageNo, ModuleKxr, key, parameter);
             }
             catch (Exception e)
             {
@@ -106,13 +106,13 @@ namespace BelneVel.WopCore.SmartHmi.Utils
         /// Only builds the message without adding it. Returns null when not initialized or when
         /// creation throws.
         /// </summary>
-        internal static MessageData CreateQuitt(string plugginName, int messageNo, string key, params string[] parameter)
+        internal static MessageData CreateQuitt(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return (MessageData) null;
             try
             {
-                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.Quit, plugginName, messageNo, ModuleKxr, key, parameter);
+                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.Quit, pluginName, messageNo, ModuleKxr, key, parameter);
             }
             catch (Exception e)
             {
@@ -120,14 +120,14 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             }
         }
 
-        internal static MessageData CreateState(string plugginName, int messageNo, string key, params string[] parameter)
+        internal static MessageData CreateState(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return (MessageData)null;
 
             try
             {
-                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.State, plugginName, messageNo, ModuleKxr, key, parameter);
+                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.State, pluginName, messageNo, ModuleKxr, key, parameter);
             }
             catch (Exception e)
             {
@@ -135,14 +135,14 @@ namespace BelneVel.WopCore.SmartHmi.Utils
             }
         }
 
-        internal static MessageData CreateInfo(string plugginName, int messageNo, string key, params string[] parameter)
+        internal static MessageData CreateInfo(string pluginName, int messageNo, string key, params string[] parameter)
         {
             if (KrcModel == null)
                 return (MessageData)null;
 
             try
             {
-                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.Info, plugginName, messageNo, ModuleKxr, key, parameter);
+                return KrcModel.Messages.CreateMessage(MessageData.MessageTypes.Info, pluginName, messageNo, ModuleKxr, key, parameter);
             }
             catch (Exception e)
             {
