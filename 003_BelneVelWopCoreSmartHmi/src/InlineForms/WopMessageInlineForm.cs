@@ -131,7 +131,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 return;
 
             // Sauvegarde des champs pour metrre a jour les listes et afficher les resultats s il y a eu changement
-            UpdadeParametersFromFields();
+            UpdateParametersFromFields();
 
             // Verification de conformite (pour pas perdre de message)
             CheckConform();
@@ -235,7 +235,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 // The texts typed in the old language are saved while LangFullCode still names the
                 // old language. All writers key on LangFullCode, so changing it first would store
                 // the texts under the new language.
-                UpdadeParametersFromFields();
+                UpdateParametersFromFields();
                 WriteKxrText();
                 InlineFormGenerator.CloseVisibleParameterList();
 
@@ -247,7 +247,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 // redraws a single time.
                 InlineFormGenerator.SuspendRefreshInlineForm();
                 ReadKxrText();
-                UpdadeFieldsFromParameters();
+                UpdateFieldsFromParameters();
                 InlineFormGenerator.ResumeRefreshInlineForm();
             }
         }
@@ -264,7 +264,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 // The text and answers of the newly chosen number are reloaded from the store.
                 // Unsaved edits to the previous number are not written first.
                 ReadKxrText();
-                UpdadeFieldsFromParameters();
+                UpdateFieldsFromParameters();
                 InlineFormGenerator.ResumeRefreshInlineForm();
             }
             catch (Exception)
@@ -281,7 +281,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
 
         #region Forms Parameters methods
 
-        private void InitFormInitialParameters(InlineFormParameters intitialparameters)
+        private void InitFormInitialParameters(InlineFormParameters initialParameters)
         {
             parameters = new MessParamClass(this);
             LangFullCode = CultureSwitch.CurrentCulture.IetfLanguageTag;
@@ -289,9 +289,9 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             
             // Parameters stored in the instruction fold win over the provider command. When an
             // existing instruction is reopened, its own type is used.
-            if (intitialparameters.ContainsKey("MsgType"))
+            if (initialParameters.ContainsKey("MsgType"))
             {
-                parameters.MessageType = (FormType)Enum.Parse(typeof(FormType), intitialparameters["MsgType"]);
+                parameters.MessageType = (FormType)Enum.Parse(typeof(FormType), initialParameters["MsgType"]);
             }
             else
             {
@@ -301,12 +301,12 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                     parameters.MessageType = (FormType)Enum.Parse(typeof(FormType), ProviderCommand);
             }
 
-            if (intitialparameters.ContainsKey("MsgNumber"))
+            if (initialParameters.ContainsKey("MsgNumber"))
             {
                 int i = 0;
                 // A stored number that does not parse is treated like a missing one: the first
                 // free slot is used.
-                if (int.TryParse(intitialparameters["MsgNumber"], out i))
+                if (int.TryParse(initialParameters["MsgNumber"], out i))
                 {
                     parameters.MessageNumber = i;
                 }
@@ -323,9 +323,9 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             // Slots with no key in the fold keep whatever MessParamClass put there.
             for (int i = 1; i <= 7; i++)
             {
-                if (intitialparameters.ContainsKey(string.Format("{0}{1}" , "MsgDlgSk", i)))
+                if (initialParameters.ContainsKey(string.Format("{0}{1}" , "MsgDlgSk", i)))
                 {
-                    string SkSrcKey = intitialparameters[string.Format("{0}{1}", "MsgDlgSk", i)];
+                    string SkSrcKey = initialParameters[string.Format("{0}{1}", "MsgDlgSk", i)];
                     // "_" marks an unused answer slot. For a used slot, the stored value is
                     // ignored and the text is read again from the store under SksKey. An answer
                     // therefore shows in the current language. It is empty if that language has no
@@ -343,11 +343,11 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
 
             for (int i = 1; i <= 3; i++)
             {
-                if (intitialparameters.ContainsKey(string.Format("{0}{1}", "MsgParam", i)))
+                if (initialParameters.ContainsKey(string.Format("{0}{1}", "MsgParam", i)))
                 {
                     // Parameter values are stored literally in the fold. Unlike answers, they are
                     // not translated through the text store.
-                    parameters.ParamsValue[i - 1] = intitialparameters[string.Format("{0}{1}", "MsgParam", i)];
+                    parameters.ParamsValue[i - 1] = initialParameters[string.Format("{0}{1}", "MsgParam", i)];
                 }
                 else
                 {
@@ -367,12 +367,12 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             FieldMessageNumList.Value = parameters.MessageNumber.ToString();
             FieldLanguageList.Value = LangFullCode;
             ReadKxrText();
-            UpdadeFieldsFromParameters();
+            UpdateFieldsFromParameters();
             ShowMaskByType();
 
         }
 
-        private void UpdadeFieldsFromParameters()
+        private void UpdateFieldsFromParameters()
         {
 
             // A clear-status instruction has no text, answers or parameters to show.
@@ -396,7 +396,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             }
         }
 
-        private void UpdadeParametersFromFields()
+        private void UpdateParametersFromFields()
         {
             // Pas d'update sur aucune liste
             parameters.MessageText = FieldMessageText.Value;
@@ -543,10 +543,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
         {
             StatementList foldStatements = new StatementList();
 
-            InlineFormParameters paramsTer = new InlineFormParameters();
-            paramsTer.Add("IlfProvider", ProviderName);
-            paramsTer.Add("MsgType", parameters.MessageType.ToString());
-            paramsTer.Add("MsgNumber", parameters.MessageNumber.ToString());
+            InlineFormParameters paramFold = new InlineFormParameters();
+            paramFold.Add("IlfProvider", ProviderName);
+            paramFold.Add("MsgType", parameters.MessageType.ToString());
+            paramFold.Add("MsgNumber", parameters.MessageNumber.ToString());
 
             if (parameters.MessageType != FormType.DelStateMessage)
             {
@@ -562,7 +562,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                         if (!string.IsNullOrEmpty(parameters.SksValue[i - 1]))
                         {
                             skKey = parameters.SksKey[i - 1];
-                            paramsTer.Add(string.Format("{0}{1}", "MsgDlgSk", i), skKey);
+                            paramFold.Add(string.Format("{0}{1}", "MsgDlgSk", i), skKey);
                         }
                     }
                 }
@@ -575,7 +575,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                     {
                         if (!string.IsNullOrEmpty(parameters.ParamsValue[i - 1]))
                         {
-                            paramsTer.Add(string.Format("{0}{1}", "MsgParam", i), parameters.ParamsValue[i - 1]);
+                            paramFold.Add(string.Format("{0}{1}", "MsgParam", i), parameters.ParamsValue[i - 1]);
                         }
                     }
                 }
@@ -583,7 +583,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
 
             // The fold holds every value needed to reopen this instruction in the form. Whatever
             // reopening reads from it must be written here.
-            foldStatements.Add(paramsTer, "MessParamStart","MessParamEnd");
+            foldStatements.Add(paramFold, "MessParamStart","MessParamEnd");
           
             return foldStatements;
         }
@@ -931,12 +931,12 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 for (int i = 1; i <= 100; i++)
                 {
                     var messageKeyToCheck = GetMessageSrcKey(i);
-                    var contentToChec = WopUserModuleKxr.GetElementByKey(messageKeyToCheck);
-                    if (contentToChec == null)
+                    var elementToCheck = WopUserModuleKxr.GetElementByKey(messageKeyToCheck);
+                    if (elementToCheck == null)
                         return i;
                     else
                     {
-                        bool vide = contentToChec.TextElements.Select(txtelem => txtelem.Content.ToLower()).All(content => (content == "libre" || content == "free"));
+                        bool vide = elementToCheck.TextElements.Select(txtelem => txtelem.Content.ToLower()).All(content => (content == "libre" || content == "free"));
 
                         if (vide)
                             return i;
@@ -980,16 +980,16 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             messageElement.MessageType = type; // on change le type que on l ecrase completement on change le TYpe du message
 
             // toujours pas de texte existant pour ce message dans cette langue, on la cree
-            var toto = messageElement.GetTextByLanguage(LangFullCode);
+            var languageText = messageElement.GetTextByLanguage(LangFullCode);
             // Only the current language's text is created or replaced. Other languages of the same
             // message stay as they are.
-            if (toto == null)
+            if (languageText == null)
             {
-                toto = new TextElement(LangFullCode);
-                messageElement.AddTextElement(toto);
+                languageText = new TextElement(LangFullCode);
+                messageElement.AddTextElement(languageText);
             }
 
-            toto.Content = text;
+            languageText.Content = text;
         }
 
         string GetUiText(string key)
@@ -997,10 +997,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             var textElement = WopUserModuleKxr.GetElementByKey(key) as UiTextElement;
             if (textElement != null)
             {
-                var str = textElement.GetTextByLanguage(LangFullCode);
-                if (str != null)
+                var languageText = textElement.GetTextByLanguage(LangFullCode);
+                if (languageText != null)
                 {
-                    return str.Content;
+                    return languageText.Content;
                 }
             }
 

@@ -135,13 +135,13 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             listEnumStateField = null;
         }
 
-        void InitFieldsFromParameters(InlineFormParameters intitialparameters)
+        void InitFieldsFromParameters(InlineFormParameters initialParameters)
         {
-            if (intitialparameters.ContainsKey(EnumWorkKey))
+            if (initialParameters.ContainsKey(EnumWorkKey))
             {
-                if (ListEnumWorkField.ContainsKey(intitialparameters[EnumWorkKey]))
+                if (ListEnumWorkField.ContainsKey(initialParameters[EnumWorkKey]))
                 {
-                    FieldEnumWork.Value = intitialparameters[EnumWorkKey];
+                    FieldEnumWork.Value = initialParameters[EnumWorkKey];
                 }
                 else
                 {
@@ -156,10 +156,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             }
             // When the stored integer does not parse, the field keeps the value it was created
             // with, which is 0.
-            if (intitialparameters.ContainsKey(IntWorkKey))
+            if (initialParameters.ContainsKey(IntWorkKey))
             {
                 int num = 0;
-                if (Int32.TryParse(intitialparameters[IntWorkKey], out num))
+                if (Int32.TryParse(initialParameters[IntWorkKey], out num))
                 {
                     FieldIntWork.Value = num;
                 }
@@ -169,11 +169,11 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 FieldIntWork.Value = 0;
             }
 
-            if (intitialparameters.ContainsKey(EnumStateKey))
+            if (initialParameters.ContainsKey(EnumStateKey))
             {
-                if (ListEnumStateField.ContainsKey(intitialparameters[EnumStateKey]))
+                if (ListEnumStateField.ContainsKey(initialParameters[EnumStateKey]))
                 {
-                    FieldEnumState.Value = intitialparameters[EnumStateKey];
+                    FieldEnumState.Value = initialParameters[EnumStateKey];
                 }
                 else
                 {
@@ -184,10 +184,10 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             {
                 FieldEnumState.Value = ListEnumStateField.Values.First();
             }
-            if (intitialparameters.ContainsKey(IntStateKey))
+            if (initialParameters.ContainsKey(IntStateKey))
             {
                 int num = 0;
-                if (Int32.TryParse(intitialparameters[IntStateKey], out num))
+                if (Int32.TryParse(initialParameters[IntStateKey], out num))
                 {
                     FieldIntState.Value = num;
                 }
@@ -196,12 +196,12 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             {
                 FieldIntState.Value = 0;
             }
-            if (intitialparameters.ContainsKey(OnTriggerKey))
+            if (initialParameters.ContainsKey(OnTriggerKey))
             {
                 // bool.Parse accepts only "True" or "False", ignoring case, and throws on anything
                 // else. GenerateParamFold writes the value with bool.ToString, so this
                 // round-trips.
-                FieldOnTrigger.Value = bool.Parse(intitialparameters[OnTriggerKey]);
+                FieldOnTrigger.Value = bool.Parse(initialParameters[OnTriggerKey]);
             }
             else
             {
@@ -215,9 +215,9 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
             // Distance and delay are restored only when the trigger is on. GenerateParamFold
             // writes them only in that case, so with the trigger off they get their defaults and
             // stay hidden.
-            if (intitialparameters.ContainsKey(TriggerDistanceKey) && this.OnTrigger)
+            if (initialParameters.ContainsKey(TriggerDistanceKey) && this.OnTrigger)
             {
-                FieldTriggerDistance.Value = intitialparameters[TriggerDistanceKey];
+                FieldTriggerDistance.Value = initialParameters[TriggerDistanceKey];
                 FieldTriggerDistance.IsVisible = true;
             }
             else
@@ -227,11 +227,11 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 FieldTriggerDistance.Value = ListTriggerDistance.Keys.First();
                 FieldTriggerDistance.IsVisible = false;
             }
-            if (intitialparameters.ContainsKey(TriggerDelayKey) && this.OnTrigger)
+            if (initialParameters.ContainsKey(TriggerDelayKey) && this.OnTrigger)
             {
                 // int.Parse throws on a value that is not an integer. A value written by
                 // GenerateParamFold always parses.
-                FieldTriggerDelay.Value = int.Parse(intitialparameters[TriggerDelayKey]);
+                FieldTriggerDelay.Value = int.Parse(initialParameters[TriggerDelayKey]);
                 FieldTriggerDelay.IsVisible = true;
             }
             else
@@ -297,8 +297,8 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
                 {
                     if (userWopModuleLastModify != fileinfo.LastWriteTime)
                     {
-                        string realfile = File.ReadAllText(SystemInfo.ExpandToAbsoluteKRCPath(fileinfo.FullName, true));
-                        krlModel.ReplaceModulePart(realfile, SystemInfo.ExpandToAbsoluteKRCPath(fileinfo.FullName, true));
+                        string moduleText = File.ReadAllText(SystemInfo.ExpandToAbsoluteKRCPath(fileinfo.FullName, true));
+                        krlModel.ReplaceModulePart(moduleText, SystemInfo.ExpandToAbsoluteKRCPath(fileinfo.FullName, true));
                         userWopModule = krlModel.Modules.First();
                     }
                 }
