@@ -213,8 +213,8 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 if (availableFilters == null)
                 {
                     availableFilters = new List<KeyValuePair<TypeMessageFilter, string>>();
-                    TypeMessageFilter[] availablePMessage = (TypeMessageFilter[])Enum.GetValues(typeof(TypeMessageFilter));
-                    foreach (TypeMessageFilter filt in availablePMessage)
+                    TypeMessageFilter[] allFilters = (TypeMessageFilter[])Enum.GetValues(typeof(TypeMessageFilter));
+                    foreach (TypeMessageFilter filt in allFilters)
                     {
                         // The resource key is "WopCore#WM-filter" followed by the enum member
                         // name, so every filter value needs a matching string resource.
@@ -495,12 +495,12 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
 
                 // Status Message
                 string expression = selectedMsg.Equation;
-                bool badd = false;
-                bool? b = null;
+                bool equationValue = false;
+                bool? parsed = null;
                 try
                 {
                     string result = LegacyKRCInterface.Robot.KRLVariables.ShowExpression(expression);
-                    b = bool.TryParse(result, out badd);
+                    parsed = bool.TryParse(result, out equationValue);
 
                 }
                 catch (Exception) { }
@@ -508,7 +508,7 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 // The expression counts as Invalid both when evaluation throws and when the result
                 // does not parse as a boolean. Only the text "True" or "False" (in any case) gives
                 // a definite state.
-                if (!b.HasValue || !b.Value)
+                if (!parsed.HasValue || !parsed.Value)
                 {
                     // erreur => invalid expression
                     // set equation status
@@ -516,9 +516,9 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 }
                 else
                 {
-                    // badd holds the parsed value, and it is meaningful only when TryParse
+                    // equationValue holds the parsed value, and it is meaningful only when TryParse
                     // succeeded.
-                    if (badd)
+                    if (equationValue)
                     {
                         selectedMsg.StatusEquation = ExpressionState.True;
                     }
@@ -558,19 +558,19 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             // read at the end.
             ExpressionState[] Status = new ExpressionState[selectedSubMessage.Parameters.Length];
 
-            for (int cPaam = 0; cPaam < selectedSubMessage.Parameters.Length; cPaam++)
+            for (int paramIndex = 0; paramIndex < selectedSubMessage.Parameters.Length; paramIndex++)
             {
 
                 // An empty parameter is valid and has no type.
-                if (string.IsNullOrEmpty(selectedSubMessage.Parameters[cPaam]))
+                if (string.IsNullOrEmpty(selectedSubMessage.Parameters[paramIndex]))
                 {
-                    Status[cPaam] = ExpressionState.Ok;
+                    Status[paramIndex] = ExpressionState.Ok;
                     // set it to NONE
-                    selectedSubMessage.ParameterTypes[cPaam] = ParamType.None;
+                    selectedSubMessage.ParameterTypes[paramIndex] = ParamType.None;
                 }
                 else
                 {
-                    string currentParam = selectedSubMessage.Parameters[cPaam].Trim();
+                    string currentParam = selectedSubMessage.Parameters[paramIndex].Trim();
                     object paramValue;
                     ExpressionBaseTypeFlags currentBaseType = KrcHelper.GetExpressionBaseTypeFlags(currentParam, out paramValue);
 
@@ -600,15 +600,15 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
 
                     if (currentParamType != ParamType.None)
                     {
-                        Status[cPaam] = ExpressionState.Ok;
-                        selectedSubMessage.ParameterTypes[cPaam] = currentParamType;
+                        Status[paramIndex] = ExpressionState.Ok;
+                        selectedSubMessage.ParameterTypes[paramIndex] = currentParamType;
                     }
                     else
                     {
                         // A parameter that matches no base type is marked Invalid and its type is
                         // reset to None.
-                        Status[cPaam] = ExpressionState.Invalid;
-                        selectedSubMessage.ParameterTypes[cPaam] = ParamType.None;
+                        Status[paramIndex] = ExpressionState.Invalid;
+                        selectedSubMessage.ParameterTypes[paramIndex] = ParamType.None;
                     }
 
                 }
@@ -949,13 +949,13 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                     if (msgHandle > 0)
                     {
                         string expr1 = "EXISTS_KRLMSG(" + msgHandle.ToString() + ")";
-                        string add;
-                        add = LegacyKRCInterface.Robot.KRLVariables.ShowExpression(expr1);
+                        string existsText;
+                        existsText = LegacyKRCInterface.Robot.KRLVariables.ShowExpression(expr1);
 
-                        bool badd = false;
+                        bool messageExists = false;
                         // The stored handle is set to 0 before the message is cleared, so this
                         // slot is not processed again on the next pass.
-                        if (bool.TryParse(add, out badd) && badd)
+                        if (bool.TryParse(existsText, out messageExists) && messageExists)
                         {
                             LegacyKRCInterface.Robot.KRLVariables["M_Array_GlobalMessage[" + counterMsg.ToString() + "].Handle"].RawValue = 0;
                             string expr = "Clear_KrlMsg(" + msgHandle.ToString() + ")";
@@ -1046,9 +1046,9 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 {
                     try
                     {
-                        TextElement txtElemFr = new TextElement(lang.IetfLanguageTag);
-                        txtElemFr.Content = "free";
-                        UimessEntry.AddTextElement(txtElemFr);
+                        TextElement newTextElement = new TextElement(lang.IetfLanguageTag);
+                        newTextElement.Content = "free";
+                        UimessEntry.AddTextElement(newTextElement);
 
                         mustsave = true;
 
@@ -1171,12 +1171,12 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 if (CultureSwitch.CurrentCulture.IetfLanguageTag == SelectedCulture.IetfLanguageTag)
                 {
 
-                    string DEVelopLanguCulture = GetDEV_DefaultLanguage();
+                    string developerLanguage = GetDEV_DefaultLanguage();
                     // updae for Developer language
-                    TextElement textselected = selectedEntryElement.GetTextByLanguage(DEVelopLanguCulture);
+                    TextElement textselected = selectedEntryElement.GetTextByLanguage(developerLanguage);
                     if (textselected == null)
                     {
-                        textselected = new TextElement(DEVelopLanguCulture);
+                        textselected = new TextElement(developerLanguage);
                         selectedEntryElement.AddTextElement(textselected);
                     }
 
