@@ -336,9 +336,9 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         {
             string item = SystemInfo.ExpandToKRCPath(sourcePath, true);
             string fileName = SystemInfo.ExpandToAbsoluteKRCPath(item);
-            bool check1 = SystemInfo.IsValidKRLModuleName(item);
-            bool check2 = Directory.Exists(fileName);
-            return check1;
+            bool isModuleName = SystemInfo.IsValidKRLModuleName(item);
+            bool isFolder = Directory.Exists(fileName);
+            return isModuleName;
         }
 
         /// <summary>
@@ -349,9 +349,9 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         {
             string item = SystemInfo.ExpandToKRCPath(sourcePath, true);
             string fileName = SystemInfo.ExpandToAbsoluteKRCPath(item);
-            bool check1 = SystemInfo.IsValidKRLModuleName(item);
-            bool check2 = Directory.Exists(fileName);
-            return check2;
+            bool isModuleName = SystemInfo.IsValidKRLModuleName(item);
+            bool isFolder = Directory.Exists(fileName);
+            return isFolder;
         }
 
         #endregion
