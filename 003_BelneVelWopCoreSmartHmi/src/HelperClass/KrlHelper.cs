@@ -34,7 +34,7 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         #region Logger
 
         /// <summary>
-        /// Flushes the refresh analyse all.
+        /// Refreshes, then analyses, all KRC file contents; a failure of either is only traced.
         /// </summary>
         public static void RefreshAnalyseAll()
         {
@@ -169,7 +169,7 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
             string sourcerep = source.ToLowerInvariant();
             string targetrep = target.ToLowerInvariant();
 
-            // check source file is exist ?
+            // an empty source or target is an error
             if (string.IsNullOrEmpty(sourcerep) || string.IsNullOrEmpty(targetrep)) hasError = true;
 
             if (SystemInfo.IsKRCPath(sourcerep, true))

@@ -730,7 +730,7 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             // timestamp changed outside this view.
             KxrRess.Write();
 
-            // update the file 
+            // remember the file's write time
             lastKxrFileLoadedTime = GetLastWriteTime();
         }
 
@@ -816,12 +816,12 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
                 kxrRess = ResourcesElement.Read(wopUserModule.ReadFilePathes.First(), false);
                 wopUserModuleElement = kxrRess.GetModuleByName(MessageHelper.WopMessageModulKxrName);
             }
-            // update the file 
+            // remember the file's write time
             lastKxrFileLoadedTime = GetLastWriteTime();
         }
 
         /// <summary>
-        /// get the last time the active Kxr was accessed
+        /// get the last write time (UTC) of the active kxr file
         /// </summary>
         /// <returns></returns>
         private DateTime GetLastWriteTime()
