@@ -34,7 +34,7 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         #region Logger
 
         /// <summary>
-        /// Flushes the refresh analyse all.
+        /// Refreshes, then analyses, all KRC file contents; a failure of either is only traced.
         /// </summary>
         public static void RefreshAnalyseAll()
         {
@@ -169,7 +169,7 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
             string sourcerep = source.ToLowerInvariant();
             string targetrep = target.ToLowerInvariant();
 
-            // check source file is exist ?
+            // an empty source or target is an error
             if (string.IsNullOrEmpty(sourcerep) || string.IsNullOrEmpty(targetrep)) hasError = true;
 
             if (SystemInfo.IsKRCPath(sourcerep, true))
@@ -336,9 +336,9 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         {
             string item = SystemInfo.ExpandToKRCPath(sourcePath, true);
             string fileName = SystemInfo.ExpandToAbsoluteKRCPath(item);
-            bool check1 = SystemInfo.IsValidKRLModuleName(item);
-            bool check2 = Directory.Exists(fileName);
-            return check1;
+            bool isModuleName = SystemInfo.IsValidKRLModuleName(item);
+            bool isFolder = Directory.Exists(fileName);
+            return isModuleName;
         }
 
         /// <summary>
@@ -349,9 +349,9 @@ namespace BelneVel.WopCore.SmartHmi.HelperClass
         {
             string item = SystemInfo.ExpandToKRCPath(sourcePath, true);
             string fileName = SystemInfo.ExpandToAbsoluteKRCPath(item);
-            bool check1 = SystemInfo.IsValidKRLModuleName(item);
-            bool check2 = Directory.Exists(fileName);
-            return check2;
+            bool isModuleName = SystemInfo.IsValidKRLModuleName(item);
+            bool isFolder = Directory.Exists(fileName);
+            return isFolder;
         }
 
         #endregion
