@@ -2,7 +2,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
 {
     public class SystemServiceItemModel : TrajectoryServiceItem
     {
-        public SystemServiceItemModel(UserServiceViewModel userServicewModel) : base(userServicewModel) { }
+        public SystemServiceItemModel(UserServiceViewModel userServiceModel) : base(userServiceModel) { }
 
         public TrajectoryServiceConfiguration Configurations { get; set; }
 

@@ -18,12 +18,12 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         private bool isUsCalled = false;
         private ExpressionState statusEquation;
 
-        public TrajectoryServiceItem(UserServiceViewModel userServicewModel)
+        public TrajectoryServiceItem(UserServiceViewModel userServiceModel)
         {
-            this.UserServicewModel = userServicewModel;
+            this.UserServiceModel = userServiceModel;
         }
 
-        protected UserServiceViewModel UserServicewModel
+        protected UserServiceViewModel UserServiceModel
         {
             get;
         }
@@ -92,17 +92,17 @@ namespace BelneVel.WopCore.SmartHmi.UserService
             try
             {
                 // current state
-                isUsCalled = UserServicewModel.LegacyKRCInterface.Robot.KRLVariables.ShowVar<bool>(string.Empty, CallBy);
+                isUsCalled = UserServiceModel.LegacyKRCInterface.Robot.KRLVariables.ShowVar<bool>(string.Empty, CallBy);
 
                 // toggle state
-                UserServicewModel?.LegacyKRCInterface.Robot.KRLVariables.SetVar(
+                UserServiceModel?.LegacyKRCInterface.Robot.KRLVariables.SetVar(
                     string.Empty,
                     CallBy,
                     isUsCalled = !isUsCalled);
             }
             catch (Exception ex)
             {
-                UserServicewModel.trace.WriteException(ex, true, $"[CallBy] read/Write Variable of CallBy: '{CallBy}'");
+                UserServiceModel.trace.WriteException(ex, true, $"[CallBy] read/Write Variable of CallBy: '{CallBy}'");
             }
             finally
             {
@@ -165,12 +165,12 @@ namespace BelneVel.WopCore.SmartHmi.UserService
             {
                 if (!string.IsNullOrEmpty(CallBy))
                 {
-                    this.IsUsCalled = UserServicewModel.LegacyKRCInterface.Robot.KRLVariables.ShowVar<bool>(string.Empty, CallBy);
+                    this.IsUsCalled = UserServiceModel.LegacyKRCInterface.Robot.KRLVariables.ShowVar<bool>(string.Empty, CallBy);
                 }
             }
             catch (Exception ex)
             {
-                UserServicewModel.trace.WriteException(ex, true, $"[Initialize] read Variable of CallBy: '{CallBy}'");
+                UserServiceModel.trace.WriteException(ex, true, $"[Initialize] read Variable of CallBy: '{CallBy}'");
             }
         }
 

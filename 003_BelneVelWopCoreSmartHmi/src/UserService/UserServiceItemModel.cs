@@ -5,7 +5,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         private string callExpression;
         private string callBy;
 
-        public UserServiceItemModel(UserServiceViewModel userServicewModel, int numService) : base(userServicewModel) {
+        public UserServiceItemModel(UserServiceViewModel userServiceModel, int numService) : base(userServiceModel) {
             this.NumService = numService;
             // Service 3, for example, uses "X_UserService_Request[3]" and
             // "X_UserService_UsRequest[3]".

@@ -52,9 +52,9 @@ namespace BelneVel.WopCore.SmartHmi.UserService.Dialogs
 
             // Global variable and function names are collected on a worker thread to keep the
             // dialog responsive.
-            var calllback = new AsyncMethodCaller(this.RefreshKrlMethod);
+            var caller = new AsyncMethodCaller(this.RefreshKrlMethod);
 
-            calllback.BeginInvoke(new AsyncCallback(this.RefreshKrlCompleted), null);
+            caller.BeginInvoke(new AsyncCallback(this.RefreshKrlCompleted), null);
         }
 
         public bool IsCreateMode

@@ -423,9 +423,9 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
                        || (ByTemplateMode && SelectedTemplate != null);
 
             // An empty error text means the name is accepted.
-            bool error = string.IsNullOrEmpty(ErrorText);
+            bool nameAccepted = string.IsNullOrEmpty(ErrorText);
 
-            return choice && error;
+            return choice && nameAccepted;
         }
 
         /// <summary>

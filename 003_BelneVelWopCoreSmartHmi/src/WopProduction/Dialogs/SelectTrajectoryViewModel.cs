@@ -47,13 +47,13 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
                 // not appear until a new view model is created.
                 if (filteredTrajectories == null)
                 {
-                    List<object> allTimjectories = new List<object>();
+                    List<object> allTrajectories = new List<object>();
                     // Production trajectories come first, then global ones; each part is sorted by
                     // name on its own, so the two lists are not merged into one order.
-                    allTimjectories.AddRange(from t in ProductionModel.CurrentProduction.Trajectories orderby t.Name select t as object);
-                    allTimjectories.AddRange(from t in ProductionModel.DataBase.GlobalRepository.Trajectories orderby t.Name select t as object);
-                    var viewWeldingMotionTypes = System.Windows.Data.CollectionViewSource.GetDefaultView(allTimjectories);
-                    filteredTrajectories = viewWeldingMotionTypes;
+                    allTrajectories.AddRange(from t in ProductionModel.CurrentProduction.Trajectories orderby t.Name select t as object);
+                    allTrajectories.AddRange(from t in ProductionModel.DataBase.GlobalRepository.Trajectories orderby t.Name select t as object);
+                    var trajectoriesView = System.Windows.Data.CollectionViewSource.GetDefaultView(allTrajectories);
+                    filteredTrajectories = trajectoriesView;
 
                     if (filteredTrajectories.CanGroup)
                     {
