@@ -275,12 +275,12 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         // as Unknown, and TRUE is reported as True. Any other result, or a failed call, is
         // reported as Error.
         string lower = expression.ToLower();
-        string strB = KrlVariables.ShowExpression(lower);
-        if (strB == "TRUE")
+        string result = KrlVariables.ShowExpression(lower);
+        if (result == "TRUE")
           return ExpressionState.True;
         if (lower == "false" || lower == "(false)")
           return ExpressionState.False;
-        if (strB == "FALSE")
+        if (result == "FALSE")
           return ExpressionState.Unknown;
       }
       catch
@@ -402,26 +402,26 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       {
         try
         {
-          Dictionary<string, DateTime> dictionary = ((IEnumerable<string>) Directory.GetFiles("c:\\KRC\\ROBOTER\\KRC\\R1\\Program\\Service Paths", "*.*", SearchOption.TopDirectoryOnly)).ToDictionary<string, string, DateTime>((Func<string, string>) (f => f), (Func<string, DateTime>) (f => File.GetLastWriteTimeUtc(f)));
-          List<string> stringList = new List<string>();
+          Dictionary<string, DateTime> currentFiles = ((IEnumerable<string>) Directory.GetFiles("c:\\KRC\\ROBOTER\\KRC\\R1\\Program\\Service Paths", "*.*", SearchOption.TopDirectoryOnly)).ToDictionary<string, string, DateTime>((Func<string, string>) (f => f), (Func<string, DateTime>) (f => File.GetLastWriteTimeUtc(f)));
+          List<string> changedFiles = new List<string>();
           // A file counts as changed if it disappeared or its time differs. The second loop adds
           // files that are new. For example, {A:10:00} against {A:10:05, B:10:07} lists A and then
           // B.
           foreach (KeyValuePair<string, DateTime> keyValuePair in this.WoV_TagSession)
           {
-            if (!dictionary.ContainsKey(keyValuePair.Key) || dictionary[keyValuePair.Key] != keyValuePair.Value)
-              stringList.Add(keyValuePair.Key);
+            if (!currentFiles.ContainsKey(keyValuePair.Key) || currentFiles[keyValuePair.Key] != keyValuePair.Value)
+              changedFiles.Add(keyValuePair.Key);
           }
-          foreach (KeyValuePair<string, DateTime> keyValuePair in dictionary)
+          foreach (KeyValuePair<string, DateTime> keyValuePair in currentFiles)
           {
             if (!this.WoV_TagSession.ContainsKey(keyValuePair.Key) || this.WoV_TagSession[keyValuePair.Key] != keyValuePair.Value)
-              stringList.Add(keyValuePair.Key);
+              changedFiles.Add(keyValuePair.Key);
           }
           // The snapshot is dropped so that a later end without a new begin finds no stale state.
           // In that case the loop throws and the exception is traced.
           this.WoV_TagSession = (Dictionary<string, DateTime>) null;
           // The lists are reloaded only if something changed and the screen is still connected.
-          if (!stringList.Any<string>() || !this.IsConnected)
+          if (!changedFiles.Any<string>() || !this.IsConnected)
             return;
           this.UpdateGeneral();
         }
@@ -671,10 +671,10 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       // it. Inside that range, CASE lines select a slot and the lines after them name the program
       // it calls.
       Regex RegexDefDecl = new Regex("\\s*DEF\\s+WopUserServicePath\\s*\\(", RegexOptions.IgnoreCase);
-      Regex regex1 = new Regex("\\s*CASE\\s+C_UserCycle_Service(?<num>[\\d])", RegexOptions.IgnoreCase);
+      Regex caseRegex = new Regex("\\s*CASE\\s+C_UserCycle_Service(?<num>[\\d])", RegexOptions.IgnoreCase);
       Regex RegexEND = new Regex("^\\s*END\\b", RegexOptions.IgnoreCase);
       int? DefServicePath = new int?(-1);
-      int? nullable = new int?(-1);
+      int? endServicePath = new int?(-1);
       // Null when no DEF line exists. GetValueOrDefault(-1) then makes the whole block parse step
       // be skipped, and every slot keeps no trajectory.
       DefServicePath = source2.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a => RegexDefDecl.IsMatch(a.Item1)))?.Item2;
@@ -682,7 +682,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       {
         // Looks for the first END strictly after the DEF line. An END belonging to an earlier
         // routine in the same file is never taken.
-        nullable = source2.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a =>
+        endServicePath = source2.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a =>
         {
           int num = a.Item2;
           int? defIndex = DefServicePath;
@@ -692,7 +692,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
           return RegexEND.IsMatch(a.Item1);
         }))?.Item2;
         UserServiceItemModel serviceItemModel = (UserServiceItemModel) null;
-        foreach (Tuple<string, int> tuple in source2.GetRange(DefServicePath.Value, nullable.Value - DefServicePath.Value + 1).Select<Tuple<string, int>, Tuple<string, int>>((Func<Tuple<string, int>, Tuple<string, int>>) (a => new Tuple<string, int>(a.Item1.Split(new char[1]
+        foreach (Tuple<string, int> tuple in source2.GetRange(DefServicePath.Value, endServicePath.Value - DefServicePath.Value + 1).Select<Tuple<string, int>, Tuple<string, int>>((Func<Tuple<string, int>, Tuple<string, int>>) (a => new Tuple<string, int>(a.Item1.Split(new char[1]
         {
           ';'
         })[0].Trim(), a.Item2))))
@@ -701,7 +701,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
           // the last CASE slot.
           if (tuple.Item1.StartsWith("DEFAULT", StringComparison.InvariantCultureIgnoreCase) || tuple.Item1.StartsWith("ENDSWITCH", StringComparison.InvariantCultureIgnoreCase))
             break;
-          Match match = regex1.Match(tuple.Item1);
+          Match match = caseRegex.Match(tuple.Item1);
           if (match.Success)
           {
             int num = int.Parse(match.Groups["num"].Value);
@@ -915,8 +915,8 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       try
       {
         this.ViewManager.CloseView("WopCoreUserService");
-        IInterpreter byType = this.LegacyKRCInterface.Robot.Interpreters[Interpreter.InterpreterTypes.Interpreter1];
-        if (byType.ProgramState != ProStates.Reset || this.LegacyKRCInterface.Robot.ModeOperation != OperationModes.T1)
+        IInterpreter interpreter = this.LegacyKRCInterface.Robot.Interpreters[Interpreter.InterpreterTypes.Interpreter1];
+        if (interpreter.ProgramState != ProStates.Reset || this.LegacyKRCInterface.Robot.ModeOperation != OperationModes.T1)
           return;
         this.LegacyKRCInterface.Robot.Interpreters.Select(trajectory.KrcPath+".src", "", true);
       }
@@ -1021,10 +1021,10 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       {
         this.DialogService.BeginBusy(true);
         this.trace.WriteLine("Duplicate Service Trajectory From '" + trajectory.Name + "' to '" + name + "'");
-        string path2 = Path.Combine("KRC:\\R1\\Program\\Service Paths", name);
-        KRCFile.Copy(trajectory.KrcPath, path2);
-        Trajectory trajectory1 = new Trajectory(path2 + ".src", this.Resources);
-        this.trajectories.Add(trajectory1);
+        string path = Path.Combine("KRC:\\R1\\Program\\Service Paths", name);
+        KRCFile.Copy(trajectory.KrcPath, path);
+        Trajectory copy = new Trajectory(path + ".src", this.Resources);
+        this.trajectories.Add(copy);
         this.trace.WriteLine("New Service Trajectory Duplicate '" + trajectory.KrcPath + "'");
       }
       catch (Exception ex)
@@ -1048,9 +1048,9 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         this.DialogService.BeginBusy(true);
         this.trace.WriteLine("Rename Service Trajectory '" + trajectory.Name + "' to '" + name + "'");
         // The renamed program stays in its current folder.
-        string path2 = Path.Combine(Path.GetDirectoryName(trajectory.KrcPath), name);
-        KRCFile.Move(trajectory.KrcPath, path2);
-        trajectory.Refresh(path2 + ".src");
+        string newPath = Path.Combine(Path.GetDirectoryName(trajectory.KrcPath), name);
+        KRCFile.Move(trajectory.KrcPath, newPath);
+        trajectory.Refresh(newPath + ".src");
         this.trace.WriteLine("Service Trajectory Rename '" + trajectory.KrcPath + "'");
         // The generated call block contains program names, so it must be rewritten when a
         // referenced program is renamed.
@@ -1077,7 +1077,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         this.trajectories.Remove(trajectory);
         // Computed before the references are cleared below. Checking afterwards would always find
         // none, and the call block would keep the deleted name.
-        bool flag = ((IEnumerable<UserServiceItemModel>) this.services.OfType<UserServiceItemModel>()).Any<UserServiceItemModel>((Func<UserServiceItemModel, bool>) (us => us.Trajectory == trajectory));
+        bool usedByUserCall = ((IEnumerable<UserServiceItemModel>) this.services.OfType<UserServiceItemModel>()).Any<UserServiceItemModel>((Func<UserServiceItemModel, bool>) (us => us.Trajectory == trajectory));
         // System services also lose their reference, but only user calls cause the file to be
         // rewritten.
         foreach (TrajectoryServiceItem service in (ObservableCollection<TrajectoryServiceItem>) this.services)
@@ -1085,7 +1085,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
           if (service.Trajectory == trajectory)
             service.Trajectory = (Trajectory) null;
         }
-        if (!flag)
+        if (!usedByUserCall)
           return;
         this.WriteUserServiceCall();
       }
@@ -1214,24 +1214,24 @@ namespace BelneVel.WopCore.SmartHmi.UserService
     {
       KRCFileContent krcFileContent = KRCFile.OpenContent("KRC:\\R1\\TP\\WOPCore\\User\\WopUserSps.sub", OpenModes.ReadWrite | OpenModes.Synchronized, KrcEditModes.Continue);
       string[] lines = krcFileContent.GetLines();
-      IEnumerable<Tuple<string, int>> enumerable = ((IEnumerable<string>) lines).Select<string, Tuple<string, int>>((Func<string, int, Tuple<string, int>>) ((line, index) => new Tuple<string, int>(line.Split(new char[1]
+      IEnumerable<Tuple<string, int>> requestLines = ((IEnumerable<string>) lines).Select<string, Tuple<string, int>>((Func<string, int, Tuple<string, int>>) ((line, index) => new Tuple<string, int>(line.Split(new char[1]
       {
         ';'
       })[0].Trim(), index))).Where<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (e => e.Item1.StartsWith("X_UserService_Request", StringComparison.InvariantCultureIgnoreCase)));
-      List<string> stringList = new List<string>();
+      List<string> newRequestLines = new List<string>();
       // Disabled slots are written as FALSE, so the file always carries a line for every slot, in
       // ascending slot order.
       foreach (UserServiceItemModel userServiceItemModel in this.UserServicesAvailable.OrderBy<UserServiceItemModel, int>((Func<UserServiceItemModel, int>) (us => us.NumService)))
       {
         if (userServiceItemModel.IsEnabled)
-          stringList.Add(string.Format("X_UserService_Request[{0}] = {1}", (object) userServiceItemModel.NumService, (object) userServiceItemModel.Expression));
+          newRequestLines.Add(string.Format("X_UserService_Request[{0}] = {1}", (object) userServiceItemModel.NumService, (object) userServiceItemModel.Expression));
         else
-          stringList.Add(string.Format("X_UserService_Request[{0}] = FALSE", (object) userServiceItemModel.NumService));
+          newRequestLines.Add(string.Format("X_UserService_Request[{0}] = FALSE", (object) userServiceItemModel.NumService));
       }
       // All "X_UserService_Request" lines are treated as one consecutive block that starts at the
       // first match and has as many lines as there are matches. The block is replaced by one line
       // per slot, ordered by NumService. A file with no such line makes First throw here.
-      krcFileContent.ReplaceLines(enumerable.First<Tuple<string, int>>().Item2, enumerable.Count<Tuple<string, int>>(), stringList.ToArray());
+      krcFileContent.ReplaceLines(requestLines.First<Tuple<string, int>>().Item2, requestLines.Count<Tuple<string, int>>(), newRequestLines.ToArray());
       krcFileContent.Close(true);
     }
 
@@ -1281,11 +1281,11 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       Regex regex = new Regex("\\s*CASE\\s+C_UserCycle_Service(?<num>[\\d])", RegexOptions.IgnoreCase);
       Regex RegexEND = new Regex("^\\s*END\\b", RegexOptions.IgnoreCase);
       int? DefServicePath = new int?(-1);
-      int? nullable = new int?(-1);
+      int? endServicePath = new int?(-1);
       DefServicePath = list.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a => RegexDefDecl.IsMatch(a.Item1)))?.Item2;
       if (DefServicePath.GetValueOrDefault(-1) > -1)
       {
-        nullable = list.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a =>
+        endServicePath = list.FirstOrDefault<Tuple<string, int>>((Func<Tuple<string, int>, bool>) (a =>
         {
           int num = a.Item2;
           int? defIndex = DefServicePath;
@@ -1294,29 +1294,29 @@ namespace BelneVel.WopCore.SmartHmi.UserService
             return false;
           return RegexEND.IsMatch(a.Item1);
         }))?.Item2;
-        int index1 = DefServicePath.Value;
+        int firstLine = DefServicePath.Value;
         // Widen the replaced range upward over the ";FOLD" lines directly above the DEF line. The
         // generated block carries its own FOLD headers, so stopping at DEF would leave the old
         // headers in place and nest them again on every save.
-        while (index1 > 0 && list[index1 - 1].Item1.StartsWith(";FOLD", StringComparison.InvariantCultureIgnoreCase))
-          --index1;
+        while (firstLine > 0 && list[firstLine - 1].Item1.StartsWith(";FOLD", StringComparison.InvariantCultureIgnoreCase))
+          --firstLine;
         int count = list.Count;
-        int index2 = nullable.Value;
+        int lastLine = endServicePath.Value;
         // Widen the range downward over the ";ENDFOLD" lines directly after END, for the same
         // reason as the FOLD headers above.
-        while (index2 + 1 < count && list[index2 + 1].Item1.StartsWith(";ENDFOLD", StringComparison.InvariantCultureIgnoreCase))
-          ++index2;
+        while (lastLine + 1 < count && list[lastLine + 1].Item1.StartsWith(";ENDFOLD", StringComparison.InvariantCultureIgnoreCase))
+          ++lastLine;
         // AppendLine ends each line with "\r\n" on Windows. Splitting on '\n' and trimming '\r'
         // gives exactly one array entry per source line, with no stray carriage returns written
         // into the controller file.
-        string[] lines1 = Array.ConvertAll<string, string>(this.GenerateUserServiceCall().Split(new char[1]{   '\n'},StringSplitOptions.None), (Converter<string, string>) (l => l.Trim(new char[1]
+        string[] newLines = Array.ConvertAll<string, string>(this.GenerateUserServiceCall().Split(new char[1]{   '\n'},StringSplitOptions.None), (Converter<string, string>) (l => l.Trim(new char[1]
         {
           '\r'
         })));
-        // The range is inclusive at both ends. For example, index1 = 10 and index2 = 25 replace 16
+        // The range is inclusive at both ends. For example, firstLine = 10 and lastLine = 25 replace 16
         // lines.
-        int count1 = index2 - index1 + 1;
-        krcFileContent.ReplaceLines(index1, count1, lines1);
+        int count1 = lastLine - firstLine + 1;
+        krcFileContent.ReplaceLines(firstLine, count1, newLines);
       }
       krcFileContent.Close(true);
     }
@@ -1355,8 +1355,8 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       // axis values are copied over in their text form.
       if (!this.WopCoreService.CanTouchUp("", "Xpt_LoopPos1"))
         return;
-      string strB = this.LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", "$AXIS_ACT");
-      this.LegacyKRCInterface.Robot.KRLVariables.SetVar("", "Xpt_LoopPos1", (object) strB);
+      string axisAct = this.LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", "$AXIS_ACT");
+      this.LegacyKRCInterface.Robot.KRLVariables.SetVar("", "Xpt_LoopPos1", (object) axisAct);
     }
 
     private void GoToLoopPos()
@@ -1372,8 +1372,8 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       // Same rule as the loop position, applied to the parking position.
       if (!this.WopCoreService.CanTouchUp("", "Xpt_ParkingPos1"))
         return;
-      string strB = this.LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", "$AXIS_ACT");
-      this.LegacyKRCInterface.Robot.KRLVariables.SetVar("", "Xpt_ParkingPos1", (object) strB);
+      string axisAct = this.LegacyKRCInterface.Robot.KRLVariables.ShowVar<string>("", "$AXIS_ACT");
+      this.LegacyKRCInterface.Robot.KRLVariables.SetVar("", "Xpt_ParkingPos1", (object) axisAct);
     }
 
     private void GoToParking()

@@ -14,11 +14,11 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Dialogs
             string n1 = this.Value;
             // Builds the token that the global equation expands, e.g. Value "2" gives
             // "Condition2".
-            string tmp = string.Format("{0}{1}", "Condition", n1);
+            string conditionToken = string.Format("{0}{1}", "Condition", n1);
             // Without a parent popup the press is ignored.
             if (ParentPopupDefinition != null)
             {                
-                ParentPopupDefinition.ViewModel.FunctionInsert(tmp);
+                ParentPopupDefinition.ViewModel.FunctionInsert(conditionToken);
             }
         }
     }
