@@ -1077,10 +1077,10 @@ namespace BelneVel.WopCore.SmartHmi.UserService
         this.trajectories.Remove(trajectory);
         // Computed before the references are cleared below. Checking afterwards would always find
         // none, and the call block would keep the deleted name.
-        bool usedByUserCall = ((IEnumerable<UserServiceItemModel>) this.services.OfType<UserServiceItemModel>()).Any<UserServiceItemModel>((Func<UserServiceItemModel, bool>) (us => us.Trajectory == trajectory));
+        bool usedByUserCall = this.services.OfType<UserServiceItemModel>().Any<UserServiceItemModel>((Func<UserServiceItemModel, bool>) (us => us.Trajectory == trajectory));
         // System services also lose their reference, but only user calls cause the file to be
         // rewritten.
-        foreach (TrajectoryServiceItem service in (ObservableCollection<TrajectoryServiceItem>) this.services)
+        foreach (TrajectoryServiceItem service in this.services)
         {
           if (service.Trajectory == trajectory)
             service.Trajectory = (Trajectory) null;
