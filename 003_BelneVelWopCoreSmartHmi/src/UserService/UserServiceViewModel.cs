@@ -717,10 +717,6 @@ namespace BelneVel.WopCore.SmartHmi.UserService
             if (strArray != null && strArray.Length == 2)
             {
               string modulename = strArray[0].Trim();
-              string str = strArray[1].Trim().TrimEnd(new char[1]
-              {
- ')'
-              }).Trim();
               // A call may only point at a user program, or at a system program whose
               // configuration allows users to assign it. Calls to other programs are left
               // unassigned.
@@ -1278,7 +1274,6 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       string[] lines = krcFileContent.GetLines();
       List<Tuple<string, int>> list = ((IEnumerable<string>) lines).Select<string, Tuple<string, int>>((Func<string, int, Tuple<string, int>>) ((line, index) => new Tuple<string, int>(line.Trim(), index))).ToList<Tuple<string, int>>();
       Regex RegexDefDecl = new Regex("\\s*DEF\\s+WopUserServicePath\\s*\\(", RegexOptions.IgnoreCase);
-      Regex regex = new Regex("\\s*CASE\\s+C_UserCycle_Service(?<num>[\\d])", RegexOptions.IgnoreCase);
       Regex RegexEND = new Regex("^\\s*END\\b", RegexOptions.IgnoreCase);
       int? DefServicePath = new int?(-1);
       int? endServicePath = new int?(-1);

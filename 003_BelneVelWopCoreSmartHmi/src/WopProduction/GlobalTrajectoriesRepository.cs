@@ -119,7 +119,6 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction
 
 		public void Rename(GlobalTrajectory trajectory, string newName)
 		{
-			string name = trajectory.Name;
 			string oldKrcModulpath = trajectory.KrcModulPath;
 
 			string newKrcModulpath = Path.Combine(KrcFolderPath, trajectory.RelativeFolder, newName);
