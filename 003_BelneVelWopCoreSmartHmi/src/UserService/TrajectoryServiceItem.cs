@@ -84,8 +84,8 @@ namespace BelneVel.WopCore.SmartHmi.UserService
 
         /// <summary>
         /// Reads the controller's current request flag and writes back its negation. IsUsCalled
-        /// holds the toggled value only if the write succeeds. On any failure the exception is
-        /// traced and the field keeps whatever was last assigned.
+        /// is toggled before the write, so it stays toggled even if the write fails. On any failure
+        /// the exception is traced and the field keeps whatever was last assigned.
         /// </summary>
         public virtual void Call()
         {

@@ -405,8 +405,8 @@ namespace BelneVel.WopCore.SmartHmi.UserService
           Dictionary<string, DateTime> currentFiles = ((IEnumerable<string>) Directory.GetFiles("c:\\KRC\\ROBOTER\\KRC\\R1\\Program\\Service Paths", "*.*", SearchOption.TopDirectoryOnly)).ToDictionary<string, string, DateTime>((Func<string, string>) (f => f), (Func<string, DateTime>) (f => File.GetLastWriteTimeUtc(f)));
           List<string> changedFiles = new List<string>();
           // A file counts as changed if it disappeared or its time differs. The second loop adds
-          // files that are new. For example, {A:10:00} against {A:10:05, B:10:07} lists A and then
-          // B.
+          // new files and, a second time, changed ones. For example, {A:10:00} against
+          // {A:10:05, B:10:07} lists A, A and B. Only whether the list is empty is used.
           foreach (KeyValuePair<string, DateTime> keyValuePair in this.WoV_TagSession)
           {
             if (!currentFiles.ContainsKey(keyValuePair.Key) || currentFiles[keyValuePair.Key] != keyValuePair.Value)
@@ -729,7 +729,7 @@ namespace BelneVel.WopCore.SmartHmi.UserService
       }
       // A slot counts as in use when it has a program or when its request expression is anything
       // other than "False" (any case). A slot that has no request line at all leaves Expression
-      // unset, and this check then fails.
+      // null, and unless the slot has a program this check then throws.
       foreach (UserServiceItemModel serviceItemModel in userServiceItemModelList)
         serviceItemModel.IsEnabled = serviceItemModel.Trajectory != null || !serviceItemModel.Expression.Equals("False", StringComparison.InvariantCultureIgnoreCase);
       return (IEnumerable<UserServiceItemModel>) userServiceItemModelList;

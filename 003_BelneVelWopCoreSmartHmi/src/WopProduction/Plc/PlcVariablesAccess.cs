@@ -5,7 +5,8 @@ namespace BelneVel.WopCore.SmartHmi.WopProduction.Plc
 {
 	/// <summary>
 	/// Reads and writes the controller variables shared with the PLC. A failed access never throws:
-	/// it sets the error flag, and getters return the last cached value.
+	/// it sets the error flag, and getters return the last cached value, except RequestLoadProd and
+	/// RequestProdNumber, which return false and -1.
 	/// </summary>
 	public class PlcVariablesAccess
 	{
