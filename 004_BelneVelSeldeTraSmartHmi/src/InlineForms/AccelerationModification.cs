@@ -57,7 +57,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
         /// <returns>Un objeto control, correspondiente a la parte visual del ilf correspondiente.</returns>
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-
             this.SoftKeyBars["Default"].Show();   // abrimos la barra de opciones
 
             // crear campos

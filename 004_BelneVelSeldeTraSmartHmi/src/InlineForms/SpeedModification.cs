@@ -44,7 +44,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
 		protected override System.Windows.Controls.Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
 		{
-
 			// Which soft key bars will be displayed?
 			SoftKeyBars["Default"].Show();
 

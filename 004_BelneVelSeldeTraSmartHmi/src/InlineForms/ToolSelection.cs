@@ -37,7 +37,6 @@ namespace BelneVel.SeldeTra.SmartHmi.InlineForms
 
         protected override Control OnDisplayInlineForm(InlineFormParameters parameters, object[] transferParameters)
         {
-
             base.SoftKeyBars["Default"].Show();
 
             this.CreateFields();
