@@ -492,7 +492,7 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
 
             // ecriture du Content pour le message et les SK
             AddMessageText(parameters.MessageNumber, parameters.MessageText,ConvertMessageType(parameters.MessageType));
-            // Only non-empty answers are written. Clearing an answer empties its stored text in
+            // Non-empty answers are written; clearing an answer empties its stored text in
             // the current language.
             if (parameters.MessageType == FormType.DialogMessage)
             {
@@ -923,9 +923,8 @@ namespace BelneVel.WopCore.SmartHmi.InlineForms
         /// </summary>
         private int GetFirstEmptyKxr()
         {
-            // A message counts as free only if it exists and every language text is "libre" or
-            // "free", ignoring case. A number with no stored element is free. If nothing is
-            // free, 1 is used.
+            // A message counts as free when it has no stored element, or when every language
+            // text is "libre" or "free", ignoring case. If nothing is free, 1 is used.
             if (WopUserModuleKxr.HasElements)
             {
                 for (int i = 1; i <= 100; i++)
