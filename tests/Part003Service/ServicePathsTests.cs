@@ -278,5 +278,13 @@ namespace BelneVel.Tests.Part003Service
       Assert.False(vm.CommandOpenTrajectory.CanExecute(Traj("Old")) || vm.CommandSelectionTrajectory.CanExecute(Traj("Old")));
       Assert.False(vm.AllowJogGotoCondition.IsUnlocked);
     }
+
+    [Fact]
+    public void TouchUpAndGoingToAPositionAreLockedWhileAProgramRuns()
+    {
+      host.Robot.Interpreters[InterpreterTypes.Robot].ProgramState = ProStates.Running;
+      Connect();
+      Assert.Equal((false, false), (vm.AllowJogTouchUpCondition.IsUnlocked, vm.AllowJogGotoCondition.IsUnlocked));
+    }
   }
 }
