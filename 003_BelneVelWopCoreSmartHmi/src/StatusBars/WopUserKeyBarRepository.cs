@@ -184,10 +184,9 @@ namespace BelneVel.WopCore.SmartHmi.StatusBars
         }
         private void SetMoveEnableKeyStatus(bool silentMode = false)
         {
-            // Throws when either variable could not be read, because the getters return null in
-            // that case.
-            bool disableWop = DisableWopCoreStopRobot.Value;
-            bool mMoveRobot = M_MoveRobot_Ok.Value;
+            // A variable that could not be read (the getters return null) counts as false.
+            bool disableWop = DisableWopCoreStopRobot ?? false;
+            bool mMoveRobot = M_MoveRobot_Ok ?? false;
             if (disableWop)
             {
                 WopCore_MoveEnableKey.View.SetLed(LayoutPosition.CenterRight, LedType.Red);
@@ -283,8 +282,6 @@ namespace BelneVel.WopCore.SmartHmi.StatusBars
             // Get Datas and sets status
             SetMoveEnableKeyStatus(true);
             
-            // Assigned last, so if SetMoveEnableKeyStatus throws, the collection stays null and
-            // the next access runs CreateBars again.
             userkeyBarCollection = new List<IUserkeyBar>();
             userkeyBarCollection.Add(WopCoreBar);
         }        
