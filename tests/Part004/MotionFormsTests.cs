@@ -118,12 +118,12 @@ namespace BelneVel.Tests.Part004
       // The module's data list needs the form as provider (WPF-bound); the global data list needs none.
       var file = Path.Combine(folder, "KRC", "R1", "System", "GLOBAL_POINTS.DAT");
       Directory.CreateDirectory(Path.GetDirectoryName(file));
-      File.WriteAllLines(file, new[] { "DEFDAT GLOBAL_POINTS PUBLIC", "DECL GLOBAL E6POS XP1={X 1}", "ENDDAT", "" });
+      File.WriteAllLines(file, new[] { "DEFDAT GLOBAL_POINTS PUBLIC", "DECL GLOBAL E6POS XP10={X 9}", "DECL GLOBAL E6POS XP1={X 1}", "ENDDAT", "" });
       var redeclare = typeof(TouchUpProvider).GetMethod("Redeclare", BindingFlags.Instance | BindingFlags.NonPublic);
       var touchUp = new TouchUpProvider(null);
       redeclare.Invoke(touchUp, new object[] { "XP1", "E6POS", "{X 2}", true });
       redeclare.Invoke(touchUp, new object[] { "XP2", "POS", "{X 3}", true });
-      Assert.Equal(new[] { "DEFDAT GLOBAL_POINTS PUBLIC", "DECL GLOBAL E6POS XP1 = {X 2}", "DECL GLOBAL POS XP2 = {X 3}", "ENDDAT", "" }, File.ReadAllLines(file));
+      Assert.Equal(new[] { "DEFDAT GLOBAL_POINTS PUBLIC", "DECL GLOBAL E6POS XP10={X 9}", "DECL GLOBAL E6POS XP1 = {X 2}", "DECL GLOBAL POS XP2 = {X 3}", "ENDDAT", "" }, File.ReadAllLines(file));
     }
   }
 }

@@ -36,11 +36,10 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
         private const string GlobalPointsDatFileName = "KRC:\\R1\\System\\GLOBAL_POINTS.DAT";
 
         /// <summary>
-        /// {0} is the type pattern and {1} the variable name. The variable name is inserted without
-        /// escaping, so names containing regex characters such as '[' or '.' change the meaning of
-        /// the pattern.
+        /// {0} is the type pattern and {1} the escaped variable name, which must not run on into a
+        /// longer name.
         /// </summary>
-        private const string REGEX_VARIABLE_DECL_FORMAT = "^(?!\\s*;.*)\\s*(DECL)?\\s*(GLOBAL)?\\s*({0}\\s+){1}";
+        private const string REGEX_VARIABLE_DECL_FORMAT = "^(?!\\s*;.*)\\s*(DECL)?\\s*(GLOBAL)?\\s*({0}\\s+){1}(?!\\w)";
 
         #region Property
         private WopInlineFormBase provider = null;
@@ -1357,7 +1356,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
 
                 string lineToAdd = typeDecl + " " + varName + " = " + value;
 
-                string pattern = string.Format(REGEX_VARIABLE_DECL_FORMAT, @"\w{1,24}", varName);
+                string pattern = string.Format(REGEX_VARIABLE_DECL_FORMAT, @"\w{1,24}", Regex.Escape(varName));
 
                 f = new KRCFileContent(filePath, OpenModes.ReadWrite, EditModes.Auto);
                 // Scans the data file for exactly one declaration of this name. The pattern skips
@@ -1451,7 +1450,7 @@ namespace BelneVel.SeldeTra.SmartHmi.Helpers
             {
                 string filePath = getKRCPath(variableName);
 
-                String pattern = string.Format(REGEX_VARIABLE_DECL_FORMAT, variableType, variableName);
+                String pattern = string.Format(REGEX_VARIABLE_DECL_FORMAT, variableType, Regex.Escape(variableName));
 
                 f = new KRCFileContent(filePath, OpenModes.ReadWrite, EditModes.Auto);
                 var oldDeclaration = f.GetLines().Select((l, i) => new { Text = l, Line = i })
