@@ -128,6 +128,16 @@ namespace BelneVel.Tests.Part003
       Set("SelectedFilter", TypeMessageFilter.Sub);
       Set("SelectedCulture", System.Globalization.CultureInfo.GetCultureInfo("en-US"));
       var message = (MessageSub)Messages[4];
+      var validEdit = (System.Windows.Input.ICommand)host.WopMessages.GetType().GetProperty("ValidEditCommand").GetValue(host.WopMessages);
+      // A save that cannot write the fault message module keeps the edit open.
+      string module = File.ReadAllText(faultModule);
+      Call("BeginEditMessage", message);
+      message.Equation = "$IN[5]";
+      File.Delete(faultModule);
+      validEdit.Execute(message);
+      Assert.True((bool)host.WopMessages.GetType().GetProperty("Editing").GetValue(host.WopMessages));
+      File.WriteAllText(faultModule, module);
+
       InterpreterImpl interpreter = host.Robot.Interpreters[InterpreterTypes.Tech1];
       interpreter.Start();
       var states = new List<ProStates>();
@@ -139,7 +149,7 @@ namespace BelneVel.Tests.Part003
       message.Equation = "$IN[5] AND NOT $IN[6]";
       message.Parameters[0] = "Door_Nr";
       message.ParameterTypes[0] = ParamType.TypeInt;
-      ((System.Windows.Input.ICommand)host.WopMessages.GetType().GetProperty("ValidEditCommand").GetValue(host.WopMessages)).Execute(message);
+      validEdit.Execute(message);
 
       Assert.Equal(new[] { ProStates.Stopped, ProStates.Reset, ProStates.Running }.Select(p => (int)p), states.Select(p => (int)p));
       Assert.Equal(new[] { "DEF WopUserFaultMessage( )", "LOOP", ";FOLD MsgSub5", "IF $IN[5] AND NOT $IN[6] THEN", "  WopCoreResetParamMessage()",

@@ -382,7 +382,9 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             {
                 (param as MessageFormBase).EndEdit();
 
-                Save((MessageFormBase)param);
+                // A failed save keeps the edit open, so the message can be saved again or cancelled.
+                if (!Save((MessageFormBase)param))
+                    return;
                 Editing = false;
 
 
@@ -880,10 +882,12 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
         /// if the subMessage need to be written into krl as well => write the KRL code
         /// </summary>
         /// <param name="mess"></param>
-        private void Save(MessageFormBase mess)
+        /// <returns>false when writing failed</returns>
+        private bool Save(MessageFormBase mess)
         {
             // The catch below handles every exception, so EndBusy is always reached and the busy
             // indicator never stays on.
+            bool saved = true;
             DialogService.BeginBusy(false);
             try
             {
@@ -923,10 +927,11 @@ namespace BelneVel.WopCore.SmartHmi.ViewModels
             catch (Exception ex)
             {
                 trace.WriteException(ex, true);
-
+                saved = false;
             }
 
             DialogService.EndBusy();
+            return saved;
         }
 
 
