@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BelneVel.KRCModel.Robot;
+using BelneVel.Variables.SmartHmi.Dialog;
 using BelneVel.Variables.SmartHmi.ViewModels;
 using BelneVel.Variables.SmartHmi.ViewModels.Configuration;
 using HmiHost;
@@ -109,6 +110,13 @@ namespace BelneVel.Tests.Part001
       Assert.False(count.HasRight.IsUnlocked);
       host.Robot.ModeOperation = OperationModes.T1;
       Assert.True(count.HasRight.IsUnlocked);
+    }
+
+    [Fact]
+    public void Dialog_ShowsTheRequestedButtonsAndCancel()
+    {
+      viewModel.Dialog.ShowDialog(viewModel.Dialog, DialogResult.Apply, result => { });
+      Assert.Equal("Apply Cancel", string.Join(" ", viewModel.Dialog.DialogItems.Single().DialogResults.Select(b => b.Result)));
     }
   }
 }

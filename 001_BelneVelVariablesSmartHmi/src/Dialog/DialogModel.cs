@@ -57,8 +57,8 @@ namespace BelneVel.Variables.SmartHmi.Dialog
             if ((results & DialogResult.Cancel) != DialogResult.Cancel)
                 results = results | DialogResult.Cancel; //we need always a cancel button because no pending!
 
-            // Buttons follow the declaration order of DialogResult; a combined flag value would
-            // also match when all its bits are set.
+            // Buttons follow the values of DialogResult (Apply, Cancel, Ok); a combined flag value
+            // would also match when all its bits are set.
             foreach (DialogResult dlgRes in Enum.GetValues(typeof(DialogResult)))
             {
                 if ((results & dlgRes) == dlgRes)

@@ -11,7 +11,7 @@ namespace BelneVel.Variables.SmartHmi.Dialog
       /// <summary>
       /// The ok result.
       /// </summary>
-      Ok = 0,
+      Ok = 4,
 
       /// <summary>
       /// The apply result.
