@@ -7,7 +7,7 @@ namespace BelneVel.KRCModel.Robot.Interpreter
 {
   public enum InterpreterTypes { Robot, Kss, Tech1, Tech2, Tech3, Tech4, Cor, Drive, Remoteui, Program = Robot, Interpreter1 = Robot, User = Robot, Submit = Kss }
 
-  public enum ProStates { Idle, Reset, Running, Stopped, All, Go = Running, Free = Idle }
+  public enum ProStates { Idle, Reset, Running, Stopped, Go = Running, Free = Idle }
 
   public class ProgramStateChangedEventArgs : EventArgs
   {

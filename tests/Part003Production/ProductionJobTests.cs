@@ -116,7 +116,7 @@ namespace BelneVel.Tests.Part003Production
                 Assert.Contains("ID=Door", File.ReadAllText(h.Ram(ProductionAccess.ProductionKrcFolder, ProductionAccess.ProductIDName)));
                 Assert.Empty(h.RamTrajectories());
                 Assert.Equal("Edited", first.Trajectories.Single().Name);
-                Assert.Equal("Stopped Reset Running", string.Join(" ", states));
+                Assert.Equal(new[] { ProStates.Stopped, ProStates.Reset, ProStates.Running }.Select(p => (int)p), states.Select(p => (int)p));
                 Assert.Equal((2, "\"Door\""), (h.Var<int>(ProductionHost.Ret + "ActualProdNumber"), h.Var<string>(ProductionHost.Ret + "Description[]")));
 
                 Assert.Equal(1, h.PlcRequest(1));
